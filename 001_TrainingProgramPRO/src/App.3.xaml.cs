@@ -6,8 +6,6 @@ using Plugin.LocalNotification;
 using Plugin.SimpleAudioPlayer;
 using Syncfusion.Licensing;
 using TrainingProgramPRO.Resources;
-using TrainingProgramPRO.Services;
-using TrainingProgramPRO.Utility;
 using TrainingProgramPRO.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TrainingProgramPRO
 {
-    [XamlFilePath("PagesXaml/ChartsPage.xaml")]
     public partial class ChartsPage : iOSDynamicIslandFixTabbedPage
     {
         public ChartsPage()

@@ -4,7 +4,6 @@ namespace TrainingProgramPRO
     using SkiaSharp.Views.Forms;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using TrainingProgramPRO.LanguageResources;
     using System.Runtime.CompilerServices;
     using System.CodeDom.Compiler;
 

@@ -1,5 +1,3 @@
-using TrainingProgramPRO.Interfaces;
-using TrainingProgramPRO.Loapse;
 using TrainingProgramPRO.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using FFImageLoading;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using TrainingProgramPRO.Helpers;
-using TrainingProgramPRO.Interface;
 using TrainingProgramPRO.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -42,24 +42,24 @@ namespace TrainingProgramPRO
 			user = JsonConvert.DeserializeObject<User>(serializedUser);
 
 			this.CollectionList = new ObservableCollection<MasterPageItem>{
-				new MasterPageItem(){ Title = Resources.LocalizationResources.DashboardLbl                  , IconSource = "\uF015", TargetType = typeof(DashboardPage)            , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.ProfileMeasurementsLbl        , IconSource = "\uF183", TargetType = typeof(ProfileMeasurementsPage)  , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.TrainingCardLbl               , IconSource = "\uF328", TargetType = typeof(TrainingBoardPage)        , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.PlanningLbl                   , IconSource = "\uF783", TargetType = typeof(PlanningPage)             , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.MeasurementsHistoryLbl        , IconSource = "\uF201", TargetType = typeof(ChartsPage)               , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.StatTraining                  , IconSource = "\uE473", TargetType = typeof(StatTrainingPage)         , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.SmartStart                    , IconSource = "\uE1D0", TargetType = typeof(SmartStartPage)           , HeaderIsVisible = true           },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.Questionnaire                 , IconSource = "\uF4A5", TargetType = typeof(QuestionnairePage)        , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.Documents                     , IconSource = "\uF0F6", TargetType = typeof(DocumentsPage)            , HeaderIsVisible = false          },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.Notification                  , IconSource = "\uF0A2", TargetType = typeof(PushNotificationsPage)    , HeaderIsVisible = true           },
-				new MasterPageItem(){ Title = Resources.LocalizationResources.SettingsLbl                  , IconSource = "⚙"     , TargetType = typeof(SettingsPage)             , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.DashboardLbl                  , IconSource = "\uF015", TargetType = typeof(DashboardPage)            , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.ProfileMeasurementsLbl        , IconSource = "\uF183", TargetType = typeof(ProfileMeasurementsPage)  , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.TrainingCardLbl               , IconSource = "\uF328", TargetType = typeof(TrainingBoardPage)        , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.PlanningLbl                   , IconSource = "\uF783", TargetType = typeof(PlanningPage)             , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.MeasurementsHistoryLbl        , IconSource = "\uF201", TargetType = typeof(ChartsPage)               , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.StatTraining                  , IconSource = "\uE473", TargetType = typeof(StatTrainingPage)         , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.SmartStart                    , IconSource = "\uE1D0", TargetType = typeof(SmartStartPage)           , HeaderIsVisible = true           },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.Questionnaire                 , IconSource = "\uF4A5", TargetType = typeof(QuestionnairePage)        , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.Documents                     , IconSource = "\uF0F6", TargetType = typeof(DocumentsPage)            , HeaderIsVisible = false          },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.Notification                  , IconSource = "\uF0A2", TargetType = typeof(PushNotificationsPage)    , HeaderIsVisible = true           },
+				new MasterPageItem(){ Title = TrainingProgramPRO.Resources.LocalizationResources.SettingsLbl                  , IconSource = "⚙"     , TargetType = typeof(SettingsPage)             , HeaderIsVisible = false          },
 			};
 
 			listView.ItemsSource = CollectionList;
 
 			name.Text = user.Cognome + " " + user.Nome;
 			email.Text = user.EMail;
-			gym.Text = Resources.LocalizationResources.GymLbl + ": " + user.Palestra;
+			gym.Text = TrainingProgramPRO.Resources.LocalizationResources.GymLbl + ": " + user.Palestra;
 			// A missing avatar falls back to the bundled generic picture, the same one the image
 			// uses as its loading and error placeholder.
 			avatarImg.Source = !string.IsNullOrEmpty(user.Avatar) ? user.Avatar : "profile_generic.png";
@@ -68,8 +68,8 @@ namespace TrainingProgramPRO
 			{
 				UserDialogs.Instance.Confirm(new ConfirmConfig
 				{
-					Title = Resources.LocalizationResources.LogoutLbl,
-					Message = Resources.LocalizationResources.LogoutMessage ?? "",
+					Title = TrainingProgramPRO.Resources.LocalizationResources.LogoutLbl,
+					Message = TrainingProgramPRO.Resources.LocalizationResources.LogoutMessage ?? "",
 					OnAction = result =>
 					{
 						if (result)
@@ -108,7 +108,7 @@ namespace TrainingProgramPRO
 			// Questionnaire. It counts on the eleven fixed entries built in the constructor, so
 			// reordering or removing any of the first seven moves it. Each call inserts another
 			// copy.
-			CollectionList.Insert(7, new MasterPageItem() { Title = Resources.LocalizationResources.FoodPlanLbl, IconSource = "\uF0F5", TargetType = typeof(PriravexPage), HeaderIsVisible = false });
+			CollectionList.Insert(7, new MasterPageItem() { Title = TrainingProgramPRO.Resources.LocalizationResources.FoodPlanLbl, IconSource = "\uF0F5", TargetType = typeof(PriravexPage), HeaderIsVisible = false });
 		}
 	}
 }

@@ -3,13 +3,15 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Shapes;
-using TrainingProgramPRO._6_Blocks;
 using Acr.UserDialogs;
 
 namespace TrainingProgramPRO
 {
     public partial class SmartStartPage : ContentPage
     {
+        Editor smartStart1, smartStart2, smartStart3, smartStart4, smartStart5, smartStart6, smartStart7;
+        CheckBox giorno1, giorno2, giorno3, giorno4, giorno5, giorno6, giorno7, alone, inagroup;
+
         private void InitializeComponent()
         {
             smartStart1 = CreateEditor();

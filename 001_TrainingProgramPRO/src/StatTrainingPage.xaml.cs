@@ -33,7 +33,7 @@ namespace TrainingProgramPRO
             range = 6;
             exercisesList = new Picker() { Style = (Style)Application.Current.Resources["H3P"] };
             viewModel.SetRange(range);
-            oneYear.Text = "1" + Resources.LocalizationResources.Year;
+            oneYear.Text = "1" + TrainingProgramPRO.Resources.LocalizationResources.Year;
             sixMonth.BackgroundColor = (Color)Application.Current.Resources["TitleColor"];
 
             //Gestione TBoard
@@ -43,7 +43,7 @@ namespace TrainingProgramPRO
                 List<TBoard> tBoardsModel = Newtonsoft.Json.JsonConvert.DeserializeObject<List<TBoard>>(json);
                 tBoardsList.ItemsSource = tBoardsModel;
                 tBoardsList.ItemDisplayBinding = new Binding("Title");
-                tBoardsList.Title = Resources.LocalizationResources.SelectTBoard;
+                tBoardsList.Title = TrainingProgramPRO.Resources.LocalizationResources.SelectTBoard;
                 tBoardsList.SelectedIndexChanged += (s, e) =>
                 {
                     if (tBoardsList.SelectedItem != null)
@@ -110,10 +110,10 @@ namespace TrainingProgramPRO
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                charts.Children.Add(new Label() { Text = Resources.LocalizationResources.TitleStatNW, Style = (Style)Application.Current.Resources["H3Bold"] });
+                charts.Children.Add(new Label() { Text = TrainingProgramPRO.Resources.LocalizationResources.TitleStatNW, Style = (Style)Application.Current.Resources["H3Bold"] });
                 charts.Children.Add(chartMonthsWorkouts);
 
-                charts.Children.Add(new Label() { Text = Resources.LocalizationResources.TitleStatSW, Style = (Style)Application.Current.Resources["H3Bold"] });
+                charts.Children.Add(new Label() { Text = TrainingProgramPRO.Resources.LocalizationResources.TitleStatSW, Style = (Style)Application.Current.Resources["H3Bold"] });
                 // The exercise picker is filled later by PlotExecutionsChart, each time the
                 // executions are replotted.
                 charts.Children.Add(exercisesList);
@@ -276,7 +276,7 @@ namespace TrainingProgramPRO
                 }
                 exercisesList.ItemsSource = exercises;
                 exercisesList.ItemDisplayBinding = new Binding("Title");
-                exercisesList.Title = Resources.LocalizationResources.SelectExercise;
+                exercisesList.Title = TrainingProgramPRO.Resources.LocalizationResources.SelectExercise;
             }
 
             // The progress indicator is hidden whether or not any data was found.
@@ -329,7 +329,7 @@ namespace TrainingProgramPRO
                         ItemsSource = lineDataWeights[i],
                         YBindingPath = "Value",
                         XBindingPath = "Date",
-                        Label = Resources.LocalizationResources.Serie + " " + (i + 1),
+                        Label = TrainingProgramPRO.Resources.LocalizationResources.Serie + " " + (i + 1),
                         DataMarker = new ChartDataMarker()
                         {
                             ShowLabel = true,

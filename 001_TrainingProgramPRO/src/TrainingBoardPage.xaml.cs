@@ -25,7 +25,7 @@ namespace TrainingProgramPRO
         {
             InitializeComponent();
 
-            Title = Resources.LocalizationResources.TrainingCardLbl.ToUpper();
+            Title = TrainingProgramPRO.Resources.LocalizationResources.TrainingCardLbl.ToUpper();
         }
 
         protected override void OnAppearing()
@@ -50,7 +50,7 @@ namespace TrainingProgramPRO
 
         async void Handle_Clicked(object sender, System.EventArgs e)
         {
-            progress = UserDialogs.Instance.Loading(Resources.LocalizationResources.DownloadTrainingBoard, maskType: MaskType.Black);
+            progress = UserDialogs.Instance.Loading(TrainingProgramPRO.Resources.LocalizationResources.DownloadTrainingBoard, maskType: MaskType.Black);
             await Task.Delay(500);
 
             try
@@ -88,7 +88,7 @@ namespace TrainingProgramPRO
                 {
                     try
                     {
-                        DisplayAlert("", Resources.LocalizationResources.ErrorDownloadTrainingBoards, "OK");
+                        DisplayAlert("", TrainingProgramPRO.Resources.LocalizationResources.ErrorDownloadTrainingBoards, "OK");
                     }
                     catch (Exception) { }
                 });
@@ -120,7 +120,7 @@ namespace TrainingProgramPRO
                     AddTrainingDays();
                 }
                 else
-                    Children.Add(new ContentPage { Content = new Label { Style = (Style)Application.Current.Resources["H1"], Text = Resources.LocalizationResources.NoTrainingBoards, HorizontalTextAlignment = TextAlignment.Center, Margin = 20 } });
+                    Children.Add(new ContentPage { Content = new Label { Style = (Style)Application.Current.Resources["H1"], Text = TrainingProgramPRO.Resources.LocalizationResources.NoTrainingBoards, HorizontalTextAlignment = TextAlignment.Center, Margin = 20 } });
             }
             else
             {
@@ -128,7 +128,7 @@ namespace TrainingProgramPRO
                 {
                     try
                     {
-                        DisplayAlert(Resources.LocalizationResources.NoTrainingBoards, Resources.LocalizationResources.NoTrainingBoards, "OK");
+                        DisplayAlert(TrainingProgramPRO.Resources.LocalizationResources.NoTrainingBoards, TrainingProgramPRO.Resources.LocalizationResources.NoTrainingBoards, "OK");
                     }
                     catch (Exception) { }
                 });

@@ -96,12 +96,12 @@ namespace TrainingProgramPRO.Data
             return database.Insert(item);
         }
 
-        public void ExecuteQuery(string query, object[] args)
+        public void ExecuteQuery(string query, params object[] args)
         {
             database.Execute(query, args);
         }
 
-        public List<T> Query<T>(string query, object[] args) where T : new()
+        public List<T> Query<T>(string query, params object[] args) where T : new()
         {
             var list = database.Query<T>(query, args);
             return list;

@@ -14,7 +14,6 @@ using System.Net;
 using System.Linq;
 using System.Resources;
 using TrainingProgramPRO.Resources;
-using TrainingProgramPRO.Views;
 
 namespace TrainingProgramPRO.Helpers
 {
@@ -38,7 +37,7 @@ namespace TrainingProgramPRO.Helpers
             client = new HttpClient(clientHandler)
             {
                 Timeout = TimeSpan.FromSeconds(7),
-                BaseAddress = new Uri(Resources.Constants.RestUrl)
+                BaseAddress = new Uri(Constants.RestUrl)
             };
 
             client.DefaultRequestHeaders.Accept.Clear();

@@ -2,9 +2,9 @@ using System;
 using System.Globalization;
 using System.Threading;
 using Android.OS;
-using TrainingProgramPRO.Services;
 
-namespace TrainingProgramPRO.Android
+[assembly: Xamarin.Forms.Dependency(typeof(TrainingProgramPRO.Droid.Localize))]
+namespace TrainingProgramPRO.Droid
 {
     public class Localize : ILocalize
     {

@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Content.Res;
 using Java.Util;
 using Xamarin.Forms;
-using TrainingProgramPRO.Master;
 
 using Plugin.LocalNotification;
 
@@ -18,6 +17,7 @@ namespace TrainingProgramPRO.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            Xamarin.Forms.Forms.Init(this, savedInstanceState);
             // Read before LoadApplication so the app knows from the start whether a notification
             // opened it; a missing extra counts as false.
             var launchedFromNotification = Intent.GetBooleanExtra("Notification", false);

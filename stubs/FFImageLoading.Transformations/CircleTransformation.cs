@@ -1,0 +1,11 @@
+// Stand-in for FFImageLoading.Transformations CircleTransformation: only the members TrainingProgramPRO calls.
+using FFImageLoading.Work;
+
+namespace FFImageLoading.Transformations
+{
+    /// <summary>Crops an image to a circle.</summary>
+    public class CircleTransformation : ITransformation
+    {
+        public string Key => "CircleTransformation";
+    }
+}
