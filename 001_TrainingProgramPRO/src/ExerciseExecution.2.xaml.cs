@@ -689,11 +689,11 @@ namespace TrainingProgramPRO
 
             // The first Renderer change while visible marks the view as shown; the next one means
             // it is being taken down, so audio and the timer stop.
-            if (propertyName == nameof(Renderer) && IsVisible && !_didAppear)
+            if (propertyName == "Renderer" && IsVisible && !_didAppear)
             {
                 _didAppear = true;
             }
-            else if (propertyName == nameof(Renderer) && _didAppear)
+            else if (propertyName == "Renderer" && _didAppear)
             {
                 ClearView();
                 _didAppear = false;

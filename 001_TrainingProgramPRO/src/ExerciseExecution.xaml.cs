@@ -23,6 +23,7 @@ namespace TrainingProgramPRO
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExerciseExecution : ContentView
     {
+        static readonly DisplayInfo metrics = DeviceDisplay.MainDisplayInfo;
         private bool playing, playingVideo;
         private readonly bool video;
         private readonly string videoUrl;

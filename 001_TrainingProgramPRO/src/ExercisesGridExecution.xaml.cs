@@ -108,6 +108,7 @@ namespace TrainingProgramPRO
                         };
 
                         App.Database.SaveItem(executionExercise);
+                        executionExercises.Add(executionExercise);
                     }
                 }
 
@@ -367,10 +368,9 @@ namespace TrainingProgramPRO
             var index = Convert.ToInt32(((Label)sender).ClassId);
             var _exercise = _exercises.Exercises[index];
 
-            // Replaces the shared list with every execution of this exercise on any date, so after
-            // this the play handler's duplicate check looks at this exercise's history and not at
-            // today's records.
-            executionExercises = App.Database.Query<EsecuzioneEsercizi>("SELECT * FROM EsecuzioneEsercizi WHERE IDEsercizio = ? AND IDScheda = ? AND Giorno = ?", _exercise.IdExercise, _exercises.IDScheda, _exercises.Giorno);
+            // Every execution of this exercise on any date, kept apart from today's list that the
+            // play handler checks.
+            var executionExercises = App.Database.Query<EsecuzioneEsercizi>("SELECT * FROM EsecuzioneEsercizi WHERE IDEsercizio = ? AND IDScheda = ? AND Giorno = ?", _exercise.IdExercise, _exercises.IDScheda, _exercises.Giorno);
 
             var action = await Application.Current.MainPage.DisplayActionSheet(_exercise.Name, LocalizationResources.Cancel, null, 
                 LocalizationResources.PlayVideo, LocalizationResources.InsertWheightNote, LocalizationResources.LastWeightsUsed, LocalizationResources.InstructorNotes, LocalizationResources.Description);

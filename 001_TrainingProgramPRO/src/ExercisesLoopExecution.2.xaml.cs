@@ -9,6 +9,17 @@ namespace TrainingProgramPRO
 {
     public partial class ExercisesLoopExecution : ContentView
     {
+        RelativeLayout mediaView;
+        MyMediaElement videoViewIOS;
+        WebView videoView;
+        CachedImage startImg, endImg;
+        Label sxExecution, dxExecution, seriesLbl, series, reps1, reps, repsLbl, weightLbl, weight;
+        Label prevBtn, prevSerieBtn, playPausaBtn, nextBtn, nextSerieBtn;
+        CollectionView listView;
+        StackLayout executionInfoView;
+        SKCanvasView canvasView;
+        Grid controllBtn;
+
         /// <summary>
         /// Builds the whole view in code; later steps rely on child add order for stacking.
         /// </summary>
@@ -51,7 +62,7 @@ namespace TrainingProgramPRO
 
             RelativeLayout.SetWidthConstraint(cont, Constraint.RelativeToParent((parent) => { return parent.Width; }));
             RelativeLayout.SetHeightConstraint(cont, Constraint.RelativeToParent((parent) => { return parent.Height; }));
-            mediaView.Children.Add(cont);
+            ((Layout<View>)mediaView).Children.Add(cont);
 
             endImg = new CachedImage();
             endImg.Opacity = 0;
@@ -60,7 +71,7 @@ namespace TrainingProgramPRO
             endImg.Aspect = Aspect.AspectFit;
             RelativeLayout.SetWidthConstraint(endImg, Constraint.RelativeToParent((parent) => { return parent.Width; }));
             RelativeLayout.SetHeightConstraint(endImg, Constraint.RelativeToParent((parent) => { return parent.Height; }));
-            mediaView.Children.Add(endImg);
+            ((Layout<View>)mediaView).Children.Add(endImg);
 
             startImg = new CachedImage();
             startImg.IsVisible = false;
@@ -69,13 +80,13 @@ namespace TrainingProgramPRO
             startImg.Aspect = Aspect.AspectFit;
             RelativeLayout.SetWidthConstraint(startImg, Constraint.RelativeToParent((parent) => { return parent.Width; }));
             RelativeLayout.SetHeightConstraint(startImg, Constraint.RelativeToParent((parent) => { return parent.Height; }));
-            mediaView.Children.Add(startImg);
+            ((Layout<View>)mediaView).Children.Add(startImg);
 
             sxExecution = new Label();
-            sxExecution.Text = AppResources.LTLbl;
+            sxExecution.Text = TrainingProgramPRO.Resources.LocalizationResources.LTLbl;
             sxExecution.TextColor = (Color)Application.Current.Resources["TitleColor"];
             sxExecution.BackgroundColor = (Color)Application.Current.Resources["EntryTextColor"];
-            sxExecution.FontFamily = (string)Application.Current.Resources["RobotoFontFamily"];
+            sxExecution.FontFamily = (string)(Application.Current.Resources["RobotoFontFamily"] as OnPlatform<string>);
             sxExecution.HorizontalTextAlignment = TextAlignment.Center;
             sxExecution.VerticalTextAlignment = TextAlignment.Center;
             sxExecution.WidthRequest = 90;
@@ -83,12 +94,12 @@ namespace TrainingProgramPRO
 
             RelativeLayout.SetXConstraint(sxExecution, Constraint.Constant(0));
             RelativeLayout.SetYConstraint(sxExecution, Constraint.Constant(10));
-            mediaView.Children.Add(sxExecution);
+            ((Layout<View>)mediaView).Children.Add(sxExecution);
 
             dxExecution = new Label();
-            dxExecution.Text = AppResources.RTLbl;
+            dxExecution.Text = TrainingProgramPRO.Resources.LocalizationResources.RTLbl;
             dxExecution.TextColor = (Color)Application.Current.Resources["EntryTextColor"];
-            dxExecution.FontFamily = (string)Application.Current.Resources["RobotoFontFamily"];
+            dxExecution.FontFamily = (string)(Application.Current.Resources["RobotoFontFamily"] as OnPlatform<string>);
             dxExecution.BackgroundColor = (Color)Application.Current.Resources["TitleColor"];
             dxExecution.HorizontalTextAlignment = TextAlignment.Center;
             dxExecution.VerticalTextAlignment = TextAlignment.Center;
@@ -97,7 +108,7 @@ namespace TrainingProgramPRO
 
             RelativeLayout.SetXConstraint(dxExecution, Constraint.RelativeToParent((parent) => { return parent.Width - 90; }));
             RelativeLayout.SetYConstraint(dxExecution, Constraint.Constant(10));
-            mediaView.Children.Add(dxExecution);
+            ((Layout<View>)mediaView).Children.Add(dxExecution);
 
             mainGrid.Children.Add(mediaView);
 
@@ -114,85 +125,7 @@ namespace TrainingProgramPRO
             {
                 ItemSpacing = 2
             };
-            listView.ItemTemplate = new DataTemplate(() =>
-            {
-                Grid grid = new Grid
-                {
-                    RowSpacing = 0,
-                    ColumnSpacing = 0,
-                    RowDefinitions =
-                    {
-                        new RowDefinition {Height = new GridLength(2, GridUnitType.Auto)},
-                        new RowDefinition {Height = new GridLength(2, GridUnitType.Auto)},
-                    },
-                    ColumnDefinitions =
-                    {
-                        new ColumnDefinition {Width = new GridLength(4, GridUnitType.Star)},
-                        new ColumnDefinition {Width = new GridLength(4, GridUnitType.Star)},
-                        new ColumnDefinition {Width = new GridLength(4, GridUnitType.Star)}
-                    }
-                };
-
-                Label series = new Label
-                {
-                    Style = (Style)Application.Current.Resources["H3"],
-                    FontSize = Device.Idiom == TargetIdiom.Phone ? 14 : 20,
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    Margin = new Thickness(0, 10, 0, 5)
-                };
-                series.SetBinding(Label.TextProperty, "Series");
-
-                Label reps = new Label
-                {
-                    Style = (Style)Application.Current.Resources["H3"],
-                    FontSize = Device.Idiom == TargetIdiom.Phone ? 14 : 20,
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    Margin = new Thickness(0, 10, 0, 5)
-                };
-                reps.SetBinding(Label.TextProperty, "Reps");
-
-                Label weight = new Label
-                {
-                    Style = (Style)Application.Current.Resources["H3"],
-                    FontSize = Device.Idiom == TargetIdiom.Phone ? 14 : 20,
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    Margin = new Thickness(0, 10, 0, 5)
-                };
-                weight.SetBinding(Label.TextProperty, "Weight");
-
-                Label seriesLbl = new Label
-                {
-                    Style = (Style)Application.Current.Resources["H3"],
-                    Text = AppResources.SerieLbl,
-                    HorizontalTextAlignment = TextAlignment.Center
-                };
-
-                Label repsLbl = new Label
-                {
-                    Style = (Style)Application.Current.Resources["H3"],
-                    Text = AppResources.RepsLbl,
-                    HorizontalTextAlignment = TextAlignment.Center
-                };
-
-                Label weightLbl = new Label
-                {
-                    Style = (Style)Application.Current.Resources["H3"],
-                    Text = AppResources.WeightLbl,
-                    HorizontalTextAlignment = TextAlignment.Center
-
-                };
-
-                grid.Children.Add(series, 0, 0);
-                grid.Children.Add(seriesLbl, 0, 1);
-
-                grid.Children.Add(reps, 1, 0);
-                grid.Children.Add(repsLbl, 1, 1);
-
-                grid.Children.Add(weight, 2, 0);
-                grid.Children.Add(weightLbl, 2, 1);
-
-                return grid;
-            });
+            listView.ItemTemplate = new DataTemplate(CreateExerciseItem);
 
             mainGrid.Children.Add(listView);
 
@@ -284,7 +217,7 @@ namespace TrainingProgramPRO
 
             RelativeLayout.SetWidthConstraint(canvasView, Constraint.RelativeToParent((parent) => { return parent.Width; }));
             RelativeLayout.SetHeightConstraint(canvasView, Constraint.RelativeToParent((parent) => { return parent.Height * 0.8; }));
-            controlsLayout.Children.Add(canvasView);
+            ((Layout<View>)controlsLayout).Children.Add(canvasView);
 
             controllBtn = new Grid
             {
@@ -364,7 +297,7 @@ namespace TrainingProgramPRO
             controllBtn.Children.Add(nextSerieBtn);
             controllBtn.Children.Add(nextBtn);
 
-            controlsLayout.Children.Add(controllBtn);
+            ((Layout<View>)controlsLayout).Children.Add(controllBtn);
             executionInfoView.Children.Add(controlsLayout);
 
             mainGrid.Children.Add(executionInfoView);

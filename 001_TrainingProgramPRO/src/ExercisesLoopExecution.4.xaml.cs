@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using System;
 using System.Collections.Generic;
-using TrainingProgramPRO.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -10,40 +9,6 @@ namespace TrainingProgramPRO
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExercisesLoopExecution : ContentView
     {
-        /// <summary>
-        /// Field initializers run before this body, so numofrunds is already filled when bound to
-        /// the picker.
-        /// </summary>
-        public ExercisesLoopExecution()
-        {
-            InitializeComponent();
-
-            NumberOfRounds.ItemsSource = numofrunds;
-
-            // The template is set before ItemsSource so every tile is built by CreateExerciseItem.
-            ListExercises.ItemTemplate = new DataTemplate(CreateExerciseItem);
-
-            List<SourceItem> logos = new List<SourceItem>();
-            // More is drawn with the fontawesomeSolid style, so it holds a glyph code rather than
-            // readable text.
-            logos.Add(new SourceItem { Name = "Exercise 1", Image = "class.png", More="\uf0c9" });
-            logos.Add(new SourceItem { Name = "Exercise 2", Image = "class.png", More="\uf04b" });
-            logos.Add(new SourceItem { Name = "Exercise 3", Image = "class.png", More="\uf0ae" });
-            ListExercises.ItemsSource = logos;
-        }
-
-        protected override void OnPropertyChanged(string propertyName = null)
-        {
-            base.OnPropertyChanged(propertyName);
-        }
-
-        List<string> numofrunds = new List<string>
-        {
-            "3",
-            "4",
-            "5",
-        };
-
         /// <summary>
         /// Builds one exercise tile whose bindings read Id, Image, Name and More from a SourceItem.
         /// </summary>
@@ -146,36 +111,6 @@ namespace TrainingProgramPRO
         /// </summary>
         object FindResource(string key) =>
             Resources != null && Resources.TryGetValue(key, out var value) ? value : Application.Current.Resources[key];
-
-        /// <summary>
-        /// This is async void because it is an event handler, so the tile's own grid is the sender
-        /// and nothing awaits this call.
-        /// </summary>
-        async void OnActionSheetSimpleClicked(object sender, EventArgs e) =>
-            await ChangeCanvasViewPage.Animate(sender, ((sender as Grid).ClassId));
-
-        void ImgNext_Tapped(System.Object sender, System.EventArgs e) =>
-            NumberOfRounds.SelectedIndex = NumberOfRounds.SelectedIndex + 1;
-
-        void ImgPrevious_Tapped(System.Object sender, System.EventArgs e) =>
-            NumberOfRounds.SelectedIndex = NumberOfRounds.SelectedIndex - 1;
-
-        /// <summary>
-        /// The button's glyph is the only play state: the pause glyph is shown while audio plays.
-        /// </summary>
-        void Play_Tapped(System.Object sender, System.EventArgs e)
-        {
-            if (Play.Text == "\uf04b")
-            {
-                Play.Text = "\uf04c";
-                Functions.playAudio();
-            }
-            else
-            {
-                Play.Text = "\uf04b";
-                Functions.pauseAudio();
-            }
-        }
     }
 
     /// <summary>

@@ -14,8 +14,10 @@ using System.Reflection;
 using System.Threading.Tasks;
 using TrainingProgramPRO.Data;
 using TrainingProgramPRO.Helpers;
+using TrainingProgramPRO.MarkupExtensions;
 using TrainingProgramPRO.Models;
 using TrainingProgramPRO.Resources;
+using Xamarin.CommunityToolkit.Core;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -36,7 +38,7 @@ namespace TrainingProgramPRO
         private readonly List<EsecuzioneEsercizi> executionExercises;
         private readonly TrainingBoardDayExecution _page;
 
-        private readonly bool exerciseAudio = true;
+        private readonly bool exerciseAudio = Preferences.Get("exerciseAudio", true);
 
         private bool video;
         private bool fullscreenShowed;
@@ -102,7 +104,7 @@ namespace TrainingProgramPRO
 
             if (Device.RuntimePlatform == Device.iOS)
             {
-                videoViewIOS.Volume = _userSettings.AudioVideo ? 1 : 0;
+                videoViewIOS.Volume = _userSettings != null && _userSettings.AudioVideo ? 1 : 0;
             }
 
             // The date is matched by its tick count. This finds rows only if the connection stores
@@ -113,7 +115,7 @@ namespace TrainingProgramPRO
 
             if (Device.RuntimePlatform == Device.iOS)
             {
-                videoViewIOS.Volume = _userSettings.AudioVideo ? 1 : 0;
+                videoViewIOS.Volume = _userSettings != null && _userSettings.AudioVideo ? 1 : 0;
             }
 
             play.Tapped += (sender, args) =>
@@ -130,9 +132,9 @@ namespace TrainingProgramPRO
                             JArray specifications;
                             string reps = null;
 
-                            if (string.IsNullOrEmpty(_exercise.Durations))
+                            if (string.IsNullOrEmpty(exercise.Durations))
                             {
-                                specifications = JArray.Parse(_exercise.Series);
+                                specifications = JArray.Parse(exercise.Series);
                             }
                             else
                             {
@@ -144,11 +146,11 @@ namespace TrainingProgramPRO
                             // per turn.
                             for (int i = 0; i < _exercises.Circuitturns; i++)
                             {
-                                // This assigns the field, not the local. The field keeps the last
-                                // turn's object, and UpdateView later reads its "rest" value.
+                                // This assigns the field, not the local. InitExerciseView sets it
+                                // again for the shown exercise before UpdateView reads its "rest".
                                 this.specifications = (JObject)specifications[i];
 
-                                if (string.IsNullOrEmpty(_exercise.Durations))
+                                if (string.IsNullOrEmpty(exercise.Durations))
                                 {
                                     reps = (string)this.specifications.GetValue("reps");
                                 }
@@ -160,12 +162,10 @@ namespace TrainingProgramPRO
                                     if (int.TryParse((string)this.specifications.GetValue("duration"), out int duration))
                                     {
                                         t = TimeSpan.FromSeconds(duration);
-                                        totStep = duration;
                                     }
                                     else
                                     {
                                         t = TimeSpan.FromSeconds(20);
-                                        totStep = 20;
                                     }
 
                                     reps = $"{t.Minutes:D2}:{t.Seconds:D2}";
@@ -241,6 +241,8 @@ namespace TrainingProgramPRO
                 }
             };
             playPausaBtn.GestureRecognizers.Add(play);
+            prevBtn.GestureRecognizers.Add(goNextPrev);
+            nextBtn.GestureRecognizers.Add(goNextPrev);
 
             goNextPrevEx.Tapped += (sender, e) =>
             {
@@ -277,6 +279,67 @@ namespace TrainingProgramPRO
             // One round (serie) is one pass through every exercise, repeated Circuitturns times.
             totSerie = _exercises.Circuitturns;
             InitExerciseView();
+        }
+
+        void InitExerciseView()
+        {
+            // Shows the exercise at currentExerciseIndex for round serie. Its Durations (or
+            // Series) entry gives the countdown, with the play handler's 20 second fallback.
+            _exercise = _exercises.Exercises[currentExerciseIndex];
+            specifications = (JObject)JArray.Parse(string.IsNullOrEmpty(_exercise.Durations) ? _exercise.Series : _exercise.Durations)[serie];
+            totStep = int.TryParse((string)specifications.GetValue("duration"), out int duration) ? duration : 20;
+            step = 360f / totStep;
+            tic = 0;
+
+            t = TimeSpan.FromSeconds(totStep);
+            series.Text = $"{serie + 1}/{totSerie}";
+            reps.Text = $"{t.Minutes:D2}:{t.Seconds:D2}";
+
+            if (_exercises.IdTechnique == 7)
+            {
+                reps1.Text = (string)specifications.GetValue("reps") + " / ";
+                weight.Text = (string)specifications.GetValue("weight");
+            }
+
+            // A direct video link comes first, then a Vimeo link, both only with Internet.
+            videoUrl = Connectivity.NetworkAccess != NetworkAccess.Internet ? null
+                : !string.IsNullOrEmpty(_exercise.VideoFileLink) ? _exercise.VideoFileLink
+                : !string.IsNullOrEmpty(_exercise.Video) && VideoHelpers.IsVimeoUrl(_exercise.Video) ? VimeoVideoIdExtension.Convert(VideoHelpers.GetVimeoVideo(_exercise.Video)) : null;
+            video = !string.IsNullOrEmpty(videoUrl);
+
+            if (video && Device.RuntimePlatform == Device.Android)
+            {
+                // The same HTML5 player as ExerciseExecution: play, pause and audioOnOff are what
+                // PlayVideo and PlayPause evaluate.
+                videoView.Source = new HtmlWebViewSource
+                {
+                    Html = "<!DOCTYPE html><html><body><div style=\"text-align:center;\">" +
+                        $"<video webkit-playsinline playsinline=\"true\" id=\"videoPlayer\" poster=\"{(_exercise.StartImg.Contains("http") ? _exercise.StartImg : Constants.SiteUrl + _exercise.StartImg)}\"" +
+                        $" style=\"max-height:{(int)((metrics.Height / metrics.Density) - 120) / 2}px;max-width:100%;margin:0 auto;\" loop=\"true\">" +
+                        $"<source src=\"{videoUrl}\" type=\"video/mp4\"></video></div>" +
+                        "<script type=\"text/javascript\">var myVideo = document.getElementById(\"videoPlayer\");" +
+                        "function play(currentTime) { if (myVideo.paused) { if (currentTime != 0) myVideo.currentTime = currentTime; myVideo.play(); } }" +
+                        "function pause() { if (!myVideo.paused) myVideo.pause(); }" +
+                        "function audioOnOff(audio) { myVideo.muted = audio === 'True'; }</script></body></html>"
+                };
+            }
+            else if (video)
+            {
+                videoViewIOS.Source = MediaSource.FromUri(videoUrl);
+            }
+
+            PlayVideoExercise();
+
+            startImg.Source = _exercise.StartImg;
+            endImg.Source = _exercise.EndImg;
+            startImg.Opacity = 1;
+            endImg.Opacity = 0;
+
+            // Type 0 has one side, so both side labels stay hidden; the other types start with the
+            // left label visible.
+            sxExecution.Opacity = _exercise.TypeOfExecution == 0 ? 0 : 1;
+            dxExecution.Opacity = 0;
+            canvasView.InvalidateSurface();
         }
 
         public void SetFullscreenMode()
@@ -325,7 +388,7 @@ namespace TrainingProgramPRO
 
                     if (Device.RuntimePlatform == Device.Android)
                     {
-                        videoView.Eval($"audioOnOff('{!_userSettings.AudioVideo}')");
+                        videoView.Eval($"audioOnOff('{!(_userSettings != null && _userSettings.AudioVideo)}')");
                     }
                 }
 
@@ -616,7 +679,7 @@ namespace TrainingProgramPRO
 
             // ClassId carries the exercise's position in Exercises as text.
             var index = Convert.ToInt32(((Grid)sender).ClassId);
-            _exercise = _exercises.Exercises[index];
+            var _exercise = _exercises.Exercises[index];
 
             var _executionExercises = App.Database.Query<EsecuzioneEsercizi>("SELECT * FROM EsecuzioneEsercizi WHERE IDEsercizio = ? AND IDScheda = ? AND Giorno = ?"
                 , _exercise.IdExercise, _exercises.IDScheda, _exercises.Giorno);

@@ -190,6 +190,7 @@ namespace TrainingProgramPRO
 
                             // Snacks are optional. With three items both snack views are hidden;
                             // with four, only the second snack view is hidden.
+                            snackView.IsVisible = snack2View.IsVisible = true;
                             if (foodPlanItems.Count > 3)
                             {
                                 //snack
@@ -339,6 +340,8 @@ namespace TrainingProgramPRO
             // views.
             Device.BeginInvokeOnMainThread(() =>
             {
+                if (entire)
+                    foodPlanItems[index].Recipes = recipes = new List<Recipe> { recipes[recipes.Count - 1] };
                 // The backing plan item is updated first, so a later replace page opened for the
                 // same meal starts from the new recipes.
                 for (int i = 0; i < recipes.Count; i++)

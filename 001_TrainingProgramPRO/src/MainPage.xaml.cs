@@ -455,9 +455,6 @@ namespace TrainingProgramPRO
                             for (int index = 0; index < ((JArray)iDEsecuzioni).Count; index++)
                             {
                                 Esecuzioni[index].Sync = true;
-                                // Here the server id replaces the local primary key ID, unlike
-                                // measurements which keep their ID and store IdMisurazione.
-                                Esecuzioni[index].ID = (int)iDEsecuzioni[index];
                                 App.Database.SaveItem(Esecuzioni[index]);
                             }
                         }

@@ -76,8 +76,8 @@ namespace TrainingProgramPRO
                                     VerticalOptions = LayoutOptions.FillAndExpand,
                                     VerticalTextAlignment = TextAlignment.Center
                                 },
-                                column: 0,
-                                row: 0
+                                0,
+                                0
                             );
 
                             grid.Children.Add(
@@ -88,8 +88,8 @@ namespace TrainingProgramPRO
                                     VerticalOptions = LayoutOptions.FillAndExpand,
                                     VerticalTextAlignment = TextAlignment.Center
                                 },
-                                column: 1,
-                                row: 0
+                                1,
+                                0
                             );
 
                             grid.Children.Add(
@@ -101,8 +101,8 @@ namespace TrainingProgramPRO
                                     VerticalTextAlignment = TextAlignment.Center,
                                     HorizontalTextAlignment = TextAlignment.End
                                 },
-                                column: 2,
-                                row: 0
+                                2,
+                                0
                             );
 
                             shoppingListView.Children.Add(grid);

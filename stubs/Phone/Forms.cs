@@ -93,3 +93,12 @@ namespace Xamarin.Forms.Platform.Android
         public FrameRenderer(Context context) : base(context) { }
     }
 }
+
+namespace Xamarin.CommunityToolkit.UI.Views
+{
+    // The Android renderer of the toolkit's MediaElement.
+    public class MediaElementRenderer : VisualElementRenderer<MediaElement>
+    {
+        public MediaElementRenderer(Context context) : base(context) { }
+    }
+}

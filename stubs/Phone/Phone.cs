@@ -19,6 +19,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
+using Application = Xamarin.Forms.Application;
 
 namespace PhoneStandIn
 {
@@ -48,6 +49,8 @@ namespace PhoneStandIn
         static Thread mainThread;
         static readonly ConditionalWeakTable<object, object> seen = new ConditionalWeakTable<object, object>();
         static Dictionary<Type, Type> renderers;
+        // Forms holds back a page's alerts until a platform renderer has taken the page.
+        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 
         public static string Locale = "en_US";
         public static readonly List<string> Screen = new List<string>();
@@ -125,11 +128,8 @@ namespace PhoneStandIn
         public static Activity Launch(Assembly head, Intent intent = null)
         {
             Head = head;
-            if (mainThread == null)
-            {
-                mainThread = Thread.CurrentThread;
-                SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
-            }
+            mainThread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             var launcher = head.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             var activity = StartActivity(intent ?? new Intent(null, launcher));
             // Firebase hands the app its device token once it runs.
@@ -178,8 +178,34 @@ namespace PhoneStandIn
             StartActivity(notification.ContentIntent.Intent);
         }
 
+        // Switches the phone off and on: nothing queued, no timers, an empty screen.
+        public static void Reset()
+        {
+            while (queue.TryDequeue(out _)) { }
+            lock (timers) timers.Clear();
+            lock (Screen) Screen.Clear();
+            lock (Dialogs) Dialogs.Clear();
+            lock (Notifications) Notifications.Clear();
+            lock (ShownPages) ShownPages.Clear();
+            lock (Renderers) Renderers.Clear();
+            CurrentActivity = null;
+            Unload();
+        }
+
+        static Application loaded;
+
+        static void Unload()
+        {
+            if (loaded == null) return;
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(loaded, "Xamarin.SendAlert");
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(loaded, "Xamarin.ShowActionSheet");
+            loaded = null;
+        }
+
         internal static void Load(Activity activity, Xamarin.Forms.Application application)
         {
+            Unload();
+            loaded = application;
             MessagingCenter.Subscribe<Page, AlertArguments>(application, "Xamarin.SendAlert", (page, args) => OnDialog(new Dialog { Alert = args }));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(application, "Xamarin.ShowActionSheet", (page, args) => OnDialog(new Dialog { Sheet = args }));
             application.NavigationProxy.Inner = new ModalNavigation();
@@ -212,12 +238,15 @@ namespace PhoneStandIn
         {
             if (page == null) return;
             Follow(page);
+            platformEnabled.SetValue(page, true);
             page.SendAppearing();
             if (page is FlyoutPage flyout)
             {
                 Appear(flyout.Flyout);
                 Appear(flyout.Detail);
             }
+            else if (page is IPageContainer<Page> container)
+                Appear(container.CurrentPage);
         }
 
         static void Follow(Page page)

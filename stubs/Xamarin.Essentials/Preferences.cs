@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Essentials Preferences: only the members TrainingProgramPRO calls, kept in a JSON file.
 using System;
 using System.IO;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -75,7 +76,7 @@ namespace Xamarin.Essentials
             string path = FilePath;
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             string temp = path + ".tmp";
-            File.WriteAllText(temp, all.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+            File.WriteAllText(temp, all.ToJsonString(new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
             File.Move(temp, path, true);
         }
     }

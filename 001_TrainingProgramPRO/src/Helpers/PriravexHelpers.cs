@@ -12,8 +12,6 @@ namespace TrainingProgramPRO.Helpers
 {
     public class PriravexHelpers
     {
-        private const string PRIRAVEX_URL = "https://api-v2.priravex.it/";
-
         readonly HttpClient client;
         private string accessToken;
 
@@ -26,7 +24,7 @@ namespace TrainingProgramPRO.Helpers
             client = new HttpClient
             {
                 Timeout = TimeSpan.FromSeconds(7),
-                BaseAddress = new Uri(PRIRAVEX_URL)
+                BaseAddress = new Uri(Constants.PriravexUrl)
             };
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

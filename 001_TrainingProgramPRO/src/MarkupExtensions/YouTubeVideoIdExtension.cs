@@ -18,7 +18,7 @@ namespace TrainingProgramPRO.MarkupExtensions
             try
             {
                 // Asks YouTube for video info as a URL-encoded query string.
-                string Url = $"https://www.youtube.com/get_video_info?video_id={VideoId}";
+                string Url = $"{Helpers.Constants.YouTubeUrl}get_video_info?video_id={VideoId}";
 
                 using (var client = new HttpClient())
                 {
