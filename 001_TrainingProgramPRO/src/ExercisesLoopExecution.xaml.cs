@@ -146,20 +146,20 @@ namespace TrainingProgramPRO
                             // per turn.
                             for (int i = 0; i < _exercises.Circuitturns; i++)
                             {
-                                // This assigns the field, not the local. InitExerciseView sets it
-                                // again for the shown exercise before UpdateView reads its "rest".
-                                this.specifications = (JObject)specifications[i];
+                                // A local, so the shown exercise's specification (whose "rest"
+                                // UpdateView reads) is left as InitExerciseView set it.
+                                var specification = (JObject)specifications[i];
 
                                 if (string.IsNullOrEmpty(exercise.Durations))
                                 {
-                                    reps = (string)this.specifications.GetValue("reps");
+                                    reps = (string)specification.GetValue("reps");
                                 }
                                 else
                                 {
                                     // A duration is whole seconds and shows as mm:ss, e.g. 90
                                     // gives "01:30". A missing or non-numeric duration falls back
                                     // to 20 seconds.
-                                    if (int.TryParse((string)this.specifications.GetValue("duration"), out int duration))
+                                    if (int.TryParse((string)specification.GetValue("duration"), out int duration))
                                     {
                                         t = TimeSpan.FromSeconds(duration);
                                     }
@@ -544,6 +544,9 @@ namespace TrainingProgramPRO
                         { }
                     }
 
+                    // The rest is the finished exercise's own, read before the next one is shown.
+                    var rest = (string)specifications.GetValue("rest");
+
                     if (serie < totSerie)
                     {
                         listView.ScrollTo(exercisesList[currentExerciseIndex], position: ScrollToPosition.MakeVisible);
@@ -566,7 +569,7 @@ namespace TrainingProgramPRO
                     tic = 0;
 
                     // After a full round (index back to 0) the group's Rest applies. Between
-                    // exercises the "rest" value of the kept specification applies instead.
+                    // exercises the "rest" value of the finished exercise applies instead.
                     if (currentExerciseIndex == 0 && _exercises.Rest > 0)
                     {
                         var page = new ExerciseRest(_exercises.Rest, true, serie == totSerie, PlayPause, false);
@@ -579,7 +582,7 @@ namespace TrainingProgramPRO
                             // A rest of 0, or one that doesn't parse, gives no rest screen. After
                             // one second the next exercise starts by itself, unless all rounds are
                             // done.
-                            if (int.TryParse((string)specifications.GetValue("rest"), out int time))
+                            if (int.TryParse(rest, out int time))
                             {
                                 if (time != 0)
                                 {

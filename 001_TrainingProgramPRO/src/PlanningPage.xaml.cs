@@ -95,14 +95,14 @@ namespace TrainingProgramPRO
                         App.Database.SaveItem(item);
                     }
                 }
-                App.Progress.Hide();
             }
             else
             {
                 // Offline, events come only from the cache and are filtered on the same
                 // three-month window.
-                newEvents = App.Database.Query<Eventi>("SELECT * FROM Eventi WHERE DataInizio BETWEEN ? AND ?", displayedDate, endDate);
+                newEvents = App.Database.Query<Eventi>("SELECT * FROM Eventi WHERE DataInizio BETWEEN ? AND ?", new DateTimeOffset(displayedDate), new DateTimeOffset(endDate));
             }
+            App.Progress.Hide();
             executionExercises = App.Database.Query<EsecuzioneEsercizi>("SELECT * FROM EsecuzioneEsercizi WHERE DataEsecuzione BETWEEN ? AND ?", displayedDate, endDate);
             measures = App.Database.Query<Misurazioni>("SELECT * FROM Misurazioni WHERE DataInserimento BETWEEN ? AND ?", displayedDate, endDate);
             foreach (EsecuzioneEsercizi item in executionExercises)

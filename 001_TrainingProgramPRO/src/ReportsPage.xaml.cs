@@ -33,8 +33,8 @@ namespace TrainingProgramPRO
             // The lower bound is one tick before midnight, so an event starting exactly at
             // midnight is included, and BETWEEN is inclusive at both ends. The upper bound is the
             // last tick of the day. Example: for 3 March the range runs from 2 March
-            // 23:59:59.9999999 to 3 March 23:59:59.9999999.
-            List<Eventi> eventi = App.Database.Query<Eventi>("SELECT * FROM Eventi WHERE DataInizio BETWEEN ? AND ?", _day.Date.AddTicks(-1), _day.Date.AddDays(1).AddTicks(-1));
+            // 23:59:59.9999999 to 3 March 23:59:59.9999999, in the phone's local time.
+            List<Eventi> eventi = App.Database.Query<Eventi>("SELECT * FROM Eventi WHERE DataInizio BETWEEN ? AND ?", new DateTimeOffset(_day.Date.AddTicks(-1)), new DateTimeOffset(_day.Date.AddDays(1).AddTicks(-1)));
             // Unlike the events query, this matches the stored date exactly against _day,
             // including its time part, so rows only appear when they were saved with the same
             // DateTime value. ORDER BY ID keeps exercises in insertion order.

@@ -11,14 +11,15 @@ namespace Xamarin.Forms
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : HandlerAttribute
     {
+        // As in Forms, the first type is the view's and the second its renderer's.
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
         {
-            Handler = handler;
-            Target = target;
+            ViewType = handler;
+            RendererType = target;
         }
 
-        public Type Handler { get; }
-        public Type Target { get; }
+        public Type ViewType { get; }
+        public Type RendererType { get; }
     }
 }
 

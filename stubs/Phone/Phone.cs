@@ -277,7 +277,7 @@ namespace PhoneStandIn
         {
             renderers ??= AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>())
-                .GroupBy(a => a.Target).ToDictionary(g => g.Key, g => g.Last().Handler);
+                .GroupBy(a => a.ViewType).ToDictionary(g => g.Key, g => g.Last().RendererType);
             if (element is VisualElement visual && !seen.TryGetValue(visual, out _))
             {
                 for (var type = visual.GetType(); type != null; type = type.BaseType)

@@ -104,6 +104,16 @@ namespace TrainingProgramPRO.Tests
 
         protected static bool Shown(string text) { lock (Phone.Screen) return Phone.Screen.Any(line => line.Contains(text)); }
 
+        // A tap on the side menu's entry for the page of type T.
+        protected static T OpenMenu<T>() where T : Page
+        {
+            var main = (MainPage)Application.Current.MainPage;
+            var menu = (MainMenu)main.Flyout;
+            menu.ListView.SelectedItem = menu.CollectionList.First(item => item.TargetType == typeof(T));
+            Assert.True(Wait(() => (main.Detail as NavigationPage)?.CurrentPage is T), $"{typeof(T).Name} did not open");
+            return (T)((NavigationPage)main.Detail).CurrentPage;
+        }
+
         // Logs in through the login page as a person would and waits for the main page's sync.
         protected void LogIn()
         {

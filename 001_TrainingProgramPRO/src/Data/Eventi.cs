@@ -3,17 +3,18 @@ using System;
 namespace TrainingProgramPRO.Data
 {
     /// <summary>
-    /// A calendar event stored locally; the start and end times keep their offsets as
-    /// DateTimeOffset.
+    /// A calendar event stored locally. SQLite keeps only the UTC ticks of the start and end
+    /// times, so they are held in the phone's local time, as read back and as received.
     /// </summary>
     public class Eventi : BaseItem
     {
+        private DateTimeOffset dataInizio, dataFine;
         public int IdEvento { get; set; }
         public string Titolo { get; set; }
         public string Descrizione { get; set; }
         public bool TuttoIlGiorno { get; set; }
-        public DateTimeOffset DataInizio { get; set; }
-        public DateTimeOffset DataFine { get; set; }
+        public DateTimeOffset DataInizio { get => dataInizio; set => dataInizio = value.ToLocalTime(); }
+        public DateTimeOffset DataFine { get => dataFine; set => dataFine = value.ToLocalTime(); }
         public string Url { get; set; }
         public bool Privato { get; set; }
         public int Tipo { get; set; }

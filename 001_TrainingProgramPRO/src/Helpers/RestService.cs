@@ -179,9 +179,9 @@ namespace TrainingProgramPRO.Helpers
 
         public Task<string> GetEvents(DateTime start, DateTime end)
         {
-            // Dates go into the query as yyyy/MM/dd; the slashes come from the current culture's
-            // date separator.
-            return Get(string.Format("userapi/getevents?start={0:yyyy/MM/dd}&end={1:yyyy/MM/dd}", start, end));
+            // Dates go into the query as yyyy/MM/dd in the invariant culture, whatever the phone's
+            // date separator and calendar.
+            return Get(string.Format(CultureInfo.InvariantCulture, "userapi/getevents?start={0:yyyy/MM/dd}&end={1:yyyy/MM/dd}", start, end));
         }
 
         public Task<string> GetPlicometry(int range)

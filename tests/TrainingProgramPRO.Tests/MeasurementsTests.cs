@@ -1,0 +1,251 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.Json.Nodes;
+using Newtonsoft.Json;
+using PhoneStandIn;
+using Syncfusion.SfChart.XForms;
+using Syncfusion.SfDataGrid.XForms;
+using TrainingProgramPRO.Data;
+using TrainingProgramPRO.Helpers;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using L = TrainingProgramPRO.Resources.LocalizationResources;
+
+namespace TrainingProgramPRO.Tests
+{
+    // The phone runs west of UTC, where a date taken for UTC moves to the day before.
+    public class MeasurementsTests : AppTest, IDisposable
+    {
+        readonly string zone = Environment.GetEnvironmentVariable("TZ");
+        DateTime Today => DateTime.Today;
+
+        public MeasurementsTests() { Environment.SetEnvironmentVariable("TZ", "America/New_York"); TimeZoneInfo.ClearCachedData(); }
+
+        void IDisposable.Dispose() { Environment.SetEnvironmentVariable("TZ", zone); TimeZoneInfo.ClearCachedData(); Dispose(); }
+
+        T Tab<T>() where T : Page
+        {
+            LogIn();
+            WaitDialog(30).Answer(false);
+            var tabs = OpenMenu<ProfileMeasurementsPage>();
+            tabs.CurrentPage = tabs.Children.OfType<T>().Single();
+            return (T)Current;
+        }
+
+        void Choose(int part)
+        {
+            var list = View<ListView>("list");
+            Assert.True(Wait(() => list.ItemsSource != null));
+            list.SelectedItem = list.ItemsSource.Cast<TipologiaMisurazioni>().Single(t => t.IdParteDelCorpo == part);
+        }
+
+        static void Save(string button, string answer)
+        {
+            Find<Button>(b => b.Text == button).SendClicked();
+            var alert = WaitDialog();
+            Assert.Equal(answer, alert.Message);
+            alert.Answer(true);
+        }
+
+        static double[] Stored(int key, DateTime day) =>
+            App.Database.GetItems<Misurazioni>().Where(m => m.KeyName == key && m.DataInserimento == day).Select(m => m.KeyValue).ToArray();
+
+        bool OnServer(int key, double value, DateTime day)
+        {
+            var user = JsonConvert.DeserializeObject<Models.User>(Preferences.Get("userInfo", ""));
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", user.AccessToken);
+            var all = JsonNode.Parse(http.GetStringAsync(Url + "/api/measuresapi/getmeasures/?custom=true").Result).AsArray();
+            return all.Any(m => (int)m["KeyName"] == key && (double)m["KeyValue"] == value && (string)m["DataInserimento"] == $"{day:yyyy-MM-dd}T00:00:00");
+        }
+
+        static object[] Rows() => ((IEnumerable)Find<SfDataGrid>().ItemsSource ?? new object[0]).Cast<object>().ToArray();
+        static object[] Points(ChartSeries series) => ((IEnumerable)series.ItemsSource).Cast<object>().ToArray();
+
+        [Fact]
+        public void TheDashboardButtonOpensTheThreeTabsForToday()
+        {
+            LogIn();
+            WaitDialog(30).Answer(false);
+            View<Button>("addMeasurementsBtn").SendClicked();
+            Assert.True(Wait(() => Current is MeasurementsPage));
+            var tabs = (ProfileMeasurementsPage)Current.Parent;
+            Assert.Equal(new[] { typeof(MeasurementsPage), typeof(HeightWeightPage), typeof(ProfilePage) }, tabs.Children.Select(c => c.GetType()));
+            Assert.All(tabs.Children.Take(2), t => Assert.Equal(Today, t.FindByName<DatePicker>("dateMeasure").Date));
+            Assert.True(Wait(() => View<ListView>("list").ItemsSource?.Cast<object>().Count() == 9));
+        }
+
+        [Fact]
+        public void TheProfileTabShowsTheStoredMember()
+        {
+            Tab<ProfilePage>();
+            Assert.True(Wait(() => View<Label>("phoneEntry").Text != null));
+            Assert.Equal("Mario Rossi", View<Label>("usernameEntry").Text);
+            Assert.Equal(L.GymLbl + ": Palestra Demo", View<Label>("gym").Text);
+            Assert.Equal(new DateTime(1990, 4, 12).ToShortDateString(), View<Label>("birthdayEntry").Text);
+            Assert.Equal(L.Male, View<Label>("genderEntry").Text);
+            Assert.Equal("member@example.com", View<Label>("mailEntry").Text);
+            Assert.EndsWith("/img/avatar.png", ((UriImageSource)View<FFImageLoading.Forms.CachedImage>("avatarImg").Source).Uri.ToString());
+        }
+
+        [Fact]
+        public void AWaistEnteredTodayShowsInTheHistoryAndReachesTheServer()
+        {
+            Tab<MeasurementsPage>();
+            Choose(9);
+            View<Entry>("sizeEntry").Text = "85.5";
+            Save(L.Add, L.InsertOk);
+            Assert.True(OnServer(9, 85.5, Today));
+            OpenMenu<ChartsPage>();
+            Assert.True(Wait(() => Find<SfDataGrid>()?.ItemsSource != null));
+            Assert.Equal(85.5, ((GridData)Rows()[0]).Measure_9);
+            Assert.Equal(Today.ToShortDateString(), ((GridData)Rows()[0]).Date);
+            var picker = View<Picker>("typeMeasurementsList");
+            picker.SelectedItem = picker.ItemsSource.Cast<TipologiaMisurazioni>().Single(t => t.IdParteDelCorpo == 9);
+            var waist = Find<SfChart>().Series.Single();
+            Assert.Equal(Today, ((TemporalData)Points(waist).Last()).Date);
+            picker.SelectedItem = picker.ItemsSource.Cast<TipologiaMisurazioni>().Single(t => t.Nome == "Girovita basso");
+            Assert.Equal(91.0, ((TemporalData)Points(Find<SfChart>().Series.Single()).Single()).Value);
+        }
+
+        [Fact]
+        public void WeightAndHeightEnteredTodayShowInTheHistoryAndReachTheServer()
+        {
+            Tab<HeightWeightPage>();
+            View<Entry>("weightEntry").Text = "77.2";
+            View<Entry>("heightEntry").Text = "181";
+            Save(L.Add, L.InsertOk);
+            Assert.True(OnServer(0, 77.2, Today) && OnServer(1, 181, Today));
+            OpenMenu<ChartsPage>();
+            Assert.True(Wait(() => Find<SfDataGrid>()?.ItemsSource != null));
+            var charts = View<StackLayout>("charts").Children.OfType<SfChart>().ToArray();
+            Assert.Equal(77.2, ((TemporalData)Points(charts[1].Series.Single()).Last()).Value);
+            Assert.Equal(181, ((TemporalData)Points(charts[2].Series.Single()).Last()).Value);
+            Assert.Equal(181.0, ((GridData)Rows()[0]).Height);
+        }
+
+        [Fact]
+        public void EmptyValuesAreRefused()
+        {
+            var page = Tab<MeasurementsPage>();
+            Choose(9);
+            Save(L.Add, L.RequiredValue);
+            Choose(5);
+            Save(L.Add, L.RequiredValue);
+            ((TabbedPage)page.Parent).CurrentPage = ((TabbedPage)page.Parent).Children[1];
+            Save(L.Add, L.RequiredValue);
+            Assert.Empty(App.Database.GetItems<Misurazioni>().Where(m => m.DataInserimento == Today));
+        }
+
+        void RangeShows(string button, int rows, Func<object, double> value, double newest)
+        {
+            Find<Button>(b => b.Text == button).SendClicked();
+            Assert.True(Wait(() => Rows().Length == rows && Find<SfChart>().Series.Count == 2));
+            Assert.Equal(newest, value(Rows()[0]));
+            Assert.All(Find<SfChart>().Series, s => Assert.Equal(rows, Points(s).Length));
+        }
+
+        [Fact]
+        public void SkinfoldResultsShowByRange()
+        {
+            LogIn();
+            WaitDialog(30).Answer(false);
+            var tabs = OpenMenu<ChartsPage>();
+            tabs.CurrentPage = tabs.Children[1];
+            RangeShows("6M", 3, r => ((Plicometrie)r).PercentualeGrasso.Value, 15.6);
+            RangeShows("1M", 1, r => double.Parse(((Plicometrie)r).PesoMassaMagra), 66.17);
+            RangeShows("3M", 2, r => ((Plicometrie)r).Peso.Value, 78.4);
+        }
+
+        [Fact]
+        public void BiaResultsShowByRange()
+        {
+            LogIn();
+            WaitDialog(30).Answer(false);
+            var tabs = OpenMenu<ChartsPage>();
+            tabs.CurrentPage = tabs.Children[2];
+            RangeShows("6M", 2, r => ((Bia)r).FFM, 64.9);
+            RangeShows("1" + L.Year, 3, r => ((Bia)r).FFM, 64.9);
+            RangeShows("1M", 1, r => ((Bia)r).PercentualeGrasso.Value, 17.2);
+        }
+
+        [Fact]
+        public void ACircumferenceIsStoredUnderThePickedDay()
+        {
+            Tab<MeasurementsPage>();
+            Choose(9);
+            View<Entry>("sizeEntry").Text = "85";
+            Save(L.Add, L.InsertOk);
+            Choose(2);
+            var yesterday = Today.AddDays(-1);
+            View<DatePicker>("dateMeasure").Date = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day);
+            Find<Button>(b => b.Text == L.Cancel).SendClicked();
+            Choose(9);
+            Assert.Equal("", View<Entry>("sizeEntry").Text);
+            View<Entry>("sizeEntry").Text = "84";
+            Save(L.Add, L.InsertOk);
+            Assert.Equal(new[] { 85.0 }, Stored(9, Today));
+            Assert.Equal(new[] { 84.0 }, Stored(9, yesterday));
+            Assert.True(OnServer(9, 85, Today) && OnServer(9, 84, yesterday));
+        }
+
+        [Fact]
+        public void AWeightIsStoredUnderThePickedDayAndChangedInPlace()
+        {
+            Tab<HeightWeightPage>();
+            var yesterday = Today.AddDays(-1);
+            View<DatePicker>("dateMeasure").Date = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day);
+            View<Entry>("weightEntry").Text = "79";
+            Save(L.Add, L.InsertOk);
+            View<Entry>("weightEntry").Text = "78.5";
+            Save(L.Add, L.InsertOk);
+            Assert.Equal(new[] { 78.5 }, Stored(0, yesterday));
+            Assert.True(OnServer(0, 78.5, yesterday));
+            View<DatePicker>("dateMeasure").Date = Today;
+            Assert.Equal("", View<Entry>("weightEntry").Text);
+        }
+
+        [Fact]
+        public void RightAndLeftValuesKeepTheirOwnRows()
+        {
+            Tab<MeasurementsPage>();
+            Choose(5);
+            View<Entry>("leftEntry").Text = "30";
+            Save(L.Add, L.InsertOk);
+            Choose(5);
+            View<Entry>("leftEntry").Text = "31";
+            Save(L.Change, L.InsertOk);
+            Assert.Equal(new[] { 31.0 }, Stored(6, Today));
+            Choose(5);
+            View<Entry>("rightEntry").Text = "32";
+            Save(L.Change, L.InsertOk);
+            Assert.Equal(new[] { 32.0 }, Stored(5, Today));
+            Choose(5);
+            Assert.Equal(("32", "31"), (View<Entry>("rightEntry").Text, View<Entry>("leftEntry").Text));
+        }
+
+        [Fact]
+        public void ValuesSavedOfflineAreKeptAndUploadedWhenBackOnline()
+        {
+            var page = Tab<MeasurementsPage>();
+            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            Server.StopAsync().Wait();
+            Choose(9);
+            View<Entry>("sizeEntry").Text = "83";
+            Save(L.Add, L.InsertOk);
+            ((TabbedPage)page.Parent).CurrentPage = ((TabbedPage)page.Parent).Children[1];
+            View<Entry>("weightEntry").Text = "76";
+            Save(L.Add, L.InsertOk);
+            Assert.Equal(2, App.Database.GetItems<Misurazioni>().Count(m => !m.Sync));
+            Server = StandInServer.StandIn.Start(Url, System.IO.Path.Combine(DataDir, "server"));
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            Launch();
+            Assert.True(Wait(() => App.Database.GetItems<Misurazioni>().All(m => m.Sync), 30));
+            Assert.True(OnServer(9, 83, Today) && OnServer(0, 76, Today));
+        }
+    }
+}
