@@ -326,10 +326,10 @@ namespace TrainingProgramPRO
                             showOldWeightsBtn.TextColor = (Color)Application.Current.Resources["TextColor"];
                         }
                     }
-                    // Load today's execution only when earlier ones exist. The technique resume
-                    // below depends on executionExercise being set here.
-                    SetExerciseExecution();
                 }
+                // Load today's execution, so a second visit today updates the same record. The
+                // technique resume below depends on executionExercise being set here.
+                SetExerciseExecution();
             }
             else
                 showOldWeightsBtn.IsVisible = false;
@@ -372,8 +372,8 @@ namespace TrainingProgramPRO
             if (exercise.NextExerciseName != null)
                 nextExerciseTitle.Text = exercise.NextExerciseName[0]?.ToString();
 
-            // A direct video link takes priority. Vimeo is used only if that is missing, and both
-            // need an Internet connection detected while the view is built.
+            // A direct video link takes priority. Vimeo or YouTube is used only if that is missing,
+            // and all need an Internet connection detected while the view is built.
             if (internetConnection == NetworkAccess.Internet && !string.IsNullOrEmpty(exercise.VideoFileLink))
             {
                 if (Device.RuntimePlatform == "Android")
@@ -383,14 +383,14 @@ namespace TrainingProgramPRO
 
                 video = true;
             }
-            else if (internetConnection == NetworkAccess.Internet && !string.IsNullOrEmpty(exercise.Video) && VideoHelpers.IsVimeoUrl(exercise.Video))
+            else if (internetConnection == NetworkAccess.Internet && !string.IsNullOrEmpty(exercise.Video) && (VideoHelpers.IsVimeoUrl(exercise.Video) || VideoHelpers.IsYouTubeUrl(exercise.Video)))
             {
-                videoUrl = VimeoVideoIdExtension.Convert(VideoHelpers.GetVimeoVideo(exercise.Video));
+                videoUrl = VideoHelpers.IsVimeoUrl(exercise.Video) ? VimeoVideoIdExtension.Convert(VideoHelpers.GetVimeoVideo(exercise.Video)) : YouTubeVideoIdExtension.Convert(VideoHelpers.YouTubeVideoIdFromUrl(exercise.Video));
 
                 if (!string.IsNullOrEmpty(videoUrl))
                 {
                     video = true;
-                    // The resolved Vimeo URL is written back to the exercise, so the fullscreen
+                    // The resolved URL is written back to the exercise, so the fullscreen
                     // page and later visits reuse it without converting again.
                     _exercise.VideoFileLink = videoUrl;
 

@@ -258,9 +258,12 @@ namespace TrainingProgramPRO
         }
         void OnCollectionViewSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // FirstOrDefault yields null when the selection is empty, and that null is passed on
-            // to the page as it is.
+            // The selection is cleared so the same recipe can be tapped again; clearing it comes
+            // back here with an empty selection, which opens nothing.
             Recipe recipe = e.CurrentSelection.Cast<object>().FirstOrDefault() as Recipe;
+            if (recipe == null)
+                return;
+            ((CollectionView)sender).SelectedItem = null;
             RecipeInfoPage recipeInfo = new RecipeInfoPage(recipe);
 
             Device.BeginInvokeOnMainThread(() =>

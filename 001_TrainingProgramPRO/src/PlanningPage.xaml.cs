@@ -100,7 +100,7 @@ namespace TrainingProgramPRO
             {
                 // Offline, events come only from the cache and are filtered on the same
                 // three-month window.
-                newEvents = App.Database.Query<Eventi>("SELECT * FROM Eventi WHERE DataInizio BETWEEN ? AND ?", new DateTimeOffset(displayedDate), new DateTimeOffset(endDate));
+                newEvents = App.Database.Query<Eventi>("SELECT * FROM Eventi WHERE DataInizio BETWEEN ? AND ?", displayedDate, endDate);
             }
             App.Progress.Hide();
             executionExercises = App.Database.Query<EsecuzioneEsercizi>("SELECT * FROM EsecuzioneEsercizi WHERE DataEsecuzione BETWEEN ? AND ?", displayedDate, endDate);

@@ -113,6 +113,7 @@ namespace TrainingProgramPRO
                                 userSettings.NotifichePush = true;
                             }
                         }
+                        Preferences.Set("userSettings", JsonConvert.SerializeObject(userSettings));
                     }
                 }
                 catch (Exception)

@@ -308,7 +308,7 @@ namespace TrainingProgramPRO
                             }
                             string langISO = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
                             string weight = (string)jarrElements[i].SelectToken("weight");
-                            double value = Convert.ToDouble(langISO.Equals("it") || langISO.Equals("es") ? weight.Replace(".", ",") : weight.Replace(",", "."));
+                            double value = Convert.ToDouble(langISO.Equals("it") || langISO.Equals("es") || langISO.Equals("de") ? weight.Replace(".", ",") : weight.Replace(",", "."));
                             TemporalData data = new TemporalData
                             {
                                 Date = item.DataEsecuzione.Date,

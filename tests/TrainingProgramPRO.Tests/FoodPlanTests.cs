@@ -2,150 +2,189 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using PhoneStandIn;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
 using L = TrainingProgramPRO.Resources.LocalizationResources;
 
 namespace TrainingProgramPRO.Tests
 {
     public class FoodPlanTests : AppTest
     {
-        readonly ITestOutputHelper o;
-        public FoodPlanTests(ITestOutputHelper o) { this.o = o; }
-        void Dump() { lock (Phone.Screen) foreach (var l in Phone.Screen) o.WriteLine(l); Phone.Screen.Clear(); o.WriteLine("--- " + Current?.GetType().Name); }
-
-        [Fact]
-        public void Scratch()
+        // Sets the diet's date on the stand-in server (null: no diet), logs in and dismisses the questionnaire offer.
+        void LogInWithDiet(DateTime? made)
         {
+            var date = made == null ? "null" : $"\"{made:yyyy-MM-dd}\"";
             using (var http = new HttpClient())
-                http.PostAsync(Url + "/stand-in/diet", new StringContent("{\"date\":\"" + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd") + "\"}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+                Assert.True(http.PostAsync(Url + "/stand-in/diet", new StringContent("{\"date\":" + date + "}", Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
             LogIn();
             WaitDialog(30).Answer(false);
-            var menu = (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
-            menu.ListView.SelectedItem = menu.CollectionList.First(item => item.TargetType == typeof(PriravexPage));
-            Assert.True(Wait(() => Current is FoodPlanPage));
-            Wait(() => false, 2);
-            Dump();
-            o.WriteLine("expiry " + Preferences.Get("dietExpiryDate", "?"));
-            o.WriteLine($"noDaily {View<Label>("noDailyPlanLbl").IsVisible} noFood {View<Label>("noFoodPlanLbl").IsVisible} view {View<View>("foodplanView").IsVisible}");
-            var day = DateTime.Today.DayOfWeek == DayOfWeek.Sunday ? DateTime.Today.AddDays(-1) : DateTime.Today;
-            View<DatePicker>("dateMeasure").Date = day;
-            Wait(() => View<View>("foodplanView").IsVisible, 5);
-            Dump();
-            o.WriteLine($"noDaily {View<Label>("noDailyPlanLbl").IsVisible} noFood {View<Label>("noFoodPlanLbl").IsVisible} view {View<View>("foodplanView").IsVisible} bk {View<Label>("bkProteins").Text} {View<Label>("bkDigestionMinutes").Text}");
-            var bk = View<CollectionView>("breakfastRecipes");
-            o.WriteLine(string.Join(",", bk.ItemsSource.Cast<Recipe>().Select(r => r.Name + " " + r.DigestionMinutes)));
-            bk.SelectedItem = bk.ItemsSource.Cast<Recipe>().First();
-            Wait(() => Current is RecipeInfoPage, 5);
-            Dump();
-            if (Current is RecipeInfoPage)
+        }
+
+        static MainMenu Menu => (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
+
+        // Taps the food-plan entry and waits for the first tab's own load of today (it hides the progress).
+        static FoodPlanPage OpenFoodPlan()
+        {
+            Menu.ListView.SelectedItem = Menu.CollectionList.First(item => item.TargetType == typeof(PriravexPage));
+            Assert.True(Wait(() => Current is FoodPlanPage && !((Acr.UserDialogs.ProgressDialog)App.Progress).IsShowing));
+            return (FoodPlanPage)Current;
+        }
+
+        static DateTime LastBefore(DayOfWeek day)
+        {
+            var date = DateTime.Today.AddDays(-1);
+            while (date.DayOfWeek != day) date = date.AddDays(-1);
+            return date;
+        }
+
+        static void Pick(DateTime day) => View<DatePicker>("dateMeasure").Date = day;
+
+        static string[] Names(string list) => View<CollectionView>(list).ItemsSource.Cast<Recipe>().Select(r => r.Name).ToArray();
+
+        static void Tap(View view) => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
+
+        static void Select(string list, int item)
+        {
+            var view = View<CollectionView>(list);
+            view.SelectedItem = view.ItemsSource.Cast<object>().ElementAt(item);
+        }
+
+        // Taps the frame of meal `meal` (ClassId) whose label reads `text`, then a choice of its action sheet.
+        static void Replace(string meal, string text, string choice)
+        {
+            Tap(Find<Frame>(f => f.ClassId == meal && ((Label)f.Content).Text == text));
+            WaitDialog().Choose(choice);
+            Assert.True(Wait(() => Current is ReplaceRecipesPage));
+        }
+
+        // OK on the replace page, then waits until the meal `list` on the plan holds `names`.
+        static void Confirm(string list, params string[] names)
+        {
+            View<Button>("okBtn").SendClicked();
+            Assert.True(Wait(() => Current is FoodPlanPage && Names(list).SequenceEqual(names)), string.Join(", ", Names(list)));
+        }
+
+        [Fact]
+        public void APickedDayShowsItsMealsWithTheirRecipes()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            OpenFoodPlan();
+            Pick(LastBefore(DayOfWeek.Monday));
+            Assert.True(View<View>("foodplanView").IsVisible);
+            Assert.Equal(new[] { "Porridge ai frutti rossi" }, Names("breakfastRecipes"));
+            Assert.Equal("20g", View<Label>("bkProteins").Text);
+            Assert.Equal("02h 00m", View<Label>("bkDigestionMinutes").Text);
+            Assert.Equal(new[] { "Pasta integrale al pomodoro", "Insalata mista" }, Names("lunchRecipes"));
+            Assert.Equal(new[] { "Petto di pollo alla griglia", "Verdure grigliate" }, Names("dinnerRecipes"));
+            Assert.Equal(new[] { "Mandorle" }, Names("snack2Recipes"));
+        }
+
+        // Sundays have no plan; a three-meal day hides both snacks; a day before the diet has no plan.
+        [Fact]
+        public void DaysWithoutSnacksOrWithoutAPlanShowLess()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            OpenFoodPlan();
+            Pick(LastBefore(DayOfWeek.Sunday));
+            Assert.True(View<Label>("noDailyPlanLbl").IsVisible);
+            Assert.False(View<View>("foodplanView").IsVisible);
+            Pick(LastBefore(DayOfWeek.Tuesday));
+            Assert.True(View<View>("foodplanView").IsVisible);
+            Assert.False(View<View>("snackView").IsVisible || View<View>("snack2View").IsVisible);
+            Pick(DateTime.Today.AddDays(-12).DayOfWeek == DayOfWeek.Sunday ? DateTime.Today.AddDays(-13) : DateTime.Today.AddDays(-12));
+            Assert.True(View<Label>("noFoodPlanLbl").IsVisible);
+            Assert.False(View<View>("foodplanView").IsVisible || View<Label>("noDailyPlanLbl").IsVisible);
+        }
+
+        [Fact]
+        public void ARecipesDetailsShowIngredientsToolAndStepsEachTimeItIsTapped()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            OpenFoodPlan();
+            Pick(LastBefore(DayOfWeek.Monday));
+            for (int time = 0; time < 2; time++)
             {
-                o.WriteLine(View<Label>("name").Text + " | " + View<Label>("tool").Text + " | " + View<Label>("recipeDesc").Text);
-                o.WriteLine(string.Join(";", View<StackLayout>("ingredientsList").Children.Select(f => string.Join(" ", ((Grid)((Frame)f).Content).Children.OfType<Label>().Select(l => l.Text)))));
-                var close = View<Label>("close");
-                ((TapGestureRecognizer)close.GestureRecognizers[0]).SendTapped(close);
-                Wait(() => Current is FoodPlanPage, 5);
+                Select("breakfastRecipes", 0);
+                Assert.True(Wait(() => Current is RecipeInfoPage), $"tap {time + 1} opened nothing");
+                Assert.Equal("Porridge ai frutti rossi", View<Label>("name").Text);
+                var ingredients = View<StackLayout>("ingredientsList").Children.Select(f => string.Join(" ", ((Grid)((Frame)f).Content).Children.OfType<Label>().Select(l => l.Text)));
+                Assert.Equal(new[] { "Fiocchi d'avena 50g", "Latte parzialmente scremato 200ml", "Frutti rossi 80g" }, ingredients);
+                Assert.Equal("Bollitura (Pentola)", View<Label>("tool").Text);
+                Assert.Contains("Cuoci i fiocchi nel latte", View<Label>("recipeDesc").Text);
+                Tap(View<Label>("close"));
+                Assert.True(Wait(() => Current is FoodPlanPage));
             }
-            Dump();
-            var away = Find<Frame>(f => f.ClassId == "1" && f.GestureRecognizers.Count > 0 && ((Label)f.Content).Text == L.AwayHome);
-            ((TapGestureRecognizer)away.GestureRecognizers[0]).SendTapped(away);
-            var sheet = WaitDialog(5);
-            o.WriteLine(string.Join(",", sheet.Buttons));
-            sheet.Choose(L.ReplaceRecipes);
-            Wait(() => Current is ReplaceRecipesPage, 5);
-            Dump();
-            var list = View<CollectionView>("recipesList");
-            o.WriteLine($"{View<Label>("name").Text} {list.IsVisible} {list.ItemsSource} {View<CollectionView>("alternativeList").IsVisible} {View<CollectionView>("alternativeList").ItemsSource}");
-            list.SelectedItem = list.ItemsSource.Cast<Recipe>().First();
-            Wait(() => View<CollectionView>("alternativeList").ItemsSource != null, 5);
-            var alt = View<CollectionView>("alternativeList");
-            o.WriteLine(string.Join(",", alt.ItemsSource.Cast<Recipe>().Select(r => r.Name)));
-            alt.SelectedItem = alt.ItemsSource.Cast<Recipe>().First();
-            View<Button>("okBtn").SendClicked();
-            Wait(() => Current is FoodPlanPage, 5);
-            Wait(() => false, 1);
-            Dump();
-            o.WriteLine(string.Join(",", View<CollectionView>("lunchRecipes").ItemsSource.Cast<Recipe>().Select(r => r.Name)));
-            var tabs = (PriravexPage)((NavigationPage)((MainPage)Application.Current.MainPage).Detail).CurrentPage;
-            tabs.CurrentPage = tabs.Children[1];
-            Wait(() => false, 1);
-            Dump();
-            o.WriteLine(string.Join(" / ", ((StackLayout)View<StackLayout>("shoppingListView")).Children.Select(c => c is Label l ? "#" + l.Text : string.Join(" ", ((Grid)c).Children.OfType<Label>().Select(x => x.Text)))));
-            tabs.CurrentPage = tabs.Children[2];
-            var link = Find<Frame>(f => f.ClassId == "1");
-            ((TapGestureRecognizer)link.GestureRecognizers[0]).SendTapped(link);
-            View<Editor>("message").Text = "Ciao";
+        }
+
+        [Fact]
+        public void ReplacingARecipeWithAnAlternativeChangesThePlan()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            OpenFoodPlan();
+            Pick(LastBefore(DayOfWeek.Monday));
+            Replace("1", L.Alternatives, L.ReplaceRecipes);
+            Select("recipesList", 0);
+            Assert.True(Wait(() => View<CollectionView>("alternativeList").ItemsSource != null));
+            Select("alternativeList", 0);
+            Confirm("lunchRecipes", "Riso basmati con zucchine", "Insalata mista");
+        }
+
+        [Fact]
+        public void ReplacingTheEntireMealLeavesOnlyTheChosenDish()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            OpenFoodPlan();
+            Pick(LastBefore(DayOfWeek.Monday));
+            Replace("2", L.AwayHome, L.ReplaceEntireMeal);
+            Select("alternativeList", 0);
+            Confirm("dinnerRecipes", "Zuppa di legumi");
+        }
+
+        [Fact]
+        public void TheShoppingListShowsTheWeeksGroups()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            var tabs = (TabbedPage)OpenFoodPlan().Parent;
+            tabs.CurrentPage = tabs.Children.First(p => p is ShoppingListPage);
+            var list = View<StackLayout>("shoppingListView").Children;
+            Assert.Equal($"{DateTime.Today:d} - {DateTime.Today.AddDays(7):d}", View<Label>("period").Text);
+            Assert.Equal(new[] { "Cereali", "Verdura", "Carne E Pesce", "Frutta", "Latticini", L.Condiments }, list.OfType<Label>().Skip(1).Select(l => l.Text));
+            var rows = list.OfType<Grid>().Select(g => string.Join("|", g.Children.OfType<Label>().Select(l => l.Text))).ToList();
+            Assert.Equal(17, rows.Count);
+            Assert.Equal("50|Fiocchi d'avena|x3", rows[0]);
+            Assert.Equal(L.ToTaste + "|Sale|", rows.Last());
+        }
+
+        [Fact]
+        public void CustomerServiceOpensItsLinksAndComposesTheMessage()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            var tabs = (TabbedPage)OpenFoodPlan().Parent;
+            tabs.CurrentPage = tabs.Children.First(p => p is CustomerService);
+            Tap(Find<Frame>(f => f.ClassId == "0"));
+            Assert.True(Wait(() => Xamarin.Essentials.Browser.Opened.LastOrDefault()?.AbsolutePath == "/faq/"));
+            View<Editor>("message").Text = "Posso cambiare la cena?";
             Find<Button>().SendClicked();
-            Wait(() => false, 1);
-            Dump();
-            o.WriteLine(string.Join(",", Browser.Opened) + " " + Xamarin.Essentials.Email.Composed.Count);
+            Assert.True(Wait(() => Xamarin.Essentials.Email.Composed.LastOrDefault()?.Body == "Posso cambiare la cena?"));
+            Assert.Equal(new[] { "supporto@priravex.example" }, Xamarin.Essentials.Email.Composed.Last().To);
         }
 
         [Fact]
-        public void Scratch2()
+        public void AnExpiredDietShowsTheExpiryMessageInsteadOfAPlan()
         {
-            using (var http = new HttpClient())
-                http.PostAsync(Url + "/stand-in/diet", new StringContent("{\"date\":\"" + DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd") + "\"}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-            LogIn();
+            LogIn(); // the stand-in's own diet, dated long ago
             WaitDialog(30).Answer(false);
-            var menu = (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
-            menu.ListView.SelectedItem = menu.CollectionList.First(item => item.TargetType == typeof(PriravexPage));
-            Assert.True(Wait(() => Current is FoodPlanPage));
-            var day = DateTime.Today.AddDays(-1);
-            while (day.DayOfWeek != DayOfWeek.Monday) day = day.AddDays(-1);
-            View<DatePicker>("dateMeasure").Date = day;
-            Wait(() => View<View>("foodplanView").IsVisible, 5);
-            o.WriteLine($"snack {View<View>("snackView").IsVisible} {View<View>("snack2View").IsVisible}");
-            var bk = View<CollectionView>("breakfastRecipes");
-            bk.SelectedItem = bk.ItemsSource.Cast<Recipe>().First();
-            Wait(() => Current is RecipeInfoPage, 5);
-            var close = View<Label>("close");
-            ((TapGestureRecognizer)close.GestureRecognizers[0]).SendTapped(close);
-            Wait(() => Current is FoodPlanPage, 5);
-            bk.SelectedItem = bk.ItemsSource.Cast<Recipe>().First();
-            o.WriteLine("again: " + Wait(() => Current is RecipeInfoPage, 3));
-            if (Current is RecipeInfoPage) { close = View<Label>("close"); ((TapGestureRecognizer)close.GestureRecognizers[0]).SendTapped(close); Wait(() => Current is FoodPlanPage, 5); }
-            var sk = View<CollectionView>("snackRecipes");
-            sk.SelectedItem = sk.ItemsSource.Cast<Recipe>().First();
-            Wait(() => Current is RecipeInfoPage, 5);
-            Dump();
-            if (Current is RecipeInfoPage) { close = View<Label>("close"); ((TapGestureRecognizer)close.GestureRecognizers[0]).SendTapped(close); Wait(() => Current is FoodPlanPage, 5); }
-            var away = Find<Frame>(f => f.ClassId == "2" && ((Label)f.Content).Text == L.AwayHome);
-            ((TapGestureRecognizer)away.GestureRecognizers[0]).SendTapped(away);
-            WaitDialog(5).Choose(L.ReplaceEntireMeal);
-            Wait(() => Current is ReplaceRecipesPage, 5);
-            var alt = View<CollectionView>("alternativeList");
-            o.WriteLine(string.Join(",", alt.ItemsSource.Cast<Recipe>().Select(r => r.Name)));
-            alt.SelectedItem = alt.ItemsSource.Cast<Recipe>().First();
-            View<Button>("okBtn").SendClicked();
-            Wait(() => Current is FoodPlanPage, 5);
-            Wait(() => false, 1);
-            Dump();
-            o.WriteLine(string.Join(",", View<CollectionView>("dinnerRecipes").ItemsSource.Cast<Recipe>().Select(r => r.Name)));
-            var sunday = DateTime.Today.AddDays(-7 - (int)DateTime.Today.DayOfWeek);
-            View<DatePicker>("dateMeasure").Date = sunday;
-            Wait(() => false, 1);
-            o.WriteLine($"sunday noDaily {View<Label>("noDailyPlanLbl").IsVisible} noFood {View<Label>("noFoodPlanLbl").IsVisible} view {View<View>("foodplanView").IsVisible}");
-            View<DatePicker>("dateMeasure").Date = DateTime.Today.AddDays(-12) .DayOfWeek == DayOfWeek.Sunday ? DateTime.Today.AddDays(-13) : DateTime.Today.AddDays(-12);
-            Wait(() => false, 1);
-            o.WriteLine($"before noDaily {View<Label>("noDailyPlanLbl").IsVisible} noFood {View<Label>("noFoodPlanLbl").IsVisible} view {View<View>("foodplanView").IsVisible}");
-            Dump();
+            Menu.ListView.SelectedItem = Menu.CollectionList.First(item => item.TargetType == typeof(PriravexPage));
+            var alert = WaitDialog();
+            Assert.Equal(L.ExpiredFoodPlan, alert.Message);
+            Assert.False(View<DatePicker>("dateMeasure").IsVisible || View<View>("foodplanView").IsVisible);
         }
 
         [Fact]
-        public void Scratch3()
+        public void WithoutADietTheMenuHasNoFoodPlan()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
-            var menu = (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
-            menu.ListView.SelectedItem = menu.CollectionList.First(item => item.TargetType == typeof(PriravexPage));
-            Assert.True(Wait(() => Current is FoodPlanPage));
-            Wait(() => Phone.Dialogs.Count > 0, 5);
-            Dump();
-            o.WriteLine($"{View<DatePicker>("dateMeasure").IsVisible} {View<View>("foodplanView").IsVisible}");
+            LogInWithDiet(null);
+            Assert.DoesNotContain(Menu.CollectionList, item => item.TargetType == typeof(PriravexPage));
         }
     }
 }

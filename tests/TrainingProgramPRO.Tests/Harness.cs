@@ -44,7 +44,11 @@ namespace TrainingProgramPRO.Tests
         public void Dispose()
         {
             Phone.Reset();
-            Server.StopAsync().Wait();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            Server.StopAsync(new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(1)).Token).Wait();
+            // With its server gone, the app's background work (the sync) fails fast and ends before
+            // the next install takes the data folder.
+            System.Threading.Thread.Sleep(500);
         }
 
         // A tap on the app's icon (or on a notification, which sets the "Notification" extra).

@@ -45,8 +45,8 @@ namespace TrainingProgramPRO.Tests
 
         static void Tap(View view) => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
 
-        static Switch Setting(string tipo) => ((ITemplatedItemsView<Cell>)View<ListView>("list")).TemplatedItems
-            .Where(c => ((Setting)c.BindingContext).Tipo == tipo).Select(c => (Switch)((Grid)((ViewCell)c).View).Children[1]).Single();
+        static void Toggle(string tipo, bool on) => ((ITemplatedItemsView<Cell>)View<ListView>("list")).TemplatedItems
+            .Where(c => ((Setting)c.BindingContext).Tipo == tipo).Select(c => (Switch)((Grid)((ViewCell)c).View).Children[1]).Single().IsToggled = on;
 
         QuestionnairePage OpenQuestionnaire()
         {
@@ -91,30 +91,19 @@ namespace TrainingProgramPRO.Tests
             Answer(L.RequiredFields);
             Assert.Null(Member()["questionnaireAnswers"]?.FirstOrDefault());
             Find<Picker>(p => p.AutomationId == "select-3").SelectedIndex = 2;
-            View<Button>("submit").SendClicked();
-            Answer(L.InsertOk);
-            var sent = (JArray)Member()["questionnaireAnswers"][0]["Risposte"];
-            Assert.Equal("Insegnante", (string)sent.Single(a => (string)a["id"] == "text-1")["text"]);
-            Assert.Equal("mas", (string)sent.Single(a => (string)a["id"] == "select-3")["options"][0]);
-            Assert.True(Stored().Questionnaire[9]);
-            OpenMenu<DashboardPage>();
-            OpenMenu<QuestionnairePage>();
-            Answer(L.NoQuestionnaire);
-        }
-
-        [Fact]
-        public void ARadioAnswerChangedKeepsTheLastChoice()
-        {
-            Start();
-            OpenQuestionnaire();
-            Type(Find<Editor>(e => e.AutomationId == "text-1"), "Insegnante");
-            Find<Picker>(p => p.AutomationId == "select-3").SelectedIndex = 1;
+            // A radio answer changed keeps the last choice.
             Find<RadioButton>(r => (string)r.Value == "si").IsChecked = true;
             Find<RadioButton>(r => (string)r.Value == "no").IsChecked = true;
             View<Button>("submit").SendClicked();
             Answer(L.InsertOk);
             var sent = (JArray)Member()["questionnaireAnswers"][0]["Risposte"];
-            Assert.Equal(new[] { "no" }, sent.Single(a => (string)a["id"] == "radio-4")["options"].Select(o => (string)o));
+            Assert.Equal("Insegnante", (string)sent.Single(a => (string)a["id"] == "text-1")["text"]);
+            Assert.Equal("mas", (string)sent.Single(a => (string)a["id"] == "select-3")["options"].Single());
+            Assert.Equal("no", (string)sent.Single(a => (string)a["id"] == "radio-4")["options"].Single());
+            Assert.True(Stored().Questionnaire[9]);
+            OpenMenu<DashboardPage>();
+            OpenMenu<QuestionnairePage>();
+            Answer(L.NoQuestionnaire);
         }
 
         [Fact]
@@ -156,7 +145,7 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
-        public void ATappedPushNotificationOpensTheNotificationHistory()
+        public void ATappedPushNotificationOpensTheNotificationHistoryWithTheAppOpenOrClosed()
         {
             Start();
             Phone.Push(new Dictionary<string, string> { { "title", "Palestra chiusa" }, { "message", "Domani chiudiamo alle 12." } });
@@ -166,6 +155,11 @@ namespace TrainingProgramPRO.Tests
             Phone.Tap(posted);
             Assert.True(Wait(() => Current is PushNotificationsPage));
             Assert.Empty(Phone.Notifications);
+            // The same with the app closed.
+            Phone.Reset();
+            Phone.Push(new Dictionary<string, string> { { "title", "Palestra chiusa" }, { "message", "Oggi siamo chiusi." } });
+            Phone.Tap(Assert.Single(Phone.Notifications));
+            Assert.True(Wait(() => Current is PushNotificationsPage));
         }
 
         [Fact]
@@ -191,18 +185,18 @@ namespace TrainingProgramPRO.Tests
         {
             Start();
             OpenMenu<SettingsPage>();
-            Setting("note").IsToggled = true;
-            Setting("audiovideo").IsToggled = true;
-            Setting("notifiche").IsToggled = true;
-            var stored = Stored();
-            Assert.True(stored.NoteIstruttoreAutomatiche);
-            Assert.True(stored.AudioVideo);
-            Assert.True(stored.NotifichePush);
-            var user = JsonConvert.DeserializeObject<User>(Preferences.Get("userInfo", null));
-            Assert.Equal(new[] { $"Palestra_{user.IdRegistrazione}", user.UserId }, NotificationHub.Registrations[Preferences.Get("registrationId", null)].Tags);
-            Setting("notifiche").IsToggled = false;
+            Toggle("note", true);
+            Toggle("audiovideo", true);
+            Assert.True(Stored().NoteIstruttoreAutomatiche);
+            Assert.True(Stored().AudioVideo);
+            Toggle("notifiche", true);
+            Assert.True(Stored().NotifichePush);
+            Toggle("notifiche", false);
             Assert.False(Stored().NotifichePush);
             Assert.Empty(NotificationHub.Registrations);
+            Toggle("notifiche", true);
+            var user = JsonConvert.DeserializeObject<User>(Preferences.Get("userInfo", null));
+            Assert.Equal(new[] { $"Palestra_{user.IdRegistrazione}", user.UserId }, NotificationHub.Registrations[Preferences.Get("registrationId", null)].Tags);
         }
 
         [Fact]
@@ -213,7 +207,7 @@ namespace TrainingProgramPRO.Tests
             var ids = (Preferences.Get("idNotificheScheda", "") + "," + Preferences.Get("idNotificheAttivita", "")).Split(',').Where(i => i != "").Select(int.Parse).ToList();
             Assert.NotEmpty(ids);
             OpenMenu<SettingsPage>();
-            Setting("alert").IsToggled = false;
+            Toggle("alert", false);
             Assert.False(Stored().AlertAbilitate);
             Assert.DoesNotContain(reminders.Scheduled, r => ids.Contains(r.NotificationId));
             Assert.Equal("", Preferences.Get("idNotificheScheda", null) + Preferences.Get("idNotificheAttivita", null));

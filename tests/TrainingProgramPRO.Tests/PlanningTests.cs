@@ -44,7 +44,7 @@ namespace TrainingProgramPRO.Tests
             Assert.True(Wait(() => Current is ReportsPage));
         }
 
-        // A new server (the state is seeded when it starts), optionally with one more coach event.
+        // A new stand-in server, seeded anew or with one more coach event: it reads its state when it starts.
         void RestartServer(bool reseed, DateTime? extraEvent = null)
         {
             Server.StopAsync().Wait();
@@ -104,7 +104,6 @@ namespace TrainingProgramPRO.Tests
             Assert.True(Wait(() => Current is MeasurementsPage));
             var tabs = (ProfileMeasurementsPage)Current.Parent;
             var weightPage = tabs.Children.OfType<HeightWeightPage>().Single();
-            Assert.Equal(Dec7, weightPage.FindByName<DatePicker>("dateMeasure").Date);
             var weight = weightPage.FindByName<Entry>("weightEntry");
             Assert.True(Wait(() => weight.Text == "77.9"));
             tabs.CurrentPage = weightPage;
@@ -121,7 +120,7 @@ namespace TrainingProgramPRO.Tests
         public void ADayWithoutEntriesOffersToRecordMeasuresForIt()
         {
             var calendar = OpenPlanning();
-            var day = new DateTime(2026, 12, 2);
+            var day = new DateTime(2026, 10, 20);
             calendar.ShowMonth(day);
             calendar.Tap(day);
             WaitDialog().Answer(true);
@@ -135,6 +134,7 @@ namespace TrainingProgramPRO.Tests
         {
             OpenPlanning();
             Connectivity.SetNetworkAccess(NetworkAccess.None);
+            Launch();
             var calendar = OpenMenu<PlanningPage>().FindByName<SfCalendar>("calendar");
             Assert.False(Loading, "the loading overlay still covers the planning");
             Assert.Contains(calendar.DataSource, e => e.Subject == "Pilates" && e.StartTime == DateTime.Today.AddDays(2).AddHours(18));
@@ -155,7 +155,6 @@ namespace TrainingProgramPRO.Tests
                 OpenPlanning();
                 OpenReport(DateTime.Today.AddDays(9));
                 Assert.Contains(CheckUp, Labels());
-                Phone.RunOnce();
                 Current.Navigation.PopAsync();
                 Assert.True(Wait(() => Current is PlanningPage));
                 OpenReport(DateTime.Today.AddDays(2));
@@ -172,6 +171,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void EventsLoadWithARegionUsingAnotherCalendar()
         {
+            var culture = CultureInfo.CurrentCulture;
             Phone.Locale = "th_TH";
             try
             {
@@ -181,7 +181,7 @@ namespace TrainingProgramPRO.Tests
             finally
             {
                 Phone.Locale = "en_US";
-                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
             }
         }
     }

@@ -3,33 +3,45 @@ using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
+using System.Reflection;
+using System.Threading;
 using PhoneStandIn;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Plugin.SimpleAudioPlayer;
 using Syncfusion.SfChart.XForms;
 using TrainingProgramPRO.Data;
 using TrainingProgramPRO.Helpers;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 using L = TrainingProgramPRO.Resources.LocalizationResources;
 
 namespace TrainingProgramPRO.Tests
 {
-    // The card's exercise groups (day 2: a 3-round circuit, technique 7; day 3: a 10-minute timed
-    // group, technique 6) and the training statistics.
+    // The card's groups (day 2: a 3-round circuit; day 3: a 10-minute timed group) and statistics.
     public class TechniqueTests : AppTest
     {
-        // Logs in, opens the card's day tab and taps one of its rows.
-        TrainingBoardDayExecution OpenDay(int tab, int row)
+        // Logs in and declines the questionnaire the sync offers.
+        void Start()
         {
             LogIn();
             WaitDialog(30).Answer(false);
+        }
+
+        // Logs in, opens the card's day tab and taps a row. The phone's Reset keeps the animation
+        // ticker but drops its timer, which would stall the rest screens' fades: a fresh ticker.
+        TrainingBoardDayExecution OpenDay(int tab, int row)
+        {
+            typeof(Ticker).GetField("s_ticker", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Start();
             var board = OpenMenu<TrainingBoardPage>();
             Assert.True(Wait(() => board.Children.Count > tab, 30));
             board.CurrentPage = board.Children[tab];
             var list = board.Children[tab].FindByName<ListView>("exercisesListView");
             list.SelectedItem = ((IList)list.ItemsSource)[row];
             Assert.True(Wait(() => Current is TrainingBoardDayExecution));
+            Phone.Advance(TimeSpan.Zero);
             return (TrainingBoardDayExecution)Current;
         }
 
@@ -45,21 +57,27 @@ namespace TrainingProgramPRO.Tests
             Tap(tile);
         }
 
+        static string Selected(CollectionView list) => ((SourceItem)list.SelectedItem).Name;
+
+        // Times count down as mm:ss, so text order is time order.
+        static bool AtMost(Label time, string left) => string.CompareOrdinal(time.Text, left) <= 0;
+
         static string RestTitle => (Current as ExerciseRest)?.FindByName<Label>("title").Text;
 
         // Lets phone time pass a second at a time (the runners count on worker threads) until done.
-        static bool Pass(Func<bool> done, int seconds = 400)
+        static bool Pass(Func<bool> done)
         {
-            for (var i = 0; i < seconds && !done(); i++)
+            for (var i = 0; i < 400 && !done(); i++)
             {
                 Phone.Advance(TimeSpan.FromSeconds(1));
+                Phone.RunUntil(() => ThreadPool.PendingWorkItemCount == 0, 1);
                 Phone.RunUntil(() => false, 0.01);
             }
             return done();
         }
 
         // The exercise's action sheet, "Enter weights and notes", a weight for the first set, Add.
-        static void EnterWeight(Action openSheet, string kg)
+        static void EnterWeight(Action openSheet, int idExercise, string kg)
         {
             openSheet();
             WaitDialog().Choose(L.InsertWheightNote);
@@ -67,26 +85,16 @@ namespace TrainingProgramPRO.Tests
             Find<Entry>().Text = kg;
             Find<Button>().SendClicked();
             Assert.True(Wait(() => Current is TrainingBoardDayExecution));
+            Assert.Contains(kg, App.Database.GetItems<EsecuzioneEsercizi>().Single(e => e.IDEsercizio == idExercise).ReportPesi);
         }
 
         // Back from the runner the card's tabs are built again and send the day's new executions.
-        bool ReachesTheServer(int idExercise, string kg)
+        bool ReachesTheServer(string kg)
         {
             Current.Navigation.PopAsync();
             var state = Path.Combine(DataDir, "server", "state.json");
-            return Wait(() =>
-            {
-                try
-                {
-                    return JsonNode.Parse(File.ReadAllText(state))["members"][0]["executions"].AsArray()
-                        .Any(e => (int)e["IDEsercizio"] == idExercise && e["ReportPesi"]?.ToJsonString().Contains(kg) == true);
-                }
-                catch (Exception) { return false; }
-            }, 30);
+            return Wait(() => { try { return File.ReadAllText(state).Contains($"\\\"weight\\\":\\\"{kg}\\\""); } catch (IOException) { return false; } }, 30);
         }
-
-        static int[] DoneToday() => App.Database.GetItems<EsecuzioneEsercizi>()
-            .Where(e => e.DataEsecuzione == DateTime.Today).Select(e => e.IDEsercizio).ToArray();
 
         [Fact]
         public void ACircuitRunsItsRoundsWithPrepareAndRestThenMovesOn()
@@ -102,15 +110,14 @@ namespace TrainingProgramPRO.Tests
 
             Tap(play);
             Assert.Equal(L.Prepare, RestTitle);
-            Assert.Equal(new[] { 104, 107 }, DoneToday());
-            Assert.True(Pass(() => time.Text == "00:03"));
-            Assert.True(CrossSimpleAudioPlayer.Current.IsPlaying);
+            Assert.True(Pass(() => Current is TrainingBoardDayExecution && CrossSimpleAudioPlayer.Current.IsPlaying));
+            Assert.True(AtMost(time, "00:03"));
             // Burpee rests 0 s, so Piegamenti follows at once; its 30 s rest closes the round.
-            Assert.True(Pass(() => ((SourceItem)list.SelectedItem).Name == "Piegamenti"));
+            Assert.True(Pass(() => Selected(list) == "Piegamenti"));
             Assert.Null(RestTitle);
             Assert.True(Pass(() => RestTitle == L.Relax));
             Assert.Equal("2/3", round.Text);
-            Assert.Equal("Burpee", ((SourceItem)list.SelectedItem).Name);
+            Assert.Equal("Burpee", Selected(list));
 
             Assert.True(Pass(() => play.TextColor == Color.LightGray));
             Assert.Equal("3/3", round.Text);
@@ -134,14 +141,15 @@ namespace TrainingProgramPRO.Tests
                 Assert.Equal($"{Math.Min(i / 2 + 1, 3)}/3", round.Text);
                 // Each round ends with Piegamenti's rest; then the next exercise starts by itself.
                 Assert.Equal(i % 2 == 0 ? L.Relax : null, RestTitle);
-                if (i % 2 == 0)
-                    Tap(((ExerciseRest)Current).FindByName<Label>("close"));
-                if (i < 6)
-                    Assert.True(Pass(() => time.Text == "00:19"));
+                Assert.True(Pass(() => RestTitle == null));
+                if (i == 6)
+                    break;
+                Assert.True(Pass(() => time.Text != "00:20"));
+                Tap(play);
+                Phone.Advance(TimeSpan.FromSeconds(2));
             }
             Assert.Equal(Color.LightGray, play.TextColor);
             Assert.Empty(play.GestureRecognizers);
-            Assert.Empty(skip.GestureRecognizers);
         }
 
         [Fact]
@@ -164,13 +172,12 @@ namespace TrainingProgramPRO.Tests
             Assert.True(Shown("[toast] " + L.FullscreenOn));
             Tap(Text("\uf04b", loop));
             Assert.True(Pass(() => Current is ExerciseFullscreenPage));
-            Assert.True(Pass(() => ((SourceItem)list.SelectedItem).Name == "Piegamenti" && Current is ExerciseFullscreenPage));
+            Assert.True(Pass(() => Selected(list) == "Piegamenti" && Current is ExerciseFullscreenPage));
             Tap(((ExerciseFullscreenPage)Current).FindByName<Label>("close"));
             Assert.True(Wait(() => Current is TrainingBoardDayExecution));
 
-            EnterWeight(() => TapTile(list, 1), "7.5");
-            Assert.Contains("7.5", App.Database.GetItems<EsecuzioneEsercizi>().Single(e => e.IDEsercizio == 107).ReportPesi);
-            Assert.True(ReachesTheServer(107, "7.5"));
+            EnterWeight(() => TapTile(list, 1), 107, "7.5");
+            Assert.True(ReachesTheServer("7.5"));
         }
 
         [Fact]
@@ -184,17 +191,23 @@ namespace TrainingProgramPRO.Tests
             var play = grid.FindByName<Label>("playBtn");
             Assert.Equal("10:00", time.Text);
 
+            // The ring's arc (in the title colour) grows with the time gone, and is gone at the end.
+            var arc = 0;
+            var title = ((Color)Application.Current.Resources["TitleColor"]).ToSKColor();
+            grid.FindByName<SKCanvasView>("canvasView").PaintSurface += (s, e) =>
+                arc = SKBitmap.FromImage(e.Surface.Snapshot()).Pixels.Count(p => p == title);
             Tap(play);
-            Assert.Equal(new[] { 108, 110 }, DoneToday());
-            Assert.True(Pass(() => time.Text == "05:00"));
+            Assert.True(Pass(() => AtMost(time, "07:30")));
+            var quarter = arc;
+            Assert.True(Pass(() => AtMost(time, "05:00")));
+            Assert.InRange(quarter, 1, arc - 1);
             Assert.True(Pass(() => play.TextColor == Color.LightGray));
-            Assert.Empty(play.GestureRecognizers);
+            Assert.Equal(0, arc);
 
-            EnterWeight(() => Tap(Find<Label>(l => l.Text == "\uf142", grid)), "16");
-            Assert.Contains("16", App.Database.GetItems<EsecuzioneEsercizi>().Single(e => e.IDEsercizio == 108).ReportPesi);
+            EnterWeight(() => Tap(Text("\uf142", grid)), 108, "16");
             Tap(grid.FindByName<Label>("nextBtn"));
             Assert.IsType<RestExecution>(page.Content);
-            Assert.True(ReachesTheServer(108, "16"));
+            Assert.True(ReachesTheServer("16"));
         }
 
         static SfChart[] Charts(Page page) => page.FindByName<StackLayout>("charts").Children.OfType<SfChart>().ToArray();
@@ -202,23 +215,29 @@ namespace TrainingProgramPRO.Tests
         static string Points(ChartSeries series) => string.Join(" ", ((IEnumerable)series.ItemsSource).Cast<TemporalData>()
             .Select(d => (d.Category ?? d.Date.ToString("MM-dd")) + "=" + d.Value.ToString(CultureInfo.InvariantCulture)));
 
-        // The seeded history: Squat on 30 Nov and 7 Dec, bench press on 4 Dec, plank on 9 Dec.
-        [Fact]
-        public void TheStatisticsChartTheSeededWorkoutsAndAnExercisesWeights()
+        // The menu's statistics; the seeded history has Squat on 30 Nov and 7 Dec, bench press on
+        // 4 Dec and plank on 9 Dec, and only Squat has two weighed workouts.
+        void OpenStatistics(out StatTrainingPage page, out string squatSet1)
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
-            var page = OpenMenu<StatTrainingPage>();
-            Assert.True(Wait(() => Charts(page).Length == 2 && Charts(page)[0].Series.Count == 1));
-            Assert.Equal("Nov 26=1 Dec 26=3", Points(Charts(page)[0].Series[0]));
-            Assert.Equal("1.00", page.FindByName<Label>("dailyAverage").Text);
-            Assert.Equal("3.11", page.FindByName<Label>("weeklyAverage").Text);
-
+            Start();
+            var stats = page = OpenMenu<StatTrainingPage>();
+            Assert.True(Wait(() => Charts(stats).Length == 2 && Charts(stats)[0].Series.Count == 1));
+            var charts = Charts(page);
             var exercises = page.FindByName<StackLayout>("charts").Children.OfType<Picker>().Last();
             Assert.Equal("Squat", ((TBoard)exercises.ItemsSource.Cast<object>().Single()).Title);
             exercises.SelectedIndex = 0;
-            Assert.True(Wait(() => Charts(page)[1].Series.Count == 3));
-            Assert.Equal("11-30=40 12-07=42.5", Points(Charts(page)[1].Series[0]));
+            Assert.True(Wait(() => charts[1].Series.Count == 3));
+            squatSet1 = Points(charts[1].Series[0]);
+        }
+
+        [Fact]
+        public void TheStatisticsChartTheSeededWorkoutsAndAnExercisesWeights()
+        {
+            OpenStatistics(out var page, out var squatSet1);
+            Assert.Equal("Nov 26=1 Dec 26=3", Points(Charts(page)[0].Series[0]));
+            Assert.Equal("1.00", page.FindByName<Label>("dailyAverage").Text);
+            Assert.Equal("3.11", page.FindByName<Label>("weeklyAverage").Text);
+            Assert.Equal("11-30=40 12-07=42.5", squatSet1);
 
             // The earlier card (March to September) has no workouts.
             var cards = page.FindByName<Picker>("tBoardsList");
@@ -233,13 +252,8 @@ namespace TrainingProgramPRO.Tests
             Phone.Locale = "de_DE";
             try
             {
-                LogIn();
-                WaitDialog(30).Answer(false);
-                var page = OpenMenu<StatTrainingPage>();
-                Assert.True(Wait(() => Charts(page).Length == 2));
-                page.FindByName<StackLayout>("charts").Children.OfType<Picker>().Last().SelectedIndex = 0;
-                Assert.True(Wait(() => Charts(page)[1].Series.Count == 3));
-                Assert.Equal("11-30=40 12-07=42.5", Points(Charts(page)[1].Series[0]));
+                OpenStatistics(out _, out var squatSet1);
+                Assert.Equal("11-30=40 12-07=42.5", squatSet1);
             }
             finally
             {

@@ -1,89 +1,273 @@
 using System;
+using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using PhoneStandIn;
 using TrainingProgramPRO.Data;
+using TrainingProgramPRO.Models;
+using Xamarin.CommunityToolkit.Core;
+using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace TrainingProgramPRO.Tests
 {
     public class TrainingCardTests : AppTest
     {
-        readonly ITestOutputHelper output;
-        public TrainingCardTests(ITestOutputHelper output) { this.output = output; }
+        // Phone.Reset drops the timers but not Forms' animation ticker, stuck if a test ended mid-animation.
+        public TrainingCardTests() => Ticker.SetDefault(null);
 
         TrainingBoardPage OpenCard()
         {
             LogIn();
             WaitDialog(30).Answer(false);
             var card = OpenMenu<TrainingBoardPage>();
-            Assert.True(Wait(() => card.Children.Count == 4), "tabs: " + card.Children.Count);
+            Assert.True(Wait(() => card.Children.Count == 4));
             return card;
         }
 
-        static void Tap(View v) => ((TapGestureRecognizer)v.GestureRecognizers[0]).SendTapped(v);
-
-        TrainingBoardDayExecution Run(TrainingBoardPage card, int day, int row)
+        static void Tap(Element page, string name)
         {
-            var list = card.Children[day].FindByName<ListView>("exercisesListView");
-            list.SelectedItem = ((System.Collections.IList)list.ItemsSource)[row];
+            var view = page.FindByName<View>(name);
+            ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
+        }
+
+        static void Pass(double seconds) { Phone.Advance(TimeSpan.FromSeconds(seconds)); Phone.RunUntil(() => false, 0.2); }
+
+        static IList Rows(Page day) => (IList)day.FindByName<ListView>("exercisesListView").ItemsSource;
+
+        // A tap on a row of a day's tab opens the runner.
+        static TrainingBoardDayExecution Run(TrainingBoardPage card, int day, int row)
+        {
+            card.CurrentPage = card.Children[day];
+            card.Children[day].FindByName<ListView>("exercisesListView").SelectedItem = Rows(card.Children[day])[row];
             Assert.True(Wait(() => Current is TrainingBoardDayExecution));
             return (TrainingBoardDayExecution)Current;
         }
 
-        void Dump() { lock (Phone.Screen) foreach (var l in Phone.Screen) output.WriteLine(l); }
+        // The card's tabs are built anew after the action.
+        static void Rebuilt(TrainingBoardPage card, Action action)
+        {
+            var old = card.Children[0];
+            action();
+            Assert.True(Wait(() => card.Children.Count == 4 && !card.Children.Contains(old) && Current is TrainingBoardDayPage));
+        }
 
-        string ServerExecutions() => System.IO.File.ReadAllText(System.IO.Path.Combine(DataDir, "server", "state.json"));
+        static void Back(TrainingBoardPage card) => Rebuilt(card, () => card.Navigation.PopAsync());
 
-        void Pass(double s) { Phone.Advance(TimeSpan.FromSeconds(s)); Phone.RunUntil(() => false, 0.3); }
+        // A start of the app, up to the sync's food plan step.
+        void Synced()
+        {
+            Launch();
+            Assert.True(Wait(() => ((MainMenu)((MainPage)Application.Current.MainPage).Flyout).CollectionList.Any(i => i.TargetType == typeof(PriravexPage)), 30));
+        }
 
+        static string Text(Element view, string name) => view.FindByName<Label>(name).Text;
+
+        static string Inline(TrainingBoardDayExecution run) => Source(run.Content.FindByName<WebView>("videoView"));
+
+        JToken Sent(int idExercise) => JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "server", "state.json")))["members"][0]["executions"]
+            .Single(e => (int)e["IDEsercizio"] == idExercise && (DateTime)e["DataEsecuzione"] == DateTime.Today);
+
+        static string Weight(string reportPesi) => (string)JArray.Parse(reportPesi)[0]["weight"];
+
+        static void Kg(string weight) => ((Entry)((StackLayout)Current.FindByName<StackLayout>("series").Children[0]).Children[1]).Text = weight;
+
+        static EsecuzioneEsercizi Today(int idExercise) =>
+            App.Database.GetItems<EsecuzioneEsercizi>().SingleOrDefault(e => e.IDEsercizio == idExercise && e.DataEsecuzione == DateTime.Today);
+
+        void AssertPlayable(string url)
+        {
+            Assert.StartsWith(Url + "/media/", url);
+            using var response = new HttpClient().GetAsync(url).Result;
+            Assert.Equal("video/mp4", response.Content.Headers.ContentType.MediaType);
+        }
+
+        static string Source(Element web) => Regex.Match(((HtmlWebViewSource)((WebView)web).Source).Html, "<source src=\"([^\"]*)\"").Groups[1].Value;
+
+        [Fact]
+        public void TheDashboardOpensTheCardWithADayPerTabItsInfoAndARefresh()
+        {
+            LogIn();
+            WaitDialog(30).Answer(false);
+            View<Button>("playTBoardBtn").SendClicked();
+            Assert.True(Wait(() => Current is TrainingBoardDayPage));
+            var card = (TrainingBoardPage)Current.Parent;
+            Assert.True(Wait(() => card.Children.Count == 4));
+            Assert.Equal(new[] { "Day 1 - Mon", "Day 2 - Wed", "Day 3 - Fri" }, card.Children.Take(3).Select(p => p.Title));
+            var rows = Rows(card.Children[0]).Cast<ExerciseListModel>().ToList();
+            Assert.Equal(new[] { "SQUAT", "REST 90\"", "AFFONDI", "CURL CON MANUBRI" }, rows.Select(r => r.Title));
+            Assert.Equal(("3 x 10 - 8 - 8-10", Color.LightGray), (rows[0].SeriesReps, rows[0].CheckColor));
+
+            ((IMenuItemController)card.ToolbarItems[1]).Activate();
+            Assert.True(Wait(() => Current is TrainingBoardInfo));
+            Assert.Equal("Luca Bianchi", Text(Current, "trainerLbl"));
+            Tap(Current, "close");
+            Assert.True(Wait(() => Current is TrainingBoardDayPage));
+
+            App.Database.DeleteAll<SchedaAllenamento>();
+            Rebuilt(card, () => ((IMenuItemController)card.ToolbarItems[0]).Activate());
+            Assert.Single(App.Database.GetItems<SchedaAllenamento>(), s => s.Attiva && s.IDScheda == 555);
+        }
+
+        [Fact]
+        public void AnExerciseRunSetBySetWithAWeightReachesTheServer()
+        {
+            var card = OpenCard();
+            var run = Run(card, 0, 0);
+            var squat = Assert.IsType<ExerciseExecution>(run.Content);
+            Assert.Equal(("1/3", "10", "40"), (Text(squat, "series"), Text(squat, "reps"), Text(squat, "weight")));
+            Tap(squat, "playPausaBtn");
+            Pass(31); // 10 reps, one every 3 s
+            Tap(Assert.IsType<ExerciseRest>(Current), "playPausaBtn");
+            Pass(62);
+            Assert.Same(run, Current);
+            Assert.Equal(("2/3", "8", "45"), (Text(squat, "series"), Text(squat, "reps"), Text(squat, "weight")));
+
+            Tap(squat, "showWeightsNoteViewBtn");
+            Assert.True(Wait(() => Current is WeightsNotePage));
+            Assert.Equal(3, Current.FindByName<StackLayout>("series").Children.Count);
+            Kg("42.5");
+            Find<Button>().SendClicked();
+            Assert.True(Wait(() => Current == run));
+
+            Back(card); // the day's tab uploads what is unsent
+            Assert.Equal(Color.LightGreen, ((ExerciseListModel)Rows(card.Children[0])[0]).CheckColor);
+            Assert.True(Wait(() => Today(101).Sync));
+            Assert.Equal("42.5", Weight((string)Sent(101)["ReportPesi"]));
+        }
+
+        [Fact]
+        public void ARestCountsDownMovesOnAndTheLastItemEndsTheDay()
+        {
+            var card = OpenCard();
+            var run = Run(card, 0, 1);
+            var rest = Assert.IsType<RestExecution>(run.Content);
+            Assert.Equal("01:30", Text(rest, "reps"));
+            Tap(rest, "playPausaBtn");
+            Pass(60);
+            Assert.Same(rest, run.Content);
+            Assert.True(TimeSpan.Parse("00:" + Text(rest, "reps")) < TimeSpan.FromSeconds(32));
+            Pass(31);
+            Assert.Equal("Affondi", run.Title);
+
+            Tap(run.Content, "nextBtn");
+            Assert.Equal("Curl con manubri", run.Title);
+            Tap(run.Content, "nextBtn");
+            Assert.True(Wait(() => Current is TrainingBoardDayPage));
+        }
+
+        [Fact]
+        public void EachVideoKindGivesThePlayersAPlayableSource()
+        {
+            var card = OpenCard();
+            var run = Run(card, 0, 0);
+            AssertPlayable(Inline(run)); // a video file
+            Tap(run.Content, "fullscreen");
+            Assert.True(Wait(() => Current is ExerciseFullscreenPage));
+            AssertPlayable(Source(Find<WebView>()));
+            Tap(Current, "close");
+            Assert.True(Wait(() => Current == run));
+            Tap(run.Content, "nextBtn");
+            Tap(run.Content, "nextBtn");
+            AssertPlayable(Inline(run)); // a Vimeo link
+            Tap(run.Content, "nextBtn");
+            AssertPlayable(Inline(run)); // a YouTube link
+
+            // The popup and the full screen resolve each kind of link themselves too.
+            foreach (var (file, link) in new[] { (Url + "/media/squat.mp4", ""), ("", "https://vimeo.com/100101"), ("", "https://www.youtube.com/watch?v=ytCurl01") })
+            {
+                var exercise = new Exercise { StartImg = "/img/ex/101_start.png", VideoFileLink = file, Video = link };
+                AssertPlayable(((UriMediaSource)new ExerciseVideoPage(exercise).FindByName<MediaElement>("videoView").Source).Uri.ToString());
+                AssertPlayable(Source(Find<WebView>(root: new ExerciseFullscreenPage(exercise, null, true, 0, 10, 3, (a, b) => { }, (a, b) => { }))));
+            }
+        }
+
+        [Fact]
+        public void TheRunnerOpensOnTheTappedRowsItemAndStepsBackAndForth()
+        {
+            var card = OpenCard();
+            var run = Run(card, 2, 2); // the rest after the AMRAP's two rows
+            Assert.Equal("01:00", Text(Assert.IsType<RestExecution>(run.Content), "reps"));
+            Tap(run.Content, "nextBtn");
+            Assert.Equal("02:00", Text(run.Content, "reps"));
+            Back(card);
+
+            run = Run(card, 1, 5); // the lesson after the EMOM's 4 rows and its rest
+            Assert.Equal("Spinning", run.Title);
+            Assert.False(run.Content.FindByName<View>("showWeightsNoteViewBtn").IsVisible);
+            Tap(run.Content, "prevBtn");
+            Assert.Equal("02:00", Text(Assert.IsType<RestExecution>(run.Content), "reps"));
+            Back(card);
+
+            run = Run(card, 0, 2);
+            Tap(run.Content, "prevBtn");
+            Assert.IsType<RestExecution>(run.Content);
+            Tap(run.Content, "prevBtn");
+            Assert.Equal("Squat", run.Title);
+            Assert.Empty(run.Content.FindByName<View>("prevBtn").GestureRecognizers);
+        }
+
+        [Fact]
+        public void ARerunExerciseKeepsOneExecutionAndItsWeightsOnTheServer()
+        {
+            var card = OpenCard();
+            var run = Run(card, 0, 2); // Affondi, never done before
+            Tap(run.Content, "playPausaBtn");
+            Tap(run.Content, "showWeightsNoteViewBtn");
+            Assert.True(Wait(() => Current is WeightsNotePage));
+            Kg("20");
+            Find<Button>().SendClicked();
+            Assert.True(Wait(() => Current == run));
+            Back(card);
+
+            run = Run(card, 0, 2);
+            Tap(run.Content, "playPausaBtn");
+            var stored = Today(102);
+            Assert.Equal((555, 0, "Affondi", false), (stored.IDScheda, stored.Giorno, stored.NomeEsercizo, stored.Sync));
+            Assert.Equal("[{\"type\":\"serie\",\"reps\":\"12\"}]", stored.Esecuzione);
+            Assert.Equal("20", Weight(stored.ReportPesi));
+            Back(card);
+            Assert.True(Wait(() => Today(102).Sync));
+            Assert.Equal("20", Weight((string)Sent(102)["ReportPesi"]));
+        }
+
+        [Fact]
+        public void AnUnsentExecutionIsUploadedOnceOnTheNextSync()
+        {
+            LogIn();
+            WaitDialog(30).Answer(false);
+            App.Database.SaveItem(new EsecuzioneEsercizi { IDEsercizio = 105, NomeEsercizo = "Curl con manubri", DataEsecuzione = DateTime.Today, IDScheda = 555, Esecuzione = "[]", ReportPesi = "[{\"weight\":\"12\"}]" });
+            Synced();
+            Assert.True(Today(105).Sync);
+            Synced(); // brings the server's copy back down
+            Assert.NotNull(Today(105));
+            Assert.Equal("12", Weight((string)Sent(105)["ReportPesi"]));
+        }
+    
         [Fact]
         public void Explore()
         {
             var card = OpenCard();
-            try
-            {
-                var run = Run(card, 0, 0);
-                var ex = (ExerciseExecution)run.Content;
-                Tap(ex.FindByName<Label>("playPausaBtn"));
-                Pass(31);
-                output.WriteLine("current " + Current);
-                Pass(61);
-                output.WriteLine("current " + Current + " series " + ex.FindByName<Label>("series").Text);
-                Tap(ex.FindByName<Label>("showWeightsNoteViewBtn"));
-                Wait(() => Current is WeightsNotePage, 3);
-                output.WriteLine("current " + Current);
-                var w = (WeightsNotePage)Current;
-                var entries = w.FindByName<StackLayout>("series").Children.Cast<StackLayout>().Select(c => (Entry)c.Children[1]).ToList();
-                entries[0].Text = "42.5";
-                w.FindByName<Editor>("noteEntry").Text = "ok";
-                Find<Button>().SendClicked();
-                Wait(() => Current is TrainingBoardDayExecution, 3);
-                output.WriteLine("current " + Current);
-                foreach (var e in App.Database.GetItems<EsecuzioneEsercizi>()) output.WriteLine($"{e.ID} {e.IDEsercizio} {e.DataEsecuzione} {e.Giorno} {e.Esecuzione} {e.ReportPesi} {e.Note} {e.Sync}");
-                // next exercise -> rest item
-                Tap(ex.FindByName<Label>("nextBtn"));
-                Pass(0.1);
-                output.WriteLine("content " + run.Content + " title " + run.Title);
-                var rest = (RestExecution)run.Content;
-                Tap(rest.FindByName<Label>("playPausaBtn"));
-                Pass(0.1);
-                output.WriteLine("reps " + rest.FindByName<Label>("reps").Text);
-                Pass(45);
-                output.WriteLine("reps " + rest.FindByName<Label>("reps").Text);
-                Pass(46);
-                output.WriteLine("content " + run.Content + " title " + run.Title);
-                var ex2 = (ExerciseExecution)run.Content;
-                Tap(ex2.FindByName<Label>("nextBtn"));
-                Pass(0.1);
-                output.WriteLine("content " + run.Content + " title " + run.Title);
-                var ex3 = (ExerciseExecution)run.Content;
-                Tap(ex3.FindByName<Label>("nextBtn"));
-                Pass(0.5);
-                output.WriteLine("current " + Current);
-            }
-            finally { Dump(); }
+            Server.StopAsync().Wait();
+            ((IMenuItemController)card.ToolbarItems[0]).Activate();
+            Console.WriteLine("X alert " + Wait(() => Phone.Dialogs.Count > 0, 15));
+            lock (Phone.Screen) foreach (var l in Phone.Screen) Console.WriteLine("X " + l);
+            Phone.Dialogs[0].Answer(true);
+            App.Database.ExecuteQuery("UPDATE SchedaAllenamento SET Attiva = ?", false);
+            var menu = (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
+            menu.ListView.SelectedItem = menu.CollectionList.First(item => item.TargetType == typeof(DashboardPage));
+            Pass(1);
+            card = OpenMenu<TrainingBoardPage>();
+            Console.WriteLine("X alert " + Wait(() => Phone.Dialogs.Count > 0, 15));
+            lock (Phone.Screen) foreach (var l in Phone.Screen) Console.WriteLine("X " + l);
+            ((IMenuItemController)card.ToolbarItems[1]).Activate();
+            Pass(1);
+            Console.WriteLine("X " + Current);
         }
     }
 }

@@ -3,8 +3,9 @@ using System;
 namespace TrainingProgramPRO.Data
 {
     /// <summary>
-    /// A calendar event stored locally. SQLite keeps only the UTC ticks of the start and end
-    /// times, so they are held in the phone's local time, as read back and as received.
+    /// A calendar event stored locally. SQLite keeps the start and end times as UTC ticks and
+    /// drops their offsets, so both are held in the phone's local time, whether they come from
+    /// the server or are read back.
     /// </summary>
     public class Eventi : BaseItem
     {
