@@ -54,7 +54,7 @@ namespace TrainingProgramPRO
 					{
 						KeyName = 0,
 						KeyValue = Double.Parse(weightEntry.Text),
-						DataInserimento = dateMeasure.Date.ToLocalTime(),
+						DataInserimento = dateMeasure.Date,
 						TraceData = DateTimeOffset.Now
 					};
 					if (misurazioniWeight.Count > 0)
@@ -73,7 +73,7 @@ namespace TrainingProgramPRO
 					{
 						KeyName = 1,
 						KeyValue = Double.Parse(heightEntry.Text),
-						DataInserimento = dateMeasure.Date.ToLocalTime(),
+						DataInserimento = dateMeasure.Date,
 						TraceData = DateTimeOffset.Now
 					};
 					if (misurazioniHeight.Count > 0)
@@ -104,9 +104,10 @@ namespace TrainingProgramPRO
 			try
 			{
 				measures.Add(measure);
-				string result = await TrainingProgramPROManager.AddMeasures(measures);
-				// An empty response means the server did not accept it; the value is still stored
-				// locally, marked unsynced.
+				string result = null;
+				try { result = await TrainingProgramPROManager.AddMeasures(measures); } catch (System.Net.WebException) { }
+				// An empty response or a failed call (offline) means the server did not accept it;
+				// the value is still stored locally, marked unsynced.
 				if (string.IsNullOrEmpty(result))
 				{
 
@@ -145,6 +146,7 @@ namespace TrainingProgramPRO
         {
 			try
 			{
+				weightEntry.Text = heightEntry.Text = string.Empty;
 				// DataInserimento is matched against the picked date's Ticks, so a row is found
 				// only if it was stored with exactly that midnight value; any time-of-day or
 				// timezone shift makes the lookup miss.

@@ -61,14 +61,14 @@ namespace TrainingProgramPRO
                     size.IsVisible = true;
                     right.IsVisible = false;
                     left.IsVisible = false;
-                    SetPreviousData(_day.Date.Ticks, true);
+                    SetPreviousData(dateMeasure.Date.Ticks, true);
                 }
                 else
                 {
                     size.IsVisible = false;
                     right.IsVisible = true;
                     left.IsVisible = true;
-                    SetPreviousData(_day.Date.Ticks, false);
+                    SetPreviousData(dateMeasure.Date.Ticks, false);
                 }
 
                 // The info label and icon are removed only when the text for the current language
@@ -121,7 +121,7 @@ namespace TrainingProgramPRO
                     {
                         KeyName = partOfBody.IdParteDelCorpo,
                         KeyValue = double.Parse(sizeEntry.Text),
-                        DataInserimento = dateMeasure.Date.ToLocalTime(),
+                        DataInserimento = dateMeasure.Date,
                         TraceData = DateTimeOffset.Now
                     };
 
@@ -155,11 +155,11 @@ namespace TrainingProgramPRO
                         {
                             KeyName = partOfBody.IdParteDelCorpo,
                             KeyValue = double.Parse(rightEntry.Text),
-                            DataInserimento = dateMeasure.Date.ToLocalTime(),
+                            DataInserimento = dateMeasure.Date,
                             TraceData = DateTimeOffset.Now
                         };
 
-                        if (misurazioni.Count > 0)
+                        if (misurazioni.Count > 0 && misurazioni[0].KeyName == measure.KeyName)
                         {
                             measure.ID = misurazioni[0].ID;
                             measure.IdMisurazione = misurazioni[0].IdMisurazione;
@@ -173,17 +173,15 @@ namespace TrainingProgramPRO
                         {
                             KeyName = partOfBody.IdParteDelCorpo + 1,
                             KeyValue = double.Parse(leftEntry.Text),
-                            DataInserimento = dateMeasure.Date.ToLocalTime(),
+                            DataInserimento = dateMeasure.Date,
                             TraceData = DateTimeOffset.Now
                         };
 
-                        // The left row is reused only when two rows were found; with a single
-                        // stored row, index 0 may be the left value, but only the right branch
-                        // looks at index 0.
-                        if (misurazioni.Count > 1)
+                        // Rows come ordered by KeyName, so a stored left value is the last one.
+                        if (misurazioni.Count > 0 && misurazioni[misurazioni.Count - 1].KeyName == measure.KeyName)
                         {
-                            measure.ID = misurazioni[1].ID;
-                            measure.IdMisurazione = misurazioni[1].IdMisurazione;
+                            measure.ID = misurazioni[misurazioni.Count - 1].ID;
+                            measure.IdMisurazione = misurazioni[misurazioni.Count - 1].IdMisurazione;
                         }
                         // result only keeps the outcome of the last save, so a failed right save
                         // followed by a successful left one still shows the success message.
@@ -214,9 +212,10 @@ namespace TrainingProgramPRO
             try
             {
                 measures.Add(measure);
-                string response = await App.TrainingProgramPROManager.AddMeasures(measures);
-                // An empty response is treated as offline: the row is still saved locally with
-                // Sync false, and true is returned.
+                string response = null;
+                try { response = await App.TrainingProgramPROManager.AddMeasures(measures); } catch (System.Net.WebException) { }
+                // An empty response or a failed call is treated as offline: the row is still saved
+                // locally with Sync false, and true is returned.
                 if (string.IsNullOrEmpty(response))
                 {
                     measure.Sync = false;
@@ -231,8 +230,8 @@ namespace TrainingProgramPRO
                     measure.Sync = true;
                     measure.IdMisurazione = (int)jsonReq.SelectToken("ids")[0];
                 }
-                // The local row keeps the picker date as it is, while the copy sent to the server
-                // used ToLocalTime(); SetPreviousData matches rows by the picker's date ticks.
+                // The local row keeps the picker date as it is; SetPreviousData matches rows by the
+                // picker's date ticks.
                 measure.DataInserimento = dateMeasure.Date;
                 App.Database.SaveItem(measure);
                 return true;
@@ -291,7 +290,7 @@ namespace TrainingProgramPRO
             }
             else
             {
-                misurazioni = App.Database.Query<Misurazioni>(@"SELECT * FROM Misurazioni WHERE DataInserimento=? AND KeyName IN (?, ?)", 
+                misurazioni = App.Database.Query<Misurazioni>(@"SELECT * FROM Misurazioni WHERE DataInserimento=? AND KeyName IN (?, ?) ORDER BY KeyName", 
                     date, 
                     partOfBody.IdParteDelCorpo,
                     partOfBody.IdParteDelCorpo + 1);
@@ -311,8 +310,8 @@ namespace TrainingProgramPRO
                 if (misurazioni.Count > 1)
                 {
                     rightEntry.Text = misurazioni[0].KeyValue.ToString();
-                    // With two rows, index 0 is taken as the right value and index 1 as the left;
-                    // the query has no ORDER BY, so this relies on the order rows come back in.
+                    // With two rows, index 0 is the right value and index 1 the left, as the query
+                    // orders them by KeyName.
                     leftEntry.Text = misurazioni[1].KeyValue.ToString();
                 }
             }

@@ -183,6 +183,7 @@ namespace PhoneStandIn
         {
             while (queue.TryDequeue(out _)) { }
             lock (timers) timers.Clear();
+            Ticker.SetDefault(null);
             lock (Screen) Screen.Clear();
             lock (Dialogs) Dialogs.Clear();
             lock (Notifications) Notifications.Clear();

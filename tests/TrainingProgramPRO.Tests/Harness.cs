@@ -22,6 +22,7 @@ namespace TrainingProgramPRO.Tests
         public const string Email = "member@example.com", Password = "Password1";
         protected readonly string Url, DataDir;
         protected WebApplication Server;
+        readonly System.Threading.SynchronizationContext runnerContext = System.Threading.SynchronizationContext.Current;
 
         protected AppTest()
         {
@@ -44,7 +45,8 @@ namespace TrainingProgramPRO.Tests
         public void Dispose()
         {
             Phone.Reset();
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            // The test thread goes back to the runner, which must not wait on the phone's queue.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(runnerContext);
             Server.StopAsync(new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(1)).Token).Wait();
             // With its server gone, the app's background work (the sync) fails fast and ends before
             // the next install takes the data folder.

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
-using PhoneStandIn;
 using Syncfusion.SfChart.XForms;
 using Syncfusion.SfDataGrid.XForms;
 using TrainingProgramPRO.Data;
@@ -27,10 +27,12 @@ namespace TrainingProgramPRO.Tests
 
         void IDisposable.Dispose() { Environment.SetEnvironmentVariable("TZ", zone); TimeZoneInfo.ClearCachedData(); Dispose(); }
 
+        // Logs in and lets the sync end (it offers the questionnaire: not now).
+        void Start() { LogIn(); WaitDialog(30).Answer(false); }
+
         T Tab<T>() where T : Page
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            Start();
             var tabs = OpenMenu<ProfileMeasurementsPage>();
             tabs.CurrentPage = tabs.Children.OfType<T>().Single();
             return (T)Current;
@@ -51,17 +53,21 @@ namespace TrainingProgramPRO.Tests
             alert.Answer(true);
         }
 
-        static double[] Stored(int key, DateTime day) =>
-            App.Database.GetItems<Misurazioni>().Where(m => m.KeyName == key && m.DataInserimento == day).Select(m => m.KeyValue).ToArray();
+        static double[] Stored(int key, DateTime day) => App.Database.GetItems<Misurazioni>().Where(m => m.KeyName == key && m.DataInserimento == day).Select(m => m.KeyValue).ToArray();
 
         bool OnServer(int key, double value, DateTime day)
         {
-            var user = JsonConvert.DeserializeObject<Models.User>(Preferences.Get("userInfo", ""));
             using var http = new HttpClient();
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", user.AccessToken);
+            var token = JsonConvert.DeserializeObject<Models.User>(Preferences.Get("userInfo", "")).AccessToken;
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var all = JsonNode.Parse(http.GetStringAsync(Url + "/api/measuresapi/getmeasures/?custom=true").Result).AsArray();
             return all.Any(m => (int)m["KeyName"] == key && (double)m["KeyValue"] == value && (string)m["DataInserimento"] == $"{day:yyyy-MM-dd}T00:00:00");
         }
+
+        // A day as the date picker gives it when the member picks one.
+        DateTime Yesterday => new DateTime(Today.Year, Today.Month, Today.Day).AddDays(-1);
+
+        static void Charts(int tab) { var tabs = OpenMenu<ChartsPage>(); tabs.CurrentPage = tabs.Children[tab]; }
 
         static object[] Rows() => ((IEnumerable)Find<SfDataGrid>().ItemsSource ?? new object[0]).Cast<object>().ToArray();
         static object[] Points(ChartSeries series) => ((IEnumerable)series.ItemsSource).Cast<object>().ToArray();
@@ -69,8 +75,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void TheDashboardButtonOpensTheThreeTabsForToday()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            Start();
             View<Button>("addMeasurementsBtn").SendClicked();
             Assert.True(Wait(() => Current is MeasurementsPage));
             var tabs = (ProfileMeasurementsPage)Current.Parent;
@@ -100,10 +105,11 @@ namespace TrainingProgramPRO.Tests
             View<Entry>("sizeEntry").Text = "85.5";
             Save(L.Add, L.InsertOk);
             Assert.True(OnServer(9, 85.5, Today));
-            OpenMenu<ChartsPage>();
+            Charts(0);
             Assert.True(Wait(() => Find<SfDataGrid>()?.ItemsSource != null));
             Assert.Equal(85.5, ((GridData)Rows()[0]).Measure_9);
             Assert.Equal(Today.ToShortDateString(), ((GridData)Rows()[0]).Date);
+            Assert.Null(((GridData)Rows()[0]).Weight);
             var picker = View<Picker>("typeMeasurementsList");
             picker.SelectedItem = picker.ItemsSource.Cast<TipologiaMisurazioni>().Single(t => t.IdParteDelCorpo == 9);
             var waist = Find<SfChart>().Series.Single();
@@ -120,7 +126,7 @@ namespace TrainingProgramPRO.Tests
             View<Entry>("heightEntry").Text = "181";
             Save(L.Add, L.InsertOk);
             Assert.True(OnServer(0, 77.2, Today) && OnServer(1, 181, Today));
-            OpenMenu<ChartsPage>();
+            Charts(0);
             Assert.True(Wait(() => Find<SfDataGrid>()?.ItemsSource != null));
             var charts = View<StackLayout>("charts").Children.OfType<SfChart>().ToArray();
             Assert.Equal(77.2, ((TemporalData)Points(charts[1].Series.Single()).Last()).Value);
@@ -138,7 +144,7 @@ namespace TrainingProgramPRO.Tests
             Save(L.Add, L.RequiredValue);
             ((TabbedPage)page.Parent).CurrentPage = ((TabbedPage)page.Parent).Children[1];
             Save(L.Add, L.RequiredValue);
-            Assert.Empty(App.Database.GetItems<Misurazioni>().Where(m => m.DataInserimento == Today));
+            Assert.DoesNotContain(App.Database.GetItems<Misurazioni>(), m => m.DataInserimento == Today);
         }
 
         void RangeShows(string button, int rows, Func<object, double> value, double newest)
@@ -152,10 +158,8 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void SkinfoldResultsShowByRange()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
-            var tabs = OpenMenu<ChartsPage>();
-            tabs.CurrentPage = tabs.Children[1];
+            Start();
+            Charts(1);
             RangeShows("6M", 3, r => ((Plicometrie)r).PercentualeGrasso.Value, 15.6);
             RangeShows("1M", 1, r => double.Parse(((Plicometrie)r).PesoMassaMagra), 66.17);
             RangeShows("3M", 2, r => ((Plicometrie)r).Peso.Value, 78.4);
@@ -164,10 +168,8 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void BiaResultsShowByRange()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
-            var tabs = OpenMenu<ChartsPage>();
-            tabs.CurrentPage = tabs.Children[2];
+            Start();
+            Charts(2);
             RangeShows("6M", 2, r => ((Bia)r).FFM, 64.9);
             RangeShows("1" + L.Year, 3, r => ((Bia)r).FFM, 64.9);
             RangeShows("1M", 1, r => ((Bia)r).PercentualeGrasso.Value, 17.2);
@@ -181,30 +183,28 @@ namespace TrainingProgramPRO.Tests
             View<Entry>("sizeEntry").Text = "85";
             Save(L.Add, L.InsertOk);
             Choose(2);
-            var yesterday = Today.AddDays(-1);
-            View<DatePicker>("dateMeasure").Date = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day);
+            View<DatePicker>("dateMeasure").Date = Yesterday;
             Find<Button>(b => b.Text == L.Cancel).SendClicked();
             Choose(9);
             Assert.Equal("", View<Entry>("sizeEntry").Text);
             View<Entry>("sizeEntry").Text = "84";
             Save(L.Add, L.InsertOk);
             Assert.Equal(new[] { 85.0 }, Stored(9, Today));
-            Assert.Equal(new[] { 84.0 }, Stored(9, yesterday));
-            Assert.True(OnServer(9, 85, Today) && OnServer(9, 84, yesterday));
+            Assert.Equal(new[] { 84.0 }, Stored(9, Yesterday));
+            Assert.True(OnServer(9, 85, Today) && OnServer(9, 84, Yesterday));
         }
 
         [Fact]
         public void AWeightIsStoredUnderThePickedDayAndChangedInPlace()
         {
             Tab<HeightWeightPage>();
-            var yesterday = Today.AddDays(-1);
-            View<DatePicker>("dateMeasure").Date = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day);
+            View<DatePicker>("dateMeasure").Date = Yesterday;
             View<Entry>("weightEntry").Text = "79";
             Save(L.Add, L.InsertOk);
             View<Entry>("weightEntry").Text = "78.5";
             Save(L.Add, L.InsertOk);
-            Assert.Equal(new[] { 78.5 }, Stored(0, yesterday));
-            Assert.True(OnServer(0, 78.5, yesterday));
+            Assert.Equal(new[] { 78.5 }, Stored(0, Yesterday));
+            Assert.True(OnServer(0, 78.5, Yesterday));
             View<DatePicker>("dateMeasure").Date = Today;
             Assert.Equal("", View<Entry>("weightEntry").Text);
         }
@@ -233,7 +233,7 @@ namespace TrainingProgramPRO.Tests
         {
             var page = Tab<MeasurementsPage>();
             Connectivity.SetNetworkAccess(NetworkAccess.None);
-            Server.StopAsync().Wait();
+            Task.Run(() => Server.StopAsync()).Wait();
             Choose(9);
             View<Entry>("sizeEntry").Text = "83";
             Save(L.Add, L.InsertOk);
@@ -241,7 +241,7 @@ namespace TrainingProgramPRO.Tests
             View<Entry>("weightEntry").Text = "76";
             Save(L.Add, L.InsertOk);
             Assert.Equal(2, App.Database.GetItems<Misurazioni>().Count(m => !m.Sync));
-            Server = StandInServer.StandIn.Start(Url, System.IO.Path.Combine(DataDir, "server"));
+            Server = Task.Run(() => StandInServer.StandIn.Start(Url, System.IO.Path.Combine(DataDir, "server"))).Result;
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             Launch();
             Assert.True(Wait(() => App.Database.GetItems<Misurazioni>().All(m => m.Sync), 30));

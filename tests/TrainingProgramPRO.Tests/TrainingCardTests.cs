@@ -19,7 +19,6 @@ namespace TrainingProgramPRO.Tests
     public class TrainingCardTests : AppTest
     {
         // Phone.Reset drops the timers but not Forms' animation ticker, stuck if a test ended mid-animation.
-        public TrainingCardTests() => Ticker.SetDefault(null);
 
         TrainingBoardPage OpenCard()
         {
@@ -247,27 +246,6 @@ namespace TrainingProgramPRO.Tests
             Synced(); // brings the server's copy back down
             Assert.NotNull(Today(105));
             Assert.Equal("12", Weight((string)Sent(105)["ReportPesi"]));
-        }
-    
-        [Fact]
-        public void Explore()
-        {
-            var card = OpenCard();
-            Server.StopAsync().Wait();
-            ((IMenuItemController)card.ToolbarItems[0]).Activate();
-            Console.WriteLine("X alert " + Wait(() => Phone.Dialogs.Count > 0, 15));
-            lock (Phone.Screen) foreach (var l in Phone.Screen) Console.WriteLine("X " + l);
-            Phone.Dialogs[0].Answer(true);
-            App.Database.ExecuteQuery("UPDATE SchedaAllenamento SET Attiva = ?", false);
-            var menu = (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
-            menu.ListView.SelectedItem = menu.CollectionList.First(item => item.TargetType == typeof(DashboardPage));
-            Pass(1);
-            card = OpenMenu<TrainingBoardPage>();
-            Console.WriteLine("X alert " + Wait(() => Phone.Dialogs.Count > 0, 15));
-            lock (Phone.Screen) foreach (var l in Phone.Screen) Console.WriteLine("X " + l);
-            ((IMenuItemController)card.ToolbarItems[1]).Activate();
-            Pass(1);
-            Console.WriteLine("X " + Current);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace TrainingProgramPRO.Helpers
         }
 
         public string Date { get; set; }
-        public double Weight { get; set; }
-        public double Height { get; set; }
+        public double? Weight { get; set; }
+        public double? Height { get; set; }
         public double? Measure_2 { get; set; }
         public double? Measure_3 { get; set; }
         public double? Measure_4 { get; set; }
