@@ -29,11 +29,9 @@ namespace TrainingProgramPRO.Tests
             WaitDialog(30).Answer(false);
         }
 
-        // Logs in, opens the card's day tab and taps a row. The phone's Reset keeps the animation
-        // ticker but drops its timer, which would stall the rest screens' fades: a fresh ticker.
+        // Logs in, opens the card's day tab and taps a row.
         TrainingBoardDayExecution OpenDay(int tab, int row)
         {
-            typeof(Ticker).GetField("s_ticker", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Start();
             var board = OpenMenu<TrainingBoardPage>();
             Assert.True(Wait(() => board.Children.Count > tab, 30));
