@@ -163,6 +163,7 @@ namespace Android.App
 
     public class Notification
     {
+        public int Id { get; internal set; }
         public string ChannelId { get; internal set; }
         public string Title { get; internal set; }
         public string Text { get; internal set; }

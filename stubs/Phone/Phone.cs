@@ -57,10 +57,9 @@ namespace PhoneStandIn
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
         public static readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
         public static readonly List<Notification> Notifications = new List<Notification>();
-        public static readonly List<Page> ShownPages = new List<Page>();
         public static readonly List<object> Renderers = new List<object>();
         public static Activity CurrentActivity { get; private set; }
-        public static Assembly Head { get; private set; }
+        static Assembly Head;
         public static TimeSpan Now => clock.Elapsed + skipped;
         internal static bool IsMainThread => mainThread == null || Thread.CurrentThread == mainThread;
 
@@ -165,7 +164,9 @@ namespace PhoneStandIn
         {
             lock (Notifications)
             {
-                Notifications.RemoveAll(n => n.GetHashCode() == id);
+                // A notification posted again under the same id replaces the earlier one.
+                Notifications.RemoveAll(n => n.Id == id);
+                notification.Id = id;
                 Notifications.Add(notification);
             }
             Show("notification", $"{notification.Title}: {notification.Text}");
@@ -187,7 +188,6 @@ namespace PhoneStandIn
             lock (Screen) Screen.Clear();
             lock (Dialogs) Dialogs.Clear();
             lock (Notifications) Notifications.Clear();
-            lock (ShownPages) ShownPages.Clear();
             lock (Renderers) Renderers.Clear();
             CurrentActivity = null;
             Unload();
@@ -228,7 +228,6 @@ namespace PhoneStandIn
 
         static void OnPageShown(Page page)
         {
-            lock (ShownPages) ShownPages.Add(page);
             Show("page", $"{page.GetType().Name} \"{page.Title}\"");
             CreateRenderers(page);
         }
