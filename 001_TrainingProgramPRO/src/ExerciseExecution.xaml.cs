@@ -422,40 +422,10 @@ namespace TrainingProgramPRO
                     // A relative start image path is made absolute against the site URL, because
                     // the web view cannot resolve it.
                     string poster = _exercise.StartImg.Contains("http") ? _exercise.StartImg : Constants.SiteUrl + _exercise.StartImg;
-                    // On Android the video runs inside an HTML page. play, pause and audioOnOff
-                    // are called from native code; audioOnOff mutes when it receives the string
-                    // 'True', which matches C# bool.ToString().
-                    string html = "<!DOCTYPE html>" +
-                        "<html> " +
-                        "<body>" +
-                        "<div style=\"text-align:center;\"> " +
-                        "<video webkit-playsinline playsinline=\"true\" id=\"videoPlayer\"" +
-                        string.Format(" poster=\"{0}\" style=\"max-height:{1}px;max-width:100%;margin:0 auto;\" loop=\"true\">", poster, height) +
-                        "<source src=\"" + videoUrl + "\" type=\"video/mp4\" >" +
-                        " </video></div>" +
-                        "<script type=\"text/javascript\">" +
-                        "var myVideo = document.getElementById(\"videoPlayer\");" +
-                        "function play(currentTime) { " +
-                        "    if (myVideo.paused) {" +
-                        "        if(currentTime != 0) myVideo.currentTime = currentTime;" +
-                        "        myVideo.play();" +
-                        "    }" +
-                        "}" +
-                        "function pause() { " +
-                        "    if (!myVideo.paused) " +
-                        "        myVideo.pause(); " +
-                        "}" +
-                        "function audioOnOff(audio) { " +
-                        "    if (audio === 'True') " +
-                        "        myVideo.muted = true; " +
-                        "    else" +
-                        "         myVideo.muted = false; " +
-                        "}" +
-                        "</script></body></html>";
 
                     videoView.Source = new HtmlWebViewSource()
                     {
-                        Html = html,
+                        Html = VideoHelpers.PlayerHtml(poster, height, videoUrl),
                     };
                 }
 

@@ -313,14 +313,7 @@ namespace TrainingProgramPRO
                 // PlayVideo and PlayPause evaluate.
                 videoView.Source = new HtmlWebViewSource
                 {
-                    Html = "<!DOCTYPE html><html><body><div style=\"text-align:center;\">" +
-                        $"<video webkit-playsinline playsinline=\"true\" id=\"videoPlayer\" poster=\"{(_exercise.StartImg.Contains("http") ? _exercise.StartImg : Constants.SiteUrl + _exercise.StartImg)}\"" +
-                        $" style=\"max-height:{(int)((metrics.Height / metrics.Density) - 120) / 2}px;max-width:100%;margin:0 auto;\" loop=\"true\">" +
-                        $"<source src=\"{videoUrl}\" type=\"video/mp4\"></video></div>" +
-                        "<script type=\"text/javascript\">var myVideo = document.getElementById(\"videoPlayer\");" +
-                        "function play(currentTime) { if (myVideo.paused) { if (currentTime != 0) myVideo.currentTime = currentTime; myVideo.play(); } }" +
-                        "function pause() { if (!myVideo.paused) myVideo.pause(); }" +
-                        "function audioOnOff(audio) { myVideo.muted = audio === 'True'; }</script></body></html>"
+                    Html = VideoHelpers.PlayerHtml(_exercise.StartImg.Contains("http") ? _exercise.StartImg : Constants.SiteUrl + _exercise.StartImg, (int)((metrics.Height / metrics.Density) - 120) / 2, videoUrl)
                 };
             }
             else if (video)

@@ -7,6 +7,43 @@ namespace TrainingProgramPRO.Helpers
 {
     public static class VideoHelpers
     {
+        /// <summary>
+        /// The page that plays an exercise video in a web view, as high as the given height.
+        /// </summary>
+        public static string PlayerHtml(string poster, int height, string videoUrl)
+        {
+            // On Android the video runs inside an HTML page. play, pause and audioOnOff
+            // are called from native code; audioOnOff mutes when it receives the string
+            // 'True', which matches C# bool.ToString().
+            return "<!DOCTYPE html>" +
+                "<html> " +
+                "<body>" +
+                "<div style=\"text-align:center;\"> " +
+                "<video webkit-playsinline playsinline=\"true\" id=\"videoPlayer\"" +
+                string.Format(" poster=\"{0}\" style=\"max-height:{1}px;max-width:100%;margin:0 auto;\" loop=\"true\">", poster, height) +
+                "<source src=\"" + videoUrl + "\" type=\"video/mp4\" >" +
+                " </video></div>" +
+                "<script type=\"text/javascript\">" +
+                "var myVideo = document.getElementById(\"videoPlayer\");" +
+                "function play(currentTime) { " +
+                "    if (myVideo.paused) {" +
+                "        if(currentTime != 0) myVideo.currentTime = currentTime;" +
+                "        myVideo.play();" +
+                "    }" +
+                "}" +
+                "function pause() { " +
+                "    if (!myVideo.paused) " +
+                "        myVideo.pause(); " +
+                "}" +
+                "function audioOnOff(audio) { " +
+                "    if (audio === 'True') " +
+                "        myVideo.muted = true; " +
+                "    else" +
+                "         myVideo.muted = false; " +
+                "}" +
+                "</script></body></html>";
+        }
+
         public static bool IsYouTubeUrl(string testUrl)
         {
             string pattern = @"^(https://youtu\.be/([a-zA-Z0-9]|_|-)+($|\?.*)|https?://www\.youtube\.com/watch\?v=([a-zA-Z0-9]|_|-)+($|&).*)";
