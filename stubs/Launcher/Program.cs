@@ -12,10 +12,7 @@ static class Program
     static int Main(string[] args)
     {
         int seconds = args.Length > 1 && args[0] == "--seconds" ? int.Parse(args[1]) : int.MaxValue;
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var url = Settings.FreeUrl();
         var state = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "stand-in-server");
         var server = StandInServer.StandIn.Start(url, state);
         Settings.PointAt(url);
@@ -32,6 +29,16 @@ static class Program
 
 public static class Settings
 {
+    // An address on this machine with a port that no one listens on.
+    public static string FreeUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return url;
+    }
+
     // Points every address the app reads at the stand-in server at url.
     public static void PointAt(string url)
     {

@@ -11,8 +11,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void FramesOnAShownPageGetTheHeadsFrameRenderer()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer();
             var tabs = OpenMenu<PriravexPage>();
             tabs.CurrentPage = tabs.Children.OfType<CustomerService>().Single();
             Assert.True(Wait(() => Current is CustomerService));

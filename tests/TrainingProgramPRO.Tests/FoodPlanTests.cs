@@ -16,8 +16,7 @@ namespace TrainingProgramPRO.Tests
             var date = made == null ? "null" : $"\"{made:yyyy-MM-dd}\"";
             using (var http = new HttpClient())
                 Assert.True(http.PostAsync(Url + "/stand-in/diet", new StringContent("{\"date\":" + date + "}", Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
-            LogIn();
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer();
         }
 
         static MainMenu Menu => (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
@@ -172,8 +171,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void AnExpiredDietShowsTheExpiryMessageInsteadOfAPlan()
         {
-            LogIn(); // the stand-in's own diet, dated long ago
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer(); // the stand-in's own diet, dated long ago
             Menu.ListView.SelectedItem = Menu.CollectionList.First(item => item.TargetType == typeof(PriravexPage));
             var alert = WaitDialog();
             Assert.Equal(L.ExpiredFoodPlan, alert.Message);

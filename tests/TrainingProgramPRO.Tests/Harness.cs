@@ -1,13 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Android.Content;
 using Microsoft.AspNetCore.Builder;
 using PhoneStandIn;
 using TrainingProgramPRO.Droid;
+using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -34,10 +33,7 @@ namespace TrainingProgramPRO.Tests
             var reminders = (Plugin.LocalNotification.NotificationService)Plugin.LocalNotification.LocalNotificationCenter.Current;
             reminders.Cancel(reminders.Scheduled.Select(r => r.NotificationId).ToArray());
             WindowsAzure.Messaging.NotificationHub.Registrations.Clear();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Url = Settings.FreeUrl();
             Server = StandInServer.StandIn.Start(Url, Path.Combine(DataDir, "server"));
             Settings.PointAt(Url);
         }
@@ -119,6 +115,16 @@ namespace TrainingProgramPRO.Tests
             Assert.True(Wait(() => (main.Detail as NavigationPage)?.CurrentPage is T), $"{typeof(T).Name} did not open");
             return (T)((NavigationPage)main.Detail).CurrentPage;
         }
+
+        // Logs in, then turns down the questionnaire that the sync offers when it ends.
+        protected void LogInPastTheOffer()
+        {
+            LogIn();
+            WaitDialog(30).Answer(false);
+        }
+
+        // The seeded member as the stand-in server keeps it.
+        protected JToken ServerMember() => JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "server", "state.json")))["members"][0];
 
         // Logs in through the login page as a person would and waits for the main page's sync.
         protected void LogIn()

@@ -27,12 +27,10 @@ namespace TrainingProgramPRO.Tests
 
         void IDisposable.Dispose() { Environment.SetEnvironmentVariable("TZ", zone); TimeZoneInfo.ClearCachedData(); Dispose(); }
 
-        // Logs in and lets the sync end (it offers the questionnaire: not now).
-        void Start() { LogIn(); WaitDialog(30).Answer(false); }
 
         T Tab<T>() where T : Page
         {
-            Start();
+            LogInPastTheOffer();
             var tabs = OpenMenu<ProfileMeasurementsPage>();
             tabs.CurrentPage = tabs.Children.OfType<T>().Single();
             return (T)Current;
@@ -75,7 +73,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void TheDashboardButtonOpensTheThreeTabsForToday()
         {
-            Start();
+            LogInPastTheOffer();
             View<Button>("addMeasurementsBtn").SendClicked();
             Assert.True(Wait(() => Current is MeasurementsPage));
             var tabs = (ProfileMeasurementsPage)Current.Parent;
@@ -158,7 +156,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void SkinfoldResultsShowByRange()
         {
-            Start();
+            LogInPastTheOffer();
             Charts(1);
             RangeShows("6M", 3, r => ((Plicometrie)r).PercentualeGrasso.Value, 15.6);
             RangeShows("1M", 1, r => double.Parse(((Plicometrie)r).PesoMassaMagra), 66.17);
@@ -168,7 +166,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void BiaResultsShowByRange()
         {
-            Start();
+            LogInPastTheOffer();
             Charts(2);
             RangeShows("6M", 2, r => ((Bia)r).FFM, 64.9);
             RangeShows("1" + L.Year, 3, r => ((Bia)r).FFM, 64.9);

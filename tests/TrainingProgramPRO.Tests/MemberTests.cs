@@ -17,15 +17,6 @@ namespace TrainingProgramPRO.Tests
 {
     public class MemberTests : AppTest
     {
-        // Logs in and turns down the questionnaire the sync offers.
-        void Start()
-        {
-            LogIn();
-            WaitDialog(30).Answer(false);
-        }
-
-        JToken Member() => JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "server", "state.json")))["members"][0];
-
         static UserSettings Stored() => JsonConvert.DeserializeObject<UserSettings>(Preferences.Get("userSettings", ""));
 
         static void Answer(string message)
@@ -58,7 +49,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void ASmartStartFilledInReachesTheServerAndLoadsBack()
         {
-            Start();
+            LogInPastTheOffer();
             OpenMenu<SmartStartPage>();
             Assert.Equal("Perdere 3 kg", View<Editor>("smartStart1").Text);
             Assert.True(View<CheckBox>("giorno3").IsChecked);
@@ -68,7 +59,7 @@ namespace TrainingProgramPRO.Tests
             View<CheckBox>("alone").IsChecked = false;
             Find<Button>(b => b.Text == L.AddSmartStart).SendClicked();
             Answer(L.InsertOk);
-            var sent = Member()["smartStart"];
+            var sent = ServerMember()["smartStart"];
             Assert.Equal("Correre 10 km", (string)sent["Obiettivo"]);
             Assert.Equal("2,4,6", (string)sent["GiorniDisponibili"]);
             Assert.Equal("1", (string)sent["PreferenzaAllenamento"]);
@@ -84,19 +75,19 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void AQuestionnaireWithARequiredAnswerMissingIsRefusedAndOnceAnsweredSent()
         {
-            Start();
+            LogInPastTheOffer();
             OpenQuestionnaire();
             Type(Find<Editor>(e => e.AutomationId == "text-1"), "Insegnante");
             View<Button>("submit").SendClicked();
             Answer(L.RequiredFields);
-            Assert.Null(Member()["questionnaireAnswers"]?.FirstOrDefault());
+            Assert.Null(ServerMember()["questionnaireAnswers"]?.FirstOrDefault());
             Find<Picker>(p => p.AutomationId == "select-3").SelectedIndex = 2;
             // A radio answer changed keeps the last choice.
             Find<RadioButton>(r => (string)r.Value == "si").IsChecked = true;
             Find<RadioButton>(r => (string)r.Value == "no").IsChecked = true;
             View<Button>("submit").SendClicked();
             Answer(L.InsertOk);
-            var sent = (JArray)Member()["questionnaireAnswers"][0]["Risposte"];
+            var sent = (JArray)ServerMember()["questionnaireAnswers"][0]["Risposte"];
             Assert.Equal("Insegnante", (string)sent.Single(a => (string)a["id"] == "text-1")["text"]);
             Assert.Equal("mas", (string)sent.Single(a => (string)a["id"] == "select-3")["options"].Single());
             Assert.Equal("no", (string)sent.Single(a => (string)a["id"] == "radio-4")["options"].Single());
@@ -109,7 +100,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void ATappedDocumentOpensAsAPdf()
         {
-            Start();
+            LogInPastTheOffer();
             OpenMenu<DocumentsPage>();
             var list = View<ListView>("documentsListView");
             Assert.Equal(new[] { "Consenso privacy", "Regolamento della palestra" }, ((List<Documents>)list.ItemsSource).Select(d => d.Nome));
@@ -125,7 +116,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void ADownloadableDocumentIsMailedByTheServer()
         {
-            Start();
+            LogInPastTheOffer();
             OpenMenu<DocumentsPage>();
             View<ListView>("documentsListView").NotifyRowTapped(0, null);
             Assert.True(Wait(() => Current is PdfViewerPage));
@@ -137,7 +128,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void TheNotificationHistoryShowsTheServersMessagesWithLinks()
         {
-            Start();
+            LogInPastTheOffer();
             OpenMenu<PushNotificationsPage>();
             var shown = (List<PushNotification>)View<ListView>("pushListView").ItemsSource;
             Assert.Equal(new[] { "Orari festivi", "Nuova scheda", "Benvenuto!" }, shown.Select(n => n.Titolo));
@@ -147,7 +138,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void ATappedPushNotificationOpensTheNotificationHistoryWithTheAppOpenOrClosed()
         {
-            Start();
+            LogInPastTheOffer();
             Phone.Push(new Dictionary<string, string> { { "title", "Palestra chiusa" }, { "message", "Domani chiudiamo alle 12." } });
             var posted = Assert.Single(Phone.Notifications);
             Assert.Equal("Palestra chiusa", posted.Title);
@@ -183,7 +174,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void EachSettingsSwitchIsStored()
         {
-            Start();
+            LogInPastTheOffer();
             OpenMenu<SettingsPage>();
             Toggle("note", true);
             Toggle("audiovideo", true);
@@ -202,7 +193,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void TurningRemindersOffCancelsTheScheduledOnes()
         {
-            Start();
+            LogInPastTheOffer();
             var reminders = (NotificationService)LocalNotificationCenter.Current;
             var ids = (Preferences.Get("idNotificheScheda", "") + "," + Preferences.Get("idNotificheAttivita", "")).Split(',').Where(i => i != "").Select(int.Parse).ToList();
             Assert.NotEmpty(ids);

@@ -23,8 +23,7 @@ namespace TrainingProgramPRO.Tests
         // Logs in, dismisses the questionnaire offer and opens the planning from the side menu.
         SfCalendar OpenPlanning()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer();
             return OpenMenu<PlanningPage>().FindByName<SfCalendar>("calendar");
         }
 
@@ -63,8 +62,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void ThePlanningShowsTheCoachsEventsAndTheStoredWorkoutsAndMeasures()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer();
             View<Button>("showPlanningBtn").SendClicked();
             Assert.True(Wait(() => Current is PlanningPage));
             var events = Calendar.DataSource;

@@ -22,17 +22,10 @@ namespace TrainingProgramPRO.Tests
     // The card's groups (day 2: a 3-round circuit; day 3: a 10-minute timed group) and statistics.
     public class TechniqueTests : AppTest
     {
-        // Logs in and declines the questionnaire the sync offers.
-        void Start()
-        {
-            LogIn();
-            WaitDialog(30).Answer(false);
-        }
-
         // Logs in, opens the card's day tab and taps a row.
         TrainingBoardDayExecution OpenDay(int tab, int row)
         {
-            Start();
+            LogInPastTheOffer();
             var board = OpenMenu<TrainingBoardPage>();
             Assert.True(Wait(() => board.Children.Count > tab, 30));
             board.CurrentPage = board.Children[tab];
@@ -217,7 +210,7 @@ namespace TrainingProgramPRO.Tests
         // 4 Dec and plank on 9 Dec, and only Squat has two weighed workouts.
         void OpenStatistics(out StatTrainingPage page, out string squatSet1)
         {
-            Start();
+            LogInPastTheOffer();
             var stats = page = OpenMenu<StatTrainingPage>();
             Assert.True(Wait(() => Charts(stats).Length == 2 && Charts(stats)[0].Series.Count == 1));
             var charts = Charts(page);

@@ -22,8 +22,7 @@ namespace TrainingProgramPRO.Tests
 
         TrainingBoardPage OpenCard()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer();
             var card = OpenMenu<TrainingBoardPage>();
             Assert.True(Wait(() => card.Children.Count == 4));
             return card;
@@ -69,7 +68,7 @@ namespace TrainingProgramPRO.Tests
 
         static string Inline(TrainingBoardDayExecution run) => Source(run.Content.FindByName<WebView>("videoView"));
 
-        JToken Sent(int idExercise) => JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "server", "state.json")))["members"][0]["executions"]
+        JToken Sent(int idExercise) => ServerMember()["executions"]
             .Single(e => (int)e["IDEsercizio"] == idExercise && (DateTime)e["DataEsecuzione"] == DateTime.Today);
 
         static string Weight(string reportPesi) => (string)JArray.Parse(reportPesi)[0]["weight"];
@@ -91,8 +90,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void TheDashboardOpensTheCardWithADayPerTabItsInfoAndARefresh()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer();
             View<Button>("playTBoardBtn").SendClicked();
             Assert.True(Wait(() => Current is TrainingBoardDayPage));
             var card = (TrainingBoardPage)Current.Parent;
@@ -238,8 +236,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void AnUnsentExecutionIsUploadedOnceOnTheNextSync()
         {
-            LogIn();
-            WaitDialog(30).Answer(false);
+            LogInPastTheOffer();
             App.Database.SaveItem(new EsecuzioneEsercizi { IDEsercizio = 105, NomeEsercizo = "Curl con manubri", DataEsecuzione = DateTime.Today, IDScheda = 555, Esecuzione = "[]", ReportPesi = "[{\"weight\":\"12\"}]" });
             Synced();
             Assert.True(Today(105).Sync);
