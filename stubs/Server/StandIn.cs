@@ -159,8 +159,7 @@ public static class StandIn
             return Reply(c, list);
         });
 
-        // Upsert on (exercise, day, card, tab); "ids" gives back each posted item's own ID, in
-        // order, because the app writes it into its local primary key.
+        // Upsert on (exercise, day, card, tab); "ids" are the server ids, in order.
         Post("trainingboardsapi/addexercisesexecution", (c, m, body) =>
         {
             if (body is not JsonArray items) return Bad("expected an array");
@@ -177,7 +176,7 @@ public static class StandIn
                 e["ReportPesi"] = Str(it["ReportPesi"]);
                 e["Note"] = Str(it["Note"]);
                 e["Esecuzione"] = Str(it["Esecuzione"]);
-                ids.Add(Int(it["ID"]));
+                ids.Add(Int(e["IdEsecuzione"]));
             }
             st.Save();
             return IdsReply(c, ids);
@@ -220,7 +219,7 @@ public static class StandIn
         Get("measuresapi/getplicometry", (c, m) => Reply(c, Dated(m, "plicometry", c)));
         Get("measuresapi/getbia", (c, m) => Reply(c, Dated(m, "bia", c)));
 
-        // start and end come as yyyy/MM/dd with the device's date separator; both days count.
+        // start and end come as yyyy/MM/dd; both days count.
         Get("userapi/getevents", (c, m) =>
         {
             var from = QueryDate(c, "start") ?? DateTime.MinValue;
