@@ -221,6 +221,7 @@ namespace TrainingProgramPRO.Tests
             Find<Button>().SendClicked();
             Assert.True(Wait(() => Current == run));
             Back(card);
+            Assert.True(Wait(() => Today(102).Sync)); // the day page sends it on its return
 
             run = Run(card, 0, 2);
             Tap(run.Content, "playPausaBtn");
