@@ -32,6 +32,9 @@ namespace TrainingProgramPRO.Tests
         {
             LogInPastTheOffer();
             var tabs = OpenMenu<ProfileMeasurementsPage>();
+            // The weight tab loads the day's stored values on a worker thread; a person types after that.
+            var weights = tabs.Children.OfType<HeightWeightPage>().Single();
+            Assert.True(Wait(() => typeof(HeightWeightPage).GetField("misurazioniHeight", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(weights) != null));
             tabs.CurrentPage = tabs.Children.OfType<T>().Single();
             return (T)Current;
         }
