@@ -29,8 +29,8 @@ namespace TrainingProgramPRO
         {
             InitializeComponent();
             SetDefaultPageSettings(this);
-            // The loading dialog is shared through App.Progress and hidden at the end of SyncData
-            // or on its failure paths.
+            // The loading dialog is shared through App.Progress and hidden at the end of SyncData,
+            // on its failure paths, or at once when the sync does not run.
             App.Progress = UserDialogs.Instance.Loading("Please wait...", maskType: MaskType.Black);
             mainMenuPage.ListView.ItemSelected += async (s, e) => await OnItemSelectedAsync(s, e);
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -39,6 +39,7 @@ namespace TrainingProgramPRO
                 // call; without network access it does not run.
                 Task.Run(() => { SyncData(); });
             }
+            else App.Progress.Hide();
         }
         
         private async Task OnItemSelectedAsync(object sender, SelectedItemChangedEventArgs e)

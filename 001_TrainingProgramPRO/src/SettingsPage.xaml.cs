@@ -105,12 +105,13 @@ namespace TrainingProgramPRO
                             // The tags are the gym registration prefixed with "Palestra_" and the
                             // user id.
                             List<string> list = new List<string>() { "Palestra_" + user.IdRegistrazione, user.UserId };
-                            // The flag is set only when a registration ID exists; otherwise the
-                            // switch stays on while NotifichePush stays false.
+                            // The flags are set only when a registration ID exists (push is then
+                            // allowed); otherwise the switch stays on while NotifichePush stays false.
                             if (!string.IsNullOrEmpty(hub.ID))
                             {
                                 hub.UpdateTags(hub.ID, list);
                                 userSettings.NotifichePush = true;
+                                userSettings.NotifichePushAbilitate = true;
                             }
                         }
                         Preferences.Set("userSettings", JsonConvert.SerializeObject(userSettings));

@@ -131,8 +131,15 @@ namespace PhoneStandIn
             SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             var launcher = head.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             var activity = StartActivity(intent ?? new Intent(null, launcher));
-            // Firebase hands the app its device token once it runs.
-            Post(() => MessagingService()?.OnNewToken("device-token-" + Environment.MachineName.ToLowerInvariant()));
+            // Firebase hands the app its device token when the install first runs, and keeps it in
+            // the install's own storage; later launches of the same install get none.
+            var tokenFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "firebase.token");
+            if (!File.Exists(tokenFile))
+            {
+                var token = "device-token-" + Environment.MachineName.ToLowerInvariant();
+                File.WriteAllText(tokenFile, token);
+                Post(() => MessagingService()?.OnNewToken(token));
+            }
             return activity;
         }
 

@@ -32,6 +32,19 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void AnotherStartKeepsTheDevicesRegistrationAndTags()
+        {
+            LogInPastTheOffer();
+            var id = Preferences.Get("registrationId", null);
+            var tags = NotificationHub.Registrations[id].Tags;
+            Launch();
+            Assert.True(Wait(() => Current is DashboardPage));
+            Phone.Advance(System.TimeSpan.FromSeconds(1));
+            Assert.Equal(id, Preferences.Get("registrationId", null));
+            Assert.Equal(tags, NotificationHub.Registrations[id].Tags);
+        }
+
+        [Fact]
         public void AnEmptyOrMalformedEmailIsRefused()
         {
             Launch();

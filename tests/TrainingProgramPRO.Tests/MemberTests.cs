@@ -36,8 +36,10 @@ namespace TrainingProgramPRO.Tests
 
         static void Tap(View view) => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
 
-        static void Toggle(string tipo, bool on) => ((ITemplatedItemsView<Cell>)View<ListView>("list")).TemplatedItems
-            .Where(c => ((Setting)c.BindingContext).Tipo == tipo).Select(c => (Switch)((Grid)((ViewCell)c).View).Children[1]).Single().IsToggled = on;
+        static Switch SwitchOf(string tipo) => ((ITemplatedItemsView<Cell>)View<ListView>("list")).TemplatedItems
+            .Where(c => ((Setting)c.BindingContext).Tipo == tipo).Select(c => (Switch)((Grid)((ViewCell)c).View).Children[1]).Single();
+
+        static void Toggle(string tipo, bool on) => SwitchOf(tipo).IsToggled = on;
 
         QuestionnairePage OpenQuestionnaire()
         {
@@ -188,6 +190,20 @@ namespace TrainingProgramPRO.Tests
             Toggle("notifiche", true);
             var user = JsonConvert.DeserializeObject<User>(Preferences.Get("userInfo", null));
             Assert.Equal(new[] { $"Palestra_{user.IdRegistrazione}", user.UserId }, NotificationHub.Registrations[Preferences.Get("registrationId", null)].Tags);
+        }
+
+        [Fact]
+        public void ThePushSwitchReopensAsItWasLeft()
+        {
+            LogInPastTheOffer();
+            foreach (var on in new[] { true, false })
+            {
+                OpenMenu<SettingsPage>();
+                Toggle("notifiche", on);
+                OpenMenu<DashboardPage>();
+                OpenMenu<SettingsPage>();
+                Assert.Equal(on, SwitchOf("notifiche").IsToggled);
+            }
         }
 
         [Fact]

@@ -55,6 +55,18 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void OfflineAStoredLoginStartsWithNoLoadingMaskLeftUp()
+        {
+            LogIn();
+            WaitForSync().Answer(false);
+            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            Launch();
+            Assert.True(Wait(() => Current is DashboardPage));
+            Assert.False(((Acr.UserDialogs.ProgressDialog)App.Progress).IsShowing);
+            OpenMenu<TrainingBoardPage>();
+        }
+
+        [Fact]
         public void LoggingOutEmptiesTheDeviceAndShowsTheLoginPage()
         {
             LogIn();
