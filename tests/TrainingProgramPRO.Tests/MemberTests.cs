@@ -196,9 +196,9 @@ namespace TrainingProgramPRO.Tests
         public void ThePushSwitchReopensAsItWasLeft()
         {
             LogInPastTheOffer();
+            OpenMenu<SettingsPage>();
             foreach (var on in new[] { true, false })
             {
-                OpenMenu<SettingsPage>();
                 Toggle("notifiche", on);
                 OpenMenu<DashboardPage>();
                 OpenMenu<SettingsPage>();
