@@ -356,21 +356,25 @@ namespace TrainingProgramPRO
             }
         }
 
+        int currentTimer;
+
         void StartTimer()
         {
             // Returning playing keeps the timer repeating only while running; after a pause or the
-            // end of a set it stops on its next tick.
+            // end of a set it stops on its next tick. A newer timer replaces it too, so a resume
+            // before that tick (as when full screen opens) does not leave two counting.
+            var timer = ++currentTimer;
             Device.StartTimer(TimeSpan.FromSeconds(timespan), () =>
             {
                 Task.Run(() =>
                 {
-                    if (playing)
+                    if (playing && timer == currentTimer)
                     {
                         UpdateView(null, null);
                     }
                 });
 
-                return playing;
+                return playing && timer == currentTimer;
             });
         }
 

@@ -301,10 +301,11 @@ namespace TrainingProgramPRO
                 weight.Text = (string)specifications.GetValue("weight");
             }
 
-            // A direct video link comes first, then a Vimeo link, both only with Internet.
+            // A direct video link comes first, then a Vimeo or YouTube link, all only with Internet.
             videoUrl = Connectivity.NetworkAccess != NetworkAccess.Internet ? null
                 : !string.IsNullOrEmpty(_exercise.VideoFileLink) ? _exercise.VideoFileLink
-                : !string.IsNullOrEmpty(_exercise.Video) && VideoHelpers.IsVimeoUrl(_exercise.Video) ? VimeoVideoIdExtension.Convert(VideoHelpers.GetVimeoVideo(_exercise.Video)) : null;
+                : !string.IsNullOrEmpty(_exercise.Video) && VideoHelpers.IsVimeoUrl(_exercise.Video) ? VimeoVideoIdExtension.Convert(VideoHelpers.GetVimeoVideo(_exercise.Video))
+                : !string.IsNullOrEmpty(_exercise.Video) && VideoHelpers.IsYouTubeUrl(_exercise.Video) ? YouTubeVideoIdExtension.Convert(VideoHelpers.YouTubeVideoIdFromUrl(_exercise.Video)) : null;
             video = !string.IsNullOrEmpty(videoUrl);
 
             if (video && Device.RuntimePlatform == Device.Android)
@@ -411,15 +412,18 @@ namespace TrainingProgramPRO
             }
         }
 
+        int currentTimer;
+
         void StartTimer()
         {
+            var timer = ++currentTimer;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 // The tick runs off the UI thread. Everything in UpdateView that touches views is
                 // posted back through BeginInvokeOnMainThread.
                 Task.Run(() =>
                 {
-                    if (playing)
+                    if (playing && timer == currentTimer)
                     {
                         UpdateView(null, null);
                     }
@@ -427,8 +431,9 @@ namespace TrainingProgramPRO
 
                 // Device.StartTimer keeps firing only while the callback returns true. Pausing
                 // sets playing to false, which ends this timer on its next tick, so each resume
-                // must start a new one.
-                return playing;
+                // must start a new one; a newer timer ends it too, so a resume before that tick
+                // does not leave two counting.
+                return playing && timer == currentTimer;
             });
         }
 

@@ -47,6 +47,7 @@ namespace PhoneStandIn
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static TimeSpan skipped;
         static Thread mainThread;
+        static MainThreadContext context = new MainThreadContext();
         static readonly ConditionalWeakTable<object, object> seen = new ConditionalWeakTable<object, object>();
         static Dictionary<Type, Type> renderers;
         // Forms holds back a page's alerts until a platform renderer has taken the page.
@@ -113,7 +114,7 @@ namespace PhoneStandIn
             var target = Now + time;
             while (true)
             {
-                while (RunOnce()) { }
+                Settle();
                 TimeSpan next;
                 lock (timers) next = timers.Count == 0 ? TimeSpan.MaxValue : timers.Min(t => t.due);
                 if (next > target) break;
@@ -123,12 +124,23 @@ namespace PhoneStandIn
             while (RunOnce()) { }
         }
 
+        // Before the clock leaps, the work the app has under way finishes, as it would in that time
+        // on the phone: its worker threads' queued items and the async steps it awaits on the main
+        // thread (such as a short Task.Delay), unless a dialog waits for the person. At most a
+        // second of real time.
+        static void Settle()
+        {
+            var end = DateTime.UtcNow.AddSeconds(1);
+            while (RunOnce() || (DateTime.UtcNow < end && (ThreadPool.PendingWorkItemCount > 0 || (context.Steps > 0 && Dialogs.Count == 0))))
+                Thread.Sleep(1);
+        }
+
         // The launcher: a tap on the icon starts the activity marked MainLauncher = true.
         public static Activity Launch(Assembly head, Intent intent = null)
         {
             Head = head;
             mainThread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+            SynchronizationContext.SetSynchronizationContext(context = new MainThreadContext());
             var launcher = head.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             var activity = StartActivity(intent ?? new Intent(null, launcher));
             // Firebase hands the app its device token when the install first runs, and keeps it in
@@ -256,6 +268,19 @@ namespace PhoneStandIn
                 Appear(container.CurrentPage);
         }
 
+        // A page leaves the screen: it disappears, and so do the pages it shows. Forms hands this
+        // down through navigation and tabbed pages itself, but not through a flyout page.
+        static void Disappear(Page page)
+        {
+            if (page == null) return;
+            page.SendDisappearing();
+            if (page is FlyoutPage flyout)
+            {
+                Disappear(flyout.Flyout);
+                Disappear(flyout.Detail);
+            }
+        }
+
         static void Follow(Page page)
         {
             if (seen.TryGetValue(page, out _)) return;
@@ -311,7 +336,7 @@ namespace PhoneStandIn
             public Task PushModalAsync(Page page) => PushModalAsync(page, true);
             public Task PushModalAsync(Page page, bool animated)
             {
-                (modals.LastOrDefault() ?? Xamarin.Forms.Application.Current.MainPage)?.SendDisappearing();
+                Disappear(modals.LastOrDefault() ?? Xamarin.Forms.Application.Current.MainPage);
                 modals.Add(page);
                 Appear(page);
                 return Task.CompletedTask;
@@ -341,6 +366,10 @@ namespace PhoneStandIn
 
         class MainThreadContext : SynchronizationContext
         {
+            // The app's async void steps under way (each await of theirs resumes through Post).
+            internal int Steps;
+            public override void OperationStarted() => Interlocked.Increment(ref Steps);
+            public override void OperationCompleted() => Interlocked.Decrement(ref Steps);
             public override void Post(SendOrPostCallback d, object state) => queue.Enqueue(() => d(state));
             public override void Send(SendOrPostCallback d, object state)
             {

@@ -55,15 +55,11 @@ namespace TrainingProgramPRO.Tests
 
         static string RestTitle => (Current as ExerciseRest)?.FindByName<Label>("title").Text;
 
-        // Lets phone time pass a second at a time (the runners count on worker threads) until done.
+        // Lets phone time pass a second at a time until done.
         static bool Pass(Func<bool> done)
         {
             for (var i = 0; i < 400 && !done(); i++)
-            {
                 Phone.Advance(TimeSpan.FromSeconds(1));
-                Phone.RunUntil(() => ThreadPool.PendingWorkItemCount == 0, 1);
-                Phone.RunUntil(() => false, 0.01);
-            }
             return done();
         }
 
@@ -115,6 +111,34 @@ namespace TrainingProgramPRO.Tests
             Assert.True(Pass(() => RestTitle == null));
             Tap(Text("\uf04e", loop));
             Assert.IsType<RestExecution>(page.Content);
+        }
+
+        [Fact]
+        public void ACircuitEndsAfterItsLastRoundAndStaysEnded()
+        {
+            var loop = (ExercisesLoopExecution)OpenDay(1, 0).Content;
+            TapTile(Find<CollectionView>(root: loop), 0);
+            WaitDialog().Choose(L.InsertWheightNote);
+            WaitDialog().Answer(true); // "start the exercise first"
+            var round = Text("1/3", loop);
+            var play = Text("\uf04b", loop);
+            Tap(play);
+            var ended = 0; // seconds with play greyed
+            for (var second = 0; second < 260; second++)
+            {
+                Phone.Advance(TimeSpan.FromSeconds(1));
+                if (play.TextColor == Color.LightGray) ended++;
+                else Assert.Equal(0, ended);
+            }
+            Assert.InRange(ended, 30, 80);
+            Assert.Equal("3/3", round.Text);
+        }
+
+        [Fact]
+        public void ACircuitExercisesYouTubeLinkPlaysInline()
+        {
+            var loop = (ExercisesLoopExecution)OpenDay(1, 0).Content;
+            Assert.Contains($"<source src=\"{Url}/media/burpee.mp4\"", ((HtmlWebViewSource)Find<WebView>(root: loop).Source).Html);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace TrainingProgramPRO.Tests
             ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
         }
 
-        static void Pass(double seconds) { Phone.Advance(TimeSpan.FromSeconds(seconds)); Phone.RunUntil(() => false, 0.2); }
+        static void Pass(double seconds) => Phone.Advance(TimeSpan.FromSeconds(seconds));
 
         static IList Rows(Page day) => (IList)day.FindByName<ListView>("exercisesListView").ItemsSource;
 
@@ -156,6 +156,32 @@ namespace TrainingProgramPRO.Tests
             Assert.Equal("Curl con manubri", run.Title);
             Tap(run.Content, "nextBtn");
             Assert.True(Wait(() => Current is TrainingBoardDayPage));
+        }
+
+        [Fact]
+        public void AfterTheInfoPageTheNextReturnStillRebuildsTheCard()
+        {
+            var card = OpenCard();
+            ((IMenuItemController)card.ToolbarItems[1]).Activate();
+            Assert.True(Wait(() => Current is TrainingBoardInfo));
+            Tap(Current, "close");
+            Assert.True(Wait(() => Current is TrainingBoardDayPage));
+            Run(card, 0, 0);
+            Back(card);
+        }
+
+        [Fact]
+        public void FullScreenOpenedDuringASetKeepsItsPaceToTheRest()
+        {
+            var card = OpenCard();
+            var run = Run(card, 0, 3); // Curl con manubri: 12 reps, one every 3 s
+            Tap(run.Content, "playPausaBtn");
+            Phone.Advance(TimeSpan.FromSeconds(6));
+            Tap(run.Content, "fullscreen");
+            var seconds = 6;
+            for (; seconds < 60 && !(Current is ExerciseRest); seconds++)
+                Phone.Advance(TimeSpan.FromSeconds(1));
+            Assert.InRange(seconds, 34, 38);
         }
 
         [Fact]
