@@ -371,13 +371,37 @@ public static class StandIn
             }).ToArray()) });
         });
 
-        // The diet's shopping list, when the diet's month covers a day of [fromDate, toDate); else empty.
+        // The shopping list for [fromDate, toDate): the foods of the recipes of each planned meal on
+        // the days the diet covers, summed per food and grouped by the food's group (none, for
+        // condiments, last). A food always used in one quantity shows it with its number of uses,
+        // otherwise its total once.
         Get("api/shoppingList", (c, m) =>
         {
             var from = QueryDate(c, "fromDate") ?? DateTime.Today;
             var to = QueryDate(c, "toDate") ?? from.AddDays(7);
-            var covered = Enumerable.Range(0, Math.Max(1, (to.Date - from.Date).Days)).Any(i => Plan(m, from.Date.AddDays(i)) != null);
-            return Reply(c, new JsonObject { ["success"] = true, ["data"] = covered ? m["diet"]["shoppingList"]?.DeepClone() ?? new JsonArray() : new JsonArray() });
+            var svc = st.Root["dietService"];
+            var groups = Enumerable.Range(0, Math.Max(1, (to.Date - from.Date).Days))
+                .SelectMany(i => Plan(m, from.Date.AddDays(i)) ?? new JsonArray())
+                .SelectMany(meal => Ids(meal["Recipes"]))
+                .SelectMany(id => svc["recipes"][id]?["Foods"]?.AsArray() ?? new JsonArray())
+                .GroupBy(f => Str(f["FoodId"]), f => (double)f["Quantity"])
+                .Select(uses => (food: svc["foods"]?[uses.Key], quantities: uses.ToList()))
+                .GroupBy(f => Str(f.food?["Group"]))
+                .OrderBy(g => g.Key == null).ThenBy(g => g.Key);
+            return Reply(c, new JsonObject { ["success"] = true, ["data"] = new JsonArray(groups.Select(g => (JsonNode)new JsonObject
+            {
+                ["GroupItem"] = g.Key == null ? null : new JsonObject { ["Name"] = g.Key },
+                ["Foods"] = new JsonArray(g.OrderBy(f => Str(f.food?["Name"]), StringComparer.Ordinal).Select(f =>
+                {
+                    var one = f.quantities.Distinct().Count() == 1;
+                    return (JsonNode)new JsonObject
+                    {
+                        ["Name"] = Str(f.food?["Name"]),
+                        ["Quantity"] = (int)Math.Round(one ? f.quantities[0] : f.quantities.Sum()),
+                        ["Repeat"] = one ? f.quantities.Count : 1,
+                    };
+                }).ToArray()),
+            }).ToArray()) });
         });
     }
 

@@ -13,10 +13,15 @@ namespace TrainingProgramPRO.Tests
         // Sets the diet's date on the stand-in server (null: no diet), logs in and dismisses the questionnaire offer.
         void LogInWithDiet(DateTime? made)
         {
+            SetDiet(made);
+            LogInPastTheOffer();
+        }
+
+        void SetDiet(DateTime? made)
+        {
             var date = made == null ? "null" : $"\"{made:yyyy-MM-dd}\"";
             using (var http = new HttpClient())
                 Assert.True(http.PostAsync(Url + "/stand-in/diet", new StringContent("{\"date\":" + date + "}", Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
-            LogInPastTheOffer();
         }
 
         static MainMenu Menu => (MainMenu)((MainPage)Application.Current.MainPage).Flyout;
@@ -139,19 +144,32 @@ namespace TrainingProgramPRO.Tests
             Confirm("dinnerRecipes", "Zuppa di legumi");
         }
 
-        [Fact]
-        public void TheShoppingListShowsTheWeeksGroups()
+        // The food plan's shopping list tab: its group headings and its rows as "quantity|name|repeat".
+        (string[] groups, string[] rows) ShoppingList()
         {
-            LogInWithDiet(DateTime.Today.AddDays(-10));
             var tabs = (TabbedPage)OpenFoodPlan().Parent;
             tabs.CurrentPage = tabs.Children.First(p => p is ShoppingListPage);
             var list = View<StackLayout>("shoppingListView").Children;
             Assert.Equal($"{DateTime.Today:d} - {DateTime.Today.AddDays(7):d}", View<Label>("period").Text);
-            Assert.Equal(new[] { "Cereali", "Verdura", "Carne E Pesce", "Frutta", "Latticini", L.Condiments }, list.OfType<Label>().Skip(1).Select(l => l.Text));
-            var rows = list.OfType<Grid>().Select(g => string.Join("|", g.Children.OfType<Label>().Select(l => l.Text))).ToList();
-            Assert.Equal(17, rows.Count);
-            Assert.Equal("50|Fiocchi d'avena|x3", rows[0]);
+            return (list.OfType<Label>().Skip(1).Select(l => l.Text).ToArray(), list.OfType<Grid>().Select(g => string.Join("|", g.Children.OfType<Label>().Select(l => l.Text))).ToArray());
+        }
+
+        [Fact]
+        public void TheShoppingListSumsTheWeeksPlannedFoods()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            var (groups, rows) = ShoppingList();
+            Assert.Equal(new[] { "Carne E Pesce", "Cereali", "Frutta", "Latticini", "Verdura", L.Condiments }, groups);
+            // A week holds three days of each of the two day plans, and one Sunday without a plan.
+            Assert.Contains("1|Mela|x3", rows);
+            Assert.Contains("50|Fiocchi d'avena|x3", rows);
+            Assert.Contains("1650|Zucchine|x1", rows); // 200 g six times, 150 g three times
             Assert.Equal(L.ToTaste + "|Sale|", rows.Last());
+
+            SetDiet(DateTime.Today.AddDays(3).AddMonths(-1)); // the diet ends within the week
+            OpenMenu<DashboardPage>();
+            var (_, fewer) = ShoppingList();
+            Assert.Contains(fewer, r => r.StartsWith("1|Mela|x") && r != "1|Mela|x3");
         }
 
         [Fact]
