@@ -292,7 +292,8 @@ namespace TrainingProgramPRO
 
             // tic is 0 only before the first tick of a set, so this starts the timer and draws the
             // first tick at once.
-            if (tic == 0)
+            var start = tic == 0;
+            if (start)
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
@@ -331,9 +332,9 @@ namespace TrainingProgramPRO
                 {
                     playPausaBtn.Text = "\uF04C";
 
-                    // Resuming mid-set restarts the timer, because the previous one stopped when
-                    // its callback returned false.
-                    if (tic > 1)
+                    // Resuming mid-set, even after the first tick, restarts the timer, because the
+                    // previous one stopped when its callback returned false.
+                    if (!start)
                     {
                         StartTimer();
                         UpdateView(null, null);
@@ -366,7 +367,7 @@ namespace TrainingProgramPRO
             var timer = ++currentTimer;
             Device.StartTimer(TimeSpan.FromSeconds(timespan), () =>
             {
-                Task.Run(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     if (playing && timer == currentTimer)
                     {

@@ -61,12 +61,12 @@ namespace TrainingProgramPRO
 
         public async void Play()
         {
-            // A nonzero tic means a countdown is already running, so a repeated tap or call cannot
-            // start a second timer.
-            if (tic != 0) return;
+            // A nonzero tic or playing means a countdown is already running or starting, so a
+            // repeated tap or call cannot start a second timer.
+            if (tic != 0 || playing) return;
+            playing = true;
             await playPausaBtn.FadeTo(0, 250);
             await reps.FadeTo(1, 250);
-            playing = true;
             if (Device.RuntimePlatform == "Android")
             {
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
@@ -160,8 +160,9 @@ namespace TrainingProgramPRO
         
         protected override bool OnBackButtonPressed()      
         {
+            // ClosWindow pops the page itself, so the back press is reported as handled.
             ClosWindow();
-            return base.OnBackButtonPressed();
+            return true;
         }
 
         /// <summary>

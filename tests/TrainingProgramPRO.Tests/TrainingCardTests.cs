@@ -121,7 +121,10 @@ namespace TrainingProgramPRO.Tests
             Tap(squat, "playPausaBtn");
             Pass(31); // 10 reps, one every 3 s
             Tap(Assert.IsType<ExerciseRest>(Current), "playPausaBtn");
-            Pass(62);
+            Tap(Current, "playPausaBtn"); // a second tap while it starts
+            Pass(40);
+            Assert.IsType<ExerciseRest>(Current);
+            Pass(22);
             Assert.Same(run, Current);
             Assert.Equal(("2/3", "8", "45"), (Text(squat, "series"), Text(squat, "reps"), Text(squat, "weight")));
 
@@ -136,6 +139,18 @@ namespace TrainingProgramPRO.Tests
             Assert.Equal(Color.LightGreen, ((ExerciseListModel)Rows(card.Children[0])[0]).CheckColor);
             Assert.True(Wait(() => Today(101).Sync));
             Assert.Equal("42.5", Weight((string)Sent(101)["ReportPesi"]));
+        }
+
+        [Fact]
+        public void APauseInTheFirstRepAndAPlayLaterStillCountTheSet()
+        {
+            var run = Run(OpenCard(), 0, 0);
+            Tap(run.Content, "playPausaBtn");
+            Tap(run.Content, "playPausaBtn");
+            Pass(4); // the first rep's timer sees the pause and stops
+            Tap(run.Content, "playPausaBtn");
+            Pass(31);
+            Assert.IsType<ExerciseRest>(Current);
         }
 
         [Fact]
