@@ -244,7 +244,7 @@ namespace TrainingProgramPRO
                 }
             }
 
-            if (_userSettings.NoteIstruttoreAutomatiche)
+            if (_userSettings != null && _userSettings.NoteIstruttoreAutomatiche)
             {
                 if (!string.IsNullOrEmpty(_exercise.Note) && serie == 0)
                 {
@@ -297,7 +297,7 @@ namespace TrainingProgramPRO
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    videoView.Eval($"audioOnOff('{!_userSettings.AudioVideo}')");
+                    videoView.Eval($"audioOnOff('{!(_userSettings != null && _userSettings.AudioVideo)}')");
                 }
 
                 StartTimer();

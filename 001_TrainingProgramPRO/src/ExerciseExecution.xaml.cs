@@ -287,7 +287,7 @@ namespace TrainingProgramPRO
                 // Only executions from earlier days of the same board and day are read; today's
                 // run is excluded by the tick comparison against midnight.
                 List<EsecuzioneEsercizi> exEsecuzioni = App.Database.Query<EsecuzioneEsercizi>(
-                    "SELECT * FROM EsecuzioneEsercizi WHERE IDEsercizio = ? AND DataEsecuzione < ? AND IDScheda = ? AND Giorno = ?",
+                    "SELECT * FROM EsecuzioneEsercizi WHERE IDEsercizio = ? AND DataEsecuzione < ? AND IDScheda = ? AND Giorno = ? ORDER BY DataEsecuzione",
                     _exercise.IdExercise,
                     DateTime.Now.Date.Ticks,
                     _exercise.IDScheda,
@@ -295,9 +295,9 @@ namespace TrainingProgramPRO
 
                 if (exEsecuzioni.Count > 0)
                 {
-                    // The latest earlier execution that has recorded weights is picked, and its
-                    // rows are assumed to keep the query's order. If none has weights, the
-                    // old-weights button stays unwired.
+                    // The latest earlier execution that has recorded weights is picked, the rows
+                    // being ordered by date. If none has weights, the old-weights button stays
+                    // unwired.
                     EsecuzioneEsercizi lastExec = exEsecuzioni.LastOrDefault(e => !string.IsNullOrEmpty(e.ReportPesi));
                     string weightsList = Environment.NewLine;
 

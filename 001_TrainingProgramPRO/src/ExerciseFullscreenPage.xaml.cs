@@ -93,7 +93,7 @@ namespace TrainingProgramPRO
                     ShowsPlaybackControls = false,
                     IsLooping = true,
                     AutoPlay = false,
-                    Volume = _userSettings.AudioVideo ? 1 : 0,
+                    Volume = _userSettings != null && _userSettings.AudioVideo ? 1 : 0,
                     Aspect = Aspect.AspectFit,
                     BackgroundColor = Color.White
                 };
@@ -257,7 +257,7 @@ namespace TrainingProgramPRO
                 await Task.Delay(500);
                 // The setting is negated because audioOnOff mutes when it receives 'True', so
                 // AudioVideo true sends 'False' and leaves sound on.
-                webView.Eval($"audioOnOff('{!_userSettings.AudioVideo}')");
+                webView.Eval($"audioOnOff('{!(_userSettings != null && _userSettings.AudioVideo)}')");
                 // A zero or missing position leaves the video at its start and lets PlayPause
                 // start it.
                 if (_currentTime.HasValue && _currentTime.Value != TimeSpan.Zero)

@@ -115,7 +115,10 @@ namespace TrainingProgramPRO
 
                 await this.Navigation.PopModalAsync();
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                await DisplayAlert(LocalizationResources.Execution, LocalizationResources.InsertError, "OK");
+            }
         }
 
         void ClosWindow()
