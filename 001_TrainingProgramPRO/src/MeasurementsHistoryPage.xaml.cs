@@ -542,18 +542,14 @@ namespace TrainingProgramPRO
 
             gridData = viewModel.GetGridData();
 
-            // The grid source is replaced only when the range has rows. An empty range keeps the
-            // previous range's rows on screen.
-            if (gridData.Count > 0)
+            // The grid source is replaced for every range, so an empty range empties the table.
+            try
             {
-                try
-                {
-                    measurementsGrid.ItemsSource = gridData;
-                }
-                catch (Exception)
-                {
+                measurementsGrid.ItemsSource = gridData;
+            }
+            catch (Exception)
+            {
 
-                }
             }
         }
     }

@@ -31,12 +31,12 @@ namespace TrainingProgramPRO
             }
 
             List<TipologiaMisurazioni> typeMeasurementsLbl = new List<TipologiaMisurazioni>();
-            // Filling the list runs on a background thread and sets control properties from there.
+            // Filling the list runs on a background thread; the controls are set on the main thread.
             // The constructor returns and hides the progress indicator before the list is filled.
             Task.Factory.StartNew(() =>
             {
                 _day = day;
-                dateMeasure.Date = day;
+                Device.BeginInvokeOnMainThread(() => dateMeasure.Date = day);
                 foreach (TipologiaMisurazioni tipoMisurazione in App.Database.GetItems<TipologiaMisurazioni>())
                 {
                     // Nome holds a resource key and is replaced with its localized text on the
@@ -44,7 +44,7 @@ namespace TrainingProgramPRO
                     tipoMisurazione.Nome = LocalizationResources.ResourceManager.GetString(tipoMisurazione.Nome);
                     typeMeasurementsLbl.Add(tipoMisurazione);
                 };
-                list.ItemsSource = typeMeasurementsLbl;
+                Device.BeginInvokeOnMainThread(() => list.ItemsSource = typeMeasurementsLbl);
             });
 
             App.Progress.Hide();
@@ -71,32 +71,34 @@ namespace TrainingProgramPRO
                     SetPreviousData(dateMeasure.Date.Ticks, false);
                 }
 
-                // The info label and icon are removed only when the text for the current language
-                // and the English fallback are both empty. Once removed they are never re-added,
-                // so later selections on this page show no info.
+                // The info label and icon are hidden only when the text for the current language
+                // and the English fallback are both empty, and shown again for a part with info.
                 if (string.IsNullOrEmpty(partOfBody.InfoEN) && LocalizationResources.Culture.TwoLetterISOLanguageName.Equals("en")
                         || (string.IsNullOrEmpty(partOfBody.InfoEN)
                             && ((LocalizationResources.Culture.TwoLetterISOLanguageName.Equals("it") && string.IsNullOrEmpty(partOfBody.InfoIT))
                                 || (LocalizationResources.Culture.TwoLetterISOLanguageName.Equals("es") && string.IsNullOrEmpty(partOfBody.InfoES))
                                 || (LocalizationResources.Culture.TwoLetterISOLanguageName.Equals("de") && string.IsNullOrEmpty(partOfBody.InfoDE)))))
                 {
-                    measurementData.Children.Remove(info);
-                    measurementData.Children.Remove(infoIcon);
+                    info.IsVisible = infoIcon.IsVisible = false;
                 }
                 else
                 {
-                    // Switches on the full culture name; any other culture, English included,
-                    // leaves info.Text as set by an earlier selection.
-                    switch (LocalizationResources.Culture.Name)
+                    info.IsVisible = infoIcon.IsVisible = true;
+                    // Switches on the language, whatever the region; any other language, English
+                    // included, shows the English text.
+                    switch (LocalizationResources.Culture.TwoLetterISOLanguageName)
                     {
-                        case "it-IT":
+                        case "it":
                             info.Text = string.IsNullOrEmpty(partOfBody.InfoIT) ? partOfBody.InfoEN : partOfBody.InfoIT;
                             break;
-                        case "es-ES":
+                        case "es":
                             info.Text = string.IsNullOrEmpty(partOfBody.InfoES) ? partOfBody.InfoEN : partOfBody.InfoES;
                             break;
-                        case "de-DE":
+                        case "de":
                             info.Text = string.IsNullOrEmpty(partOfBody.InfoDE) ? partOfBody.InfoEN : partOfBody.InfoDE;
+                            break;
+                        default:
+                            info.Text = partOfBody.InfoEN;
                             break;
                     }
                 }
@@ -114,7 +116,7 @@ namespace TrainingProgramPRO
             App.Progress.Show();
             if (partOfBody.Singola)
             {
-                if (!string.IsNullOrEmpty(sizeEntry.Text))
+                if (double.TryParse(sizeEntry.Text, out _))
                 {
                     overlay.IsVisible = false;
                     Misurazioni measure = new Misurazioni
@@ -146,7 +148,9 @@ namespace TrainingProgramPRO
             }
             else
             {
-                if (!string.IsNullOrEmpty(leftEntry.Text) || !string.IsNullOrEmpty(rightEntry.Text))
+                if ((!string.IsNullOrEmpty(leftEntry.Text) || !string.IsNullOrEmpty(rightEntry.Text))
+                    && (string.IsNullOrEmpty(rightEntry.Text) || double.TryParse(rightEntry.Text, out _))
+                    && (string.IsNullOrEmpty(leftEntry.Text) || double.TryParse(leftEntry.Text, out _)))
                 {
                     overlay.IsVisible = false;
                     if (!string.IsNullOrEmpty(rightEntry.Text))
@@ -183,9 +187,8 @@ namespace TrainingProgramPRO
                             measure.ID = misurazioni[misurazioni.Count - 1].ID;
                             measure.IdMisurazione = misurazioni[misurazioni.Count - 1].IdMisurazione;
                         }
-                        // result only keeps the outcome of the last save, so a failed right save
-                        // followed by a successful left one still shows the success message.
-                        result = Task.Run(async () => { return await AddMeasure(measure); }).Result;
+                        // A failed right save keeps result false even when the left one succeeds.
+                        result &= Task.Run(async () => { return await AddMeasure(measure); }).Result;
                     }
                 }
                 else

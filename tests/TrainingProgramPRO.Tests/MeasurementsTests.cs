@@ -230,6 +230,50 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void ValuesThatAreNoNumbersAreRefused()
+        {
+            Tab<MeasurementsPage>();
+            Choose(9);
+            View<Entry>("sizeEntry").Text = "85 cm";
+            Save(L.Add, L.RequiredValue);
+            Choose(5);
+            View<Entry>("rightEntry").Text = "32";
+            View<Entry>("leftEntry").Text = "3l";
+            Save(L.Add, L.RequiredValue);
+            Assert.DoesNotContain(App.Database.GetItems<Misurazioni>(), m => m.DataInserimento == Today);
+        }
+
+        // A part's info, as an older install's measurement types carry it, shows after a part without one.
+        [Fact]
+        public void APartsInfoShowsAfterAPartWithout()
+        {
+            Tab<MeasurementsPage>();
+            Choose(9);
+            View<ListView>("list").ItemsSource.Cast<TipologiaMisurazioni>().Single(t => t.IdParteDelCorpo == 2).InfoEN = "Below the larynx.";
+            Choose(2);
+            var info = View<Label>("info");
+            Assert.True(info.IsVisible && info.Parent != null);
+            Assert.Equal("Below the larynx.", info.Text);
+        }
+
+        [Fact]
+        public void ARangeWithoutMeasuresShowsNoRows()
+        {
+            Task.Run(() => Server.StopAsync()).Wait();
+            var file = System.IO.Path.Combine(DataDir, "server", "state.json");
+            var state = JsonNode.Parse(System.IO.File.ReadAllText(file));
+            var measures = state["members"][0]["measures"].AsArray();
+            foreach (var m in measures.Where(m => DateTime.Parse((string)m["DataInserimento"]) > Today.AddMonths(-2)).ToArray()) measures.Remove(m);
+            System.IO.File.WriteAllText(file, state.ToJsonString());
+            Server = Task.Run(() => StandInServer.StandIn.Start(Url, System.IO.Path.Combine(DataDir, "server"))).Result;
+            LogInPastTheOffer();
+            Charts(0);
+            Assert.True(Wait(() => Rows().Length == 1));
+            Find<Button>(b => b.Text == "1M").SendClicked();
+            Assert.True(Wait(() => Rows().Length == 0));
+        }
+
+        [Fact]
         public void ValuesSavedOfflineAreKeptAndUploadedWhenBackOnline()
         {
             var page = Tab<MeasurementsPage>();
