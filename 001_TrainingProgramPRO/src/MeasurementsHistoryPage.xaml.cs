@@ -193,10 +193,10 @@ namespace TrainingProgramPRO
 
             // The manager call runs on the thread pool and the constructor blocks on .Result until
             // the JSON arrives. Waiting directly on the UI thread could deadlock if the awaited
-            // call resumes on the captured context.
+            // call resumes on the captured context. Offline the gym's own measures are left out.
             string json = Task.Run(async () =>
             {
-                return await App.TrainingProgramPROManager.GetCustomMeasures();
+                try { return await App.TrainingProgramPROManager.GetCustomMeasures(); } catch (System.Net.WebException) { return "[]"; }
             }).Result;
 
             // The collection is used straight after deserialization, so the JSON is expected to be

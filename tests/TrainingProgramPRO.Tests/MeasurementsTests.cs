@@ -274,6 +274,17 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void TheHistoryOpensOffline()
+        {
+            LogInPastTheOffer();
+            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            Task.Run(() => Server.StopAsync()).Wait();
+            Charts(0);
+            Assert.True(Wait(() => Rows().Length == 3));
+            Assert.Equal(77.9, ((GridData)Rows()[0]).Weight);
+        }
+
+        [Fact]
         public void ValuesSavedOfflineAreKeptAndUploadedWhenBackOnline()
         {
             var page = Tab<MeasurementsPage>();
