@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using TrainingProgramPRO.Data;
 using TrainingProgramPRO.Helpers;
@@ -31,17 +32,21 @@ namespace TrainingProgramPRO
 			dateMeasure.Date = day;
 
 			// Loads on a background thread, so misurazioniWeight and misurazioniHeight stay null
-			// until it finishes; saving before then would dereference null.
+			// until it finishes; saving before then stores the values as new rows.
 			Task.Factory.StartNew(() => SetPreviousData(day.Date.Ticks));
 		}
 
 		void OnOKButtonClicked(object sender, EventArgs args)
 		{
 			bool resultInsert = true;
+			double weight = 0, height = 0;
 
 			TrainingProgramPROManager = new TrainingProgramPROManager(new RestService());
 
-			if (!string.IsNullOrEmpty(weightEntry.Text) || !string.IsNullOrEmpty(heightEntry.Text))
+			// Either decimal separator is read as the decimal point; an unreadable value is refused.
+			if ((!string.IsNullOrEmpty(weightEntry.Text) || !string.IsNullOrEmpty(heightEntry.Text))
+				&& (string.IsNullOrEmpty(weightEntry.Text) || Double.TryParse(weightEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
+				&& (string.IsNullOrEmpty(heightEntry.Text) || Double.TryParse(heightEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out height)))
 			{
 				App.Progress.Show();
 
@@ -53,11 +58,11 @@ namespace TrainingProgramPRO
 					measure = new Misurazioni
 					{
 						KeyName = 0,
-						KeyValue = Double.Parse(weightEntry.Text),
+						KeyValue = weight,
 						DataInserimento = dateMeasure.Date,
 						TraceData = DateTimeOffset.Now
 					};
-					if (misurazioniWeight.Count > 0)
+					if (misurazioniWeight?.Count > 0)
 					{
 						// Reusing the stored row's ID makes SaveItem replace the existing
 						// measurement for this date instead of adding a second one.
@@ -72,17 +77,16 @@ namespace TrainingProgramPRO
 					measure = new Misurazioni
 					{
 						KeyName = 1,
-						KeyValue = Double.Parse(heightEntry.Text),
+						KeyValue = height,
 						DataInserimento = dateMeasure.Date,
 						TraceData = DateTimeOffset.Now
 					};
-					if (misurazioniHeight.Count > 0)
+					if (misurazioniHeight?.Count > 0)
 					{
 						measure.ID = misurazioniHeight[0].ID;
 					}
-					// Overwrites the weight result, so the alert reflects only the height save
-					// when both fields are filled.
-					resultInsert = Task.Run(async () => await AddMeasure(measure)).Result;
+					// Kept with the weight result, so the alert reports a failure of either save.
+					resultInsert &= Task.Run(async () => await AddMeasure(measure)).Result;
 				}
 
 				// Reloads so the lists hold the saved IDs for the next save.
@@ -146,20 +150,24 @@ namespace TrainingProgramPRO
         {
 			try
 			{
-				weightEntry.Text = heightEntry.Text = string.Empty;
+				Device.BeginInvokeOnMainThread(() => weightEntry.Text = heightEntry.Text = string.Empty);
+				// Cleared first, so a failed query leaves no other day's rows for the next save.
+				misurazioniWeight = misurazioniHeight = null;
 				// DataInserimento is matched against the picked date's Ticks, so a row is found
 				// only if it was stored with exactly that midnight value; any time-of-day or
 				// timezone shift makes the lookup miss.
 				misurazioniWeight = App.Database.Query<Misurazioni>("SELECT * FROM Misurazioni WHERE DataInserimento=? AND KeyName=?", date, 0);
 				if (misurazioniWeight.Count > 0)
 				{
-					weightEntry.Text = misurazioniWeight[0].KeyValue.ToString();
+					var text = misurazioniWeight[0].KeyValue.ToString();
+					Device.BeginInvokeOnMainThread(() => weightEntry.Text = text);
 				}
 
 				misurazioniHeight = App.Database.Query<Misurazioni>("SELECT * FROM Misurazioni WHERE DataInserimento=? AND KeyName=?", date, 1);
 				if (misurazioniHeight.Count > 0)
 				{
-					heightEntry.Text = misurazioniHeight[0].KeyValue.ToString();
+					var text = misurazioniHeight[0].KeyValue.ToString();
+					Device.BeginInvokeOnMainThread(() => heightEntry.Text = text);
 				}
 			}
 			catch(Exception e)

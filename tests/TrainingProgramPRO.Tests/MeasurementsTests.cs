@@ -207,7 +207,19 @@ namespace TrainingProgramPRO.Tests
             Assert.Equal(new[] { 78.5 }, Stored(0, Yesterday));
             Assert.True(OnServer(0, 78.5, Yesterday));
             View<DatePicker>("dateMeasure").Date = Today;
+            PhoneStandIn.Phone.Advance(TimeSpan.Zero);
             Assert.Equal("", View<Entry>("weightEntry").Text);
+        }
+
+        [Fact]
+        public void AWeightWithADecimalCommaIsReadAndAnUnreadableOneRefused()
+        {
+            Tab<HeightWeightPage>();
+            View<Entry>("weightEntry").Text = "7..5";
+            Save(L.Add, L.RequiredValue);
+            View<Entry>("weightEntry").Text = "77,2";
+            Save(L.Add, L.InsertOk);
+            Assert.Equal(new[] { 77.2 }, Stored(0, Today));
         }
 
         [Fact]
