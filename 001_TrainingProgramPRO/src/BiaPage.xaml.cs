@@ -257,21 +257,20 @@ namespace TrainingProgramPRO
 
         }
 
-        private void PlotCharts()
+        private async void PlotCharts()
         {
             try
             {
+                // This awaits the fetch on a worker thread using the current range in months (1, 3,
+                // 6 or 12). The page stays responsive until the data arrives.
+                var result = await Task.Run(async () => await App.TrainingProgramPROManager.GetBia(range));
+
                 // Series are cleared on every call, because OnAppearing and every range change
                 // call this again. Without clearing, a new copy of both series would be stacked
-                // each time.
+                // each time; clearing after the fetch keeps overlapping calls from stacking too.
                 chartBIA.Series.Clear();
 
-                // This waits synchronously for the fetch using the current range in months (1, 3,
-                // 6 or 12). The page stays blocked until the data arrives.
-                var result = Task.Run(async () => await App.TrainingProgramPROManager.GetBia(range)).Result;
-
-                // On a null or empty response, the series stay cleared and the grid keeps whatever
-                // rows it already had.
+                // On a null or empty response, the series stay cleared and the grid is emptied.
                 if (!string.IsNullOrEmpty(result))
                 {
                     var PercentualeGrassoTemporalData = new ObservableCollection<TemporalData>();
@@ -280,9 +279,9 @@ namespace TrainingProgramPRO
                     res = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<TrainingProgramPRO.Data.Bia>>(result);
                     foreach (var prog in res)
                     {
-                        // A missing fat percentage is plotted as 0. The point is drawn at the
-                        // bottom of the percentage axis rather than skipped.
-                        PercentualeGrassoTemporalData.Add(new TemporalData() { Value = prog.PercentualeGrasso.GetValueOrDefault(), Date = prog.DataInserimento });
+                        // A missing fat percentage leaves no point for that date.
+                        if (prog.PercentualeGrasso.HasValue)
+                            PercentualeGrassoTemporalData.Add(new TemporalData() { Value = prog.PercentualeGrasso.GetValueOrDefault(), Date = prog.DataInserimento });
                         FFMDataTemporalData.Add(new TemporalData() { Value = prog.FFM, Date = prog.DataInserimento });
                     }
 
@@ -340,6 +339,10 @@ namespace TrainingProgramPRO
                     catch (Exception)
                     {
                     }
+                }
+                else
+                {
+                    biaGrid.ItemsSource = null;
                 }
 
 

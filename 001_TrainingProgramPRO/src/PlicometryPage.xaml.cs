@@ -309,40 +309,39 @@ namespace TrainingProgramPRO
             viewModel.SetRange(range);
 
             // Queued after the highlight action above, so the button colours and progress
-            // indicator update before the blocking fetch runs.
+            // indicator update before the fetch starts.
             Device.BeginInvokeOnMainThread(PlotCharts);
         }
 
-        private void PlotCharts()
+        private async void PlotCharts()
         {
             try
             {
-                chartPlicometry.Series.Clear();
-
-                // Blocks the calling thread until the fetch finishes; the UI thread stalls for the
-                // whole request. The range passed here must already be updated, which is why
+                // The fetch runs on a worker thread and is awaited, so the UI thread stays free for
+                // the whole request. The range passed here must already be updated, which is why
                 // Change_Date_Range sets it before queuing PlotCharts.
-                var res = Task.Run<string>(async () => await App.TrainingProgramPROManager.GetPlicometry(range)).Result;
+                var res = await Task.Run<string>(async () => await App.TrainingProgramPROManager.GetPlicometry(range));
+                // Cleared once the data is in, so a second call that overlapped this one does not
+                // stack its series on these.
+                chartPlicometry.Series.Clear();
 
                 if (!string.IsNullOrEmpty(res))
                 {
                     var dataPer = new ObservableCollection<TemporalData>();
                     var dataPes = new ObservableCollection<TemporalData>();
                     // The field is replaced only when data comes back; on an empty response the
-                    // grid and field keep the previous period's rows while the chart series are
-                    // already cleared.
+                    // grid is emptied below, as the chart series already are.
                     this.res = JsonConvert.DeserializeObject<ObservableCollection<Plicometrie>>(res);
 
                     foreach (var r in this.res)
                     {
-                        // A missing fat percentage is plotted as 0, not skipped, so the line drops
-                        // to the bottom of the percentage axis for that date.
-                        dataPer.Add(new TemporalData { Value = r.PercentualeGrasso.GetValueOrDefault(), Date = r.DataInserimento });
-                        // PesoMassaMagra is a string and is parsed with the current culture, so a
-                        // value written with the other decimal separator parses to a different
-                        // number or throws, which ends in the outer catch with the chart half
-                        // built.
-                        dataPes.Add(new TemporalData { Value = double.Parse(r.PesoMassaMagra), Date = r.DataInserimento });
+                        // A missing fat percentage leaves no point for that date.
+                        if (r.PercentualeGrasso.HasValue)
+                            dataPer.Add(new TemporalData { Value = r.PercentualeGrasso.GetValueOrDefault(), Date = r.DataInserimento });
+                        // PesoMassaMagra is a string formatted with the current culture, so it is
+                        // parsed back with it; it is empty when the weight or fat percentage is missing.
+                        if (!string.IsNullOrEmpty(r.PesoMassaMagra))
+                            dataPes.Add(new TemporalData { Value = double.Parse(r.PesoMassaMagra), Date = r.DataInserimento });
                     }
 
                     chartPlicometry.Series.Add(new ColumnSeries
@@ -398,6 +397,10 @@ namespace TrainingProgramPRO
                     catch (Exception)
                     {
                     }
+                }
+                else
+                {
+                    plicometryGrid.ItemsSource = null;
                 }
 
                 // Progress is hidden on both the success and the failure path, balancing the Show

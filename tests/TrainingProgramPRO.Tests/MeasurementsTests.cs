@@ -167,6 +167,21 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void ASkinfoldWithoutFatPercentageIsLeftOutOfItsLines()
+        {
+            Task.Run(() => Server.StopAsync()).Wait();
+            var file = System.IO.Path.Combine(DataDir, "server", "state.json");
+            var state = JsonNode.Parse(System.IO.File.ReadAllText(file));
+            state["members"][0]["plicometry"][2].AsObject().Remove("PercentualeGrasso");
+            System.IO.File.WriteAllText(file, state.ToJsonString());
+            Server = Task.Run(() => StandInServer.StandIn.Start(Url, System.IO.Path.Combine(DataDir, "server"))).Result;
+            LogInPastTheOffer();
+            Charts(1);
+            Assert.True(Wait(() => Rows().Length == 3 && Find<SfChart>().Series.Count == 2));
+            Assert.All(Find<SfChart>().Series, s => Assert.Equal(2, Points(s).Length));
+        }
+
+        [Fact]
         public void BiaResultsShowByRange()
         {
             LogInPastTheOffer();
