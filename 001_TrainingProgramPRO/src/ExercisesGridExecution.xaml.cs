@@ -79,15 +79,15 @@ namespace TrainingProgramPRO
             play.Tapped += (sender, args) =>
             {
                 // Logs one execution per exercise not yet recorded today, holding only the reps of
-                // the first series; this runs before Play so weight notes find today's record.
-                // Series must be a non-empty JSON array or JArray indexing throws.
+                // the first series, if any; this runs before Play so weight notes find today's
+                // record.
                 foreach (var exercise in _exercises.Exercises)
                 {
                     if (executionExercises.FirstOrDefault(e => e.IDEsercizio == exercise.IdExercise) == null)
                     {
                         var result = new JArray();
 
-                        var series = (JObject)JArray.Parse(exercise.Series)[0];
+                        var series = (JObject)JArray.Parse(exercise.Series).FirstOrDefault() ?? new JObject();
 
                         result.Add(
                             new JObject(
@@ -263,6 +263,7 @@ namespace TrainingProgramPRO
                         };
 
                         var seriesArray = JArray.Parse(_exercises.Exercises[exerciseIndex].Series);
+                        repsTxt = string.Empty;
 
                         if (seriesArray.Count > 0)
                         {
@@ -463,9 +464,10 @@ namespace TrainingProgramPRO
 
         public void Play()
         {
-            // tic is non-zero only while a countdown is in progress, so a second tap on play
-            // cannot start a second timer; previous/next reset tic to 0 first.
-            if (tic != 0) return;
+            // tic is non-zero only while a countdown is in progress, and playing is set from the
+            // first tap, so a second tap on play cannot start a second timer, even within the
+            // first second; previous/next reset tic to 0 first.
+            if (tic != 0 || playing) return;
 
             playBtn.FadeTo(0, 250);
             reps.FadeTo(1, 250);
@@ -503,12 +505,15 @@ namespace TrainingProgramPRO
                 playing = false;
                 tic = 0;
 
-                playBtn.FadeTo(1, 250);
-                reps.FadeTo(0, 250);
-                // After a full countdown the play button stays greyed and loses its tap handler,
-                // so the circuit can be run only once per instance of this view.
-                playBtn.TextColor = Color.LightGray;
-                playBtn.GestureRecognizers.Remove(play);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    playBtn.FadeTo(1, 250);
+                    reps.FadeTo(0, 250);
+                    // After a full countdown the play button stays greyed and loses its tap
+                    // handler, so the circuit can be run only once per instance of this view.
+                    playBtn.TextColor = Color.LightGray;
+                    playBtn.GestureRecognizers.Remove(play);
+                });
             }
             else
             {

@@ -373,9 +373,8 @@ namespace TrainingProgramPRO
             {
                 playing = !playing;
 
-                // A fresh exercise (tic 0) starts its timer here. A resume after more than one
-                // tick starts another, because the earlier one stopped itself when playing went
-                // false.
+                // A fresh exercise (tic 0) starts its timer here. A resume after a tick starts
+                // another, because the earlier one stopped itself when playing went false.
                 if (tic == 0)
                 {
                     StartTimer();
@@ -388,7 +387,7 @@ namespace TrainingProgramPRO
 
                 if (playing)
                 {
-                    if (tic > 1)
+                    if (tic > 0)
                     {
                         StartTimer();
                     }

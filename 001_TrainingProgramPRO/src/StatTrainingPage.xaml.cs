@@ -306,9 +306,8 @@ namespace TrainingProgramPRO
                             {
                                 lineDataWeights.Add(new ObservableCollection<TemporalData>());
                             }
-                            string langISO = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
                             string weight = (string)jarrElements[i].SelectToken("weight");
-                            double value = Convert.ToDouble(langISO.Equals("it") || langISO.Equals("es") || langISO.Equals("de") ? weight.Replace(".", ",") : weight.Replace(",", "."));
+                            double value = Convert.ToDouble(weight.Replace(",", "."), CultureInfo.InvariantCulture);
                             TemporalData data = new TemporalData
                             {
                                 Date = item.DataEsecuzione.Date,

@@ -168,6 +168,22 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void ACircuitPausedAfterItsFirstSecondCountsOnWhenResumed()
+        {
+            var loop = (ExercisesLoopExecution)OpenDay(1, 0).Content;
+            var time = Text("00:20", loop);
+            var play = Text("\uf04b", loop);
+            // Skipping Burpee starts Piegamenti by itself; it is paused after one second.
+            Tap(Text("\uf051", loop));
+            Assert.True(Pass(() => time.Text == "00:19"));
+            Tap(play);
+            Phone.Advance(TimeSpan.FromSeconds(3));
+            Tap(play);
+            Phone.Advance(TimeSpan.FromSeconds(3));
+            Assert.Equal("00:16", time.Text);
+        }
+
+        [Fact]
         public void ACircuitExerciseOffersVideoFullscreenAndWeightsWhichReachTheServer()
         {
             var page = OpenDay(1, 0);
@@ -211,12 +227,22 @@ namespace TrainingProgramPRO.Tests
             var title = ((Color)Application.Current.Resources["TitleColor"]).ToSKColor();
             grid.FindByName<SKCanvasView>("canvasView").PaintSurface += (s, e) =>
                 arc = SKBitmap.FromImage(e.Surface.Snapshot()).Pixels.Count(p => p == title);
+            Thread greyedOn = null;
+            play.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Label.TextColor)) greyedOn = Thread.CurrentThread; };
+            // A second tap starts no second countdown; each exercise, Jumping jack too with no
+            // series, gets one record.
             Tap(play);
+            Tap(play);
+            Phone.Advance(TimeSpan.FromSeconds(10));
+            Assert.Equal("09:50", time.Text);
+            Assert.Equal(new[] { 108, 110, 111 }, App.Database.GetItems<EsecuzioneEsercizi>()
+                .Where(e => e.DataEsecuzione == DateTime.Today).Select(e => e.IDEsercizio).OrderBy(id => id));
             Assert.True(Pass(() => AtMost(time, "07:30")));
             var quarter = arc;
             Assert.True(Pass(() => AtMost(time, "05:00")));
             Assert.InRange(quarter, 1, arc - 1);
             Assert.True(Pass(() => play.TextColor == Color.LightGray));
+            Assert.Same(Thread.CurrentThread, greyedOn);
             Assert.Equal(0, arc);
 
             EnterWeight(() => Tap(Text("\uf142", grid)), 108, "16");
@@ -261,10 +287,12 @@ namespace TrainingProgramPRO.Tests
             Assert.Empty(Charts(page)[0].Series);
         }
 
-        [Fact]
-        public void GermanWeightsKeepTheirDecimals()
+        [Theory]
+        [InlineData("de_DE")]
+        [InlineData("nl_NL")]
+        public void CommaDecimalLocalesKeepTheWeightsDecimals(string locale)
         {
-            Phone.Locale = "de_DE";
+            Phone.Locale = locale;
             try
             {
                 OpenStatistics(out _, out var squatSet1);
