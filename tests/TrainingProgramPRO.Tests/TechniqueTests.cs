@@ -229,13 +229,13 @@ namespace TrainingProgramPRO.Tests
                 arc = SKBitmap.FromImage(e.Surface.Snapshot()).Pixels.Count(p => p == title);
             Thread greyedOn = null;
             play.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Label.TextColor)) greyedOn = Thread.CurrentThread; };
-            // A second tap starts no second countdown; each exercise, Jumping jack too with no
+            // A second tap starts no second countdown; each exercise, Air squat too with no
             // series, gets one record.
             Tap(play);
             Tap(play);
             Phone.Advance(TimeSpan.FromSeconds(10));
             Assert.Equal("09:50", time.Text);
-            Assert.Equal(new[] { 108, 110, 111 }, App.Database.GetItems<EsecuzioneEsercizi>()
+            Assert.Equal(new[] { 108, 110 }, App.Database.GetItems<EsecuzioneEsercizi>()
                 .Where(e => e.DataEsecuzione == DateTime.Today).Select(e => e.IDEsercizio).OrderBy(id => id));
             Assert.True(Pass(() => AtMost(time, "07:30")));
             var quarter = arc;
