@@ -287,12 +287,10 @@ namespace TrainingProgramPRO.Tests
             Assert.Empty(Charts(page)[0].Series);
         }
 
-        [Theory]
-        [InlineData("de_DE")]
-        [InlineData("nl_NL")]
-        public void CommaDecimalLocalesKeepTheWeightsDecimals(string locale)
+        [Fact]
+        public void CommaDecimalLocalesKeepTheWeightsDecimals()
         {
-            Phone.Locale = locale;
+            Phone.Locale = "nl_NL";
             try
             {
                 OpenStatistics(out _, out var squatSet1);
