@@ -112,11 +112,11 @@ namespace TrainingProgramPRO
                 // The picker cannot go past the expiry, so a selected date can never be later than
                 // it.
                 dateMeasure.MaximumDate = DietExpiryTime;
-                // Loading is deferred by 100 ms and runs on a background continuation, so the
-                // constructor returns before the network calls start.
+                // Loading is deferred by 100 ms and then posted to the main thread, which owns the
+                // views, so the constructor returns before the network calls start.
                 Task.Delay(100).ContinueWith(_ =>
                 {
-                    InitFoodPlan(dateMeasure.Date);
+                    Device.BeginInvokeOnMainThread(() => InitFoodPlan(dateMeasure.Date));
                 });
             }
             else
@@ -129,13 +129,13 @@ namespace TrainingProgramPRO
             }
         }
 
-        private void InitFoodPlan(DateTime date)
+        private async void InitFoodPlan(DateTime date)
         {
             //Download food plan
             var priravexHelper = new PriravexHelpers();
-            // This blocks until the token call completes. If it returns false, nothing is shown
-            // and only the progress indicator is hidden.
-            if (priravexHelper.GetAccessToken().Result)
+            // The token call is awaited. If it returns false, nothing is shown and only the
+            // progress indicator is hidden.
+            if (await priravexHelper.GetAccessToken())
             {
                 try
                 {
@@ -151,7 +151,7 @@ namespace TrainingProgramPRO
                         // The date is sent with its time part. A date from the picker has a time
                         // of 00:00:00. The "data" value must be an array, or the cast throws and
                         // the catch below handles it.
-                        JArray dailyPlan = (JArray)JObject.Parse(priravexHelper.Get(string.Format("api/dailyPlan?date={0:yyyy-MM-dd HH:mm:ss}", date)).Result).GetValue("data");
+                        JArray dailyPlan = (JArray)JObject.Parse(await priravexHelper.Get(string.Format("api/dailyPlan?date={0:yyyy-MM-dd HH:mm:ss}", date))).GetValue("data");
 
                         if (dailyPlan.Count > 0)
                         {

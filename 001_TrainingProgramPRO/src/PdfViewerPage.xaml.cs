@@ -65,9 +65,14 @@ namespace TrainingProgramPRO
         {
             base.OnAppearing();
             // OnAppearing runs on every return to this page, so the PDF is fetched and loaded
-            // again each time; async void means a failed download surfaces as an unobserved
-            // exception, not a catch here.
-            pdfViewerControl.InputFileStream = await DownloadPdfStream(URL);
+            // again each time; a failed download is caught here and leaves the viewer empty.
+            try
+            {
+                pdfViewerControl.InputFileStream = await DownloadPdfStream(URL);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private async void Download()
@@ -111,7 +116,7 @@ namespace TrainingProgramPRO
 
         private async Task<Stream> DownloadPdfStream(string URL)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             HttpResponseMessage httpClientResponse = await httpClient.GetAsync(URL);
             // Only a 302 Found is followed here, one hop, using the Location header; other
             // statuses, including error codes, have their body handed straight to the viewer.

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -30,7 +31,7 @@ namespace TrainingProgramPRO.Tests
         static FoodPlanPage OpenFoodPlan()
         {
             Menu.ListView.SelectedItem = Menu.CollectionList.First(item => item.TargetType == typeof(PriravexPage));
-            Assert.True(Wait(() => Current is FoodPlanPage && !((Acr.UserDialogs.ProgressDialog)App.Progress).IsShowing));
+            Assert.True(Wait(() => Current is FoodPlanPage && !Loading));
             return (FoodPlanPage)Current;
         }
 
@@ -41,7 +42,14 @@ namespace TrainingProgramPRO.Tests
             return date;
         }
 
-        static void Pick(DateTime day) => View<DatePicker>("dateMeasure").Date = day;
+        static bool Loading => ((Acr.UserDialogs.ProgressDialog)App.Progress).IsShowing;
+
+        // Picks a day and waits for its load (it hides the progress).
+        static void Pick(DateTime day)
+        {
+            View<DatePicker>("dateMeasure").Date = day;
+            Assert.True(Wait(() => !Loading));
+        }
 
         static string[] Names(string list) => View<CollectionView>(list).ItemsSource.Cast<Recipe>().Select(r => r.Name).ToArray();
 
@@ -81,6 +89,33 @@ namespace TrainingProgramPRO.Tests
             Assert.Equal(new[] { "Pasta integrale al pomodoro", "Insalata mista" }, Names("lunchRecipes"));
             Assert.Equal(new[] { "Petto di pollo alla griglia", "Verdure grigliate" }, Names("dinnerRecipes"));
             Assert.Equal(new[] { "Mandorle" }, Names("snack2Recipes"));
+        }
+
+        // The picker hands back at once, with the loading mask up while the day is fetched.
+        [Fact]
+        public void APickedDayLoadsWithoutHoldingThePicker()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            OpenFoodPlan();
+            View<DatePicker>("dateMeasure").Date = LastBefore(DayOfWeek.Monday);
+            Assert.True(Loading);
+            Assert.True(Wait(() => !Loading && Names("breakfastRecipes").SequenceEqual(new[] { "Porridge ai frutti rossi" })));
+        }
+
+        // The opening load puts the plan on the page from the main thread, which alone may touch its views.
+        [Fact]
+        public void TheOpeningLoadFillsThePageFromTheMainThread()
+        {
+            LogInWithDiet(DateTime.Today.AddDays(-10));
+            var page = new FoodPlanPage();
+            var main = System.Threading.Thread.CurrentThread;
+            int changes = 0, offMain = 0;
+            PropertyChangedEventHandler seen = (s, e) => { changes++; if (System.Threading.Thread.CurrentThread != main) offMain++; };
+            page.PropertyChanged += seen;
+            foreach (var name in new[] { "foodplanView", "noFoodPlanLbl", "noDailyPlanLbl" })
+                page.FindByName<View>(name).PropertyChanged += seen;
+            Assert.True(Wait(() => changes > 0));
+            Assert.Equal(0, offMain);
         }
 
         // Sundays have no plan; a three-meal day hides both snacks; a day before the diet has no plan.

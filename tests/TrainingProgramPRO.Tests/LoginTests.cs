@@ -65,6 +65,15 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void APasswordWithAQuoteLogsIn()
+        {
+            Launch();
+            Assert.NotNull(App.TrainingProgramPROManager.SignUpUserAsync(new User { EMail = "quote@example.com", Password = "it's-me" }).Result);
+            TryLogIn("quote@example.com", "it's-me");
+            Assert.True(Wait(() => Application.Current.MainPage is MainPage), "no main page after login");
+        }
+
+        [Fact]
         public void AWrongPasswordGetsNoLogin()
         {
             Launch();

@@ -116,6 +116,19 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
+        public void ADocumentThatCannotBeFetchedLeavesTheViewerEmptyAndClosable()
+        {
+            LogInPastTheOffer();
+            OpenMenu<DocumentsPage>();
+            System.Threading.Tasks.Task.Run(() => Server.StopAsync()).Wait();
+            View<ListView>("documentsListView").NotifyRowTapped(1, null);
+            Assert.True(Wait(() => Current is PdfViewerPage));
+            Assert.False(Wait(() => View<SfPdfViewer>("pdfViewerControl").PageCount > 0, 2));
+            Tap(View<Label>("close"));
+            Assert.True(Wait(() => Current is DocumentsPage));
+        }
+
+        [Fact]
         public void ADownloadableDocumentIsMailedByTheServer()
         {
             LogInPastTheOffer();
@@ -125,6 +138,31 @@ namespace TrainingProgramPRO.Tests
             Tap(View<Label>("download"));
             Answer(L.SendDocumentsMsg);
             Assert.Contains("mail to member@example.com: document 71", File.ReadAllText(Path.Combine(DataDir, "server", "mail.log")));
+        }
+
+        [Fact]
+        public void MailingADocumentWhileTheServerIsSlowLeavesThePhoneFree()
+        {
+            LogInPastTheOffer();
+            OpenMenu<DocumentsPage>();
+            View<ListView>("documentsListView").NotifyRowTapped(0, null);
+            Assert.True(Wait(() => Current is PdfViewerPage && View<SfPdfViewer>("pdfViewerControl").PageCount == 1));
+            // The server takes the request and does not answer.
+            System.Threading.Tasks.Task.Run(() => Server.StopAsync()).Wait();
+            var slow = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, new System.Uri(Url).Port);
+            slow.Start();
+            try
+            {
+                Tap(View<Label>("download"));
+                var start = System.DateTime.UtcNow;
+                Wait(() => false, 2);
+                Assert.True(System.DateTime.UtcNow - start < System.TimeSpan.FromSeconds(4), "the phone was held while the server did not answer");
+                Answer(L.SendDocumentsErrorMsg);
+            }
+            finally
+            {
+                slow.Stop();
+            }
         }
 
         [Fact]

@@ -57,9 +57,9 @@ namespace TrainingProgramPRO.Helpers
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                 HttpResponseMessage response = null;
-                // Blocks on the post with .Result instead of awaiting it, so the calling thread
-                // waits for the server.
-                response = client.PostAsync("usersapi", content).Result;
+                // The post is awaited off the calling thread's context, so callers that block
+                // on the result do not deadlock.
+                response = await client.PostAsync("usersapi", content).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                     return await response.Content.ReadAsStringAsync();
                 // A non-success status gives null rather than an exception, so callers cannot tell
@@ -77,13 +77,13 @@ namespace TrainingProgramPRO.Helpers
         {
             try
             {
-                // The body is built by joining strings with single quotes around each value, so a
-                // quote inside the email or password breaks the JSON.
-                var content = new StringContent("{username:'"+ user.EMail + "', password:'" 
-                    + user.Password + "', facebookid:'" + user.FacebookId + "', " 
-                    +  "granttype:'password'}", Encoding.UTF8, "application/json");
+                // The body is serialized, so quotes inside the email or password stay inside
+                // their values.
+                var content = new StringContent(JsonConvert.SerializeObject(new { username = user.EMail,
+                    password = user.Password, facebookid = user.FacebookId ?? "",
+                    granttype = "password" }), Encoding.UTF8, "application/json");
                 HttpResponseMessage response = null;
-                response = client.PostAsync("token", content).Result;
+                response = await client.PostAsync("token", content).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     string res = (await response.Content.ReadAsStringAsync());
@@ -115,7 +115,7 @@ namespace TrainingProgramPRO.Helpers
                 var content = new StringContent("{granttype:'refresh_token', refreshtoken:'"
                 + user.RefreshToken + "'}", Encoding.UTF8, "application/json");
                 HttpResponseMessage response = null;
-                response = client.PostAsync("token", content).Result;
+                response = await client.PostAsync("token", content).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     string res = (await response.Content.ReadAsStringAsync());
@@ -228,7 +228,7 @@ namespace TrainingProgramPRO.Helpers
 
         /// <summary>
         /// Posts measurements tagged with the user's IdAnagrafica. On a 401 it refreshes the token
-        /// and retries once with the same content. If the retry fails it returns null; every other
+        /// and retries once with the same body. If the retry fails it returns null; every other
         /// failure ends in a WebException.
         /// </summary>
         public async Task<string> AddMeasures(System.Collections.Generic.List<Misurazioni> measures)
@@ -250,7 +250,7 @@ namespace TrainingProgramPRO.Helpers
                 }
                 var resS = JsonConvert.SerializeObject(res);
                 var content = new StringContent(resS, Encoding.UTF8, "application/json");
-                response = client.PostAsync("measuresapi/addmeasures", content).Result;
+                response = await client.PostAsync("measuresapi/addmeasures", content).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     return await response.Content.ReadAsStringAsync();
@@ -263,7 +263,7 @@ namespace TrainingProgramPRO.Helpers
                         userInfo = Preferences.Get("userInfo", string.Empty);
                         user = JsonConvert.DeserializeObject<Models.User>(userInfo);
                         SetHeaderAuth(user.AccessToken);
-                        response = client.PostAsync("measuresapi/addmeasures", content).Result;
+                        response = await client.PostAsync("measuresapi/addmeasures", new StringContent(resS, Encoding.UTF8, "application/json")).ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                             return await response.Content.ReadAsStringAsync();
                         return null;
@@ -302,7 +302,7 @@ namespace TrainingProgramPRO.Helpers
                 }
                 var resS = JsonConvert.SerializeObject(res);
                 var content = new StringContent(resS, Encoding.UTF8, "application/json");
-                response = client.PostAsync("trainingboardsapi/addexercisesexecution", content).Result;
+                response = await client.PostAsync("trainingboardsapi/addexercisesexecution", content).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     return await response.Content.ReadAsStringAsync();
@@ -315,7 +315,7 @@ namespace TrainingProgramPRO.Helpers
                         userInfo = Preferences.Get("userInfo", string.Empty);
                         user = JsonConvert.DeserializeObject<Models.User>(userInfo);
                         SetHeaderAuth(user.AccessToken);
-                        response = client.PostAsync("trainingboardsapi/addexercisesexecution", content).Result;
+                        response = await client.PostAsync("trainingboardsapi/addexercisesexecution", new StringContent(resS, Encoding.UTF8, "application/json")).ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                             return await response.Content.ReadAsStringAsync();
                         return null;
@@ -351,7 +351,7 @@ namespace TrainingProgramPRO.Helpers
                 obj.Add(new JProperty("SmartStart", res));
                 var resS = JsonConvert.SerializeObject(obj);
                 var content = new StringContent(resS, Encoding.UTF8, "application/json");
-                response = client.PostAsync("userapi/postsmartstart", content).Result;
+                response = await client.PostAsync("userapi/postsmartstart", content).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     return await response.Content.ReadAsStringAsync();
@@ -365,7 +365,7 @@ namespace TrainingProgramPRO.Helpers
                         user = JsonConvert.DeserializeObject<Models.User>(userInfo);
                         SetHeaderAuth(user.AccessToken);
 
-                        response = client.PostAsync("userapi/postsmartstart", content).Result;
+                        response = await client.PostAsync("userapi/postsmartstart", new StringContent(resS, Encoding.UTF8, "application/json")).ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                             return await response.Content.ReadAsStringAsync();
                         return null;
@@ -395,7 +395,7 @@ namespace TrainingProgramPRO.Helpers
                 obj.Add(new JProperty("Risposte", risposte));
                 var resS = JsonConvert.SerializeObject(obj);
                 var content = new StringContent(resS, Encoding.UTF8, "application/json");
-                response = client.PostAsync("userapi/postquestionnaire", content).Result;
+                response = await client.PostAsync("userapi/postquestionnaire", content).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     return await response.Content.ReadAsStringAsync();
@@ -408,7 +408,7 @@ namespace TrainingProgramPRO.Helpers
                         userInfo = Preferences.Get("userInfo", string.Empty);
                         user = JsonConvert.DeserializeObject<Models.User>(userInfo);
                         SetHeaderAuth(user.AccessToken);
-                        response = client.PostAsync("userapi/postquestionnaire", content).Result;
+                        response = await client.PostAsync("userapi/postquestionnaire", new StringContent(resS, Encoding.UTF8, "application/json")).ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                             return await response.Content.ReadAsStringAsync();
                         return null;
@@ -437,7 +437,7 @@ namespace TrainingProgramPRO.Helpers
                 var user = JsonConvert.DeserializeObject<Models.User>(userInfo);
                 HttpResponseMessage response = null;
                 SetHeaderAuth(user.AccessToken);
-                response = client.GetAsync(uri).Result;
+                response = await client.GetAsync(uri).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     if (response.Content != null)
@@ -452,7 +452,7 @@ namespace TrainingProgramPRO.Helpers
                         userInfo = Preferences.Get("userInfo", string.Empty);
                         user = JsonConvert.DeserializeObject<Models.User>(userInfo);
                         SetHeaderAuth(user.AccessToken);
-                        response = client.GetAsync(uri).Result;
+                        response = await client.GetAsync(uri).ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                             return await response.Content.ReadAsStringAsync();
                         return null;

@@ -9,8 +9,8 @@ namespace TrainingProgramPRO.Web
     internal sealed class HttpUtility
     {
         /// <summary>
-        /// Only a non-HTTP path is read. Any failure, including a bad path, comes back as an empty
-        /// string rather than an exception.
+        /// A web address is downloaded and any other path is read from disk. Any failure, including
+        /// a bad path, comes back as an empty string rather than an exception.
         /// </summary>
         public static string GetFileContents(string filePath)
         {
@@ -19,16 +19,15 @@ namespace TrainingProgramPRO.Web
             string p = filePath.ToLower();
             try
             {
-                if (p.StartsWith("http:") || p.StartsWith("https:"))
+                if (!p.StartsWith("http:") && !p.StartsWith("https:"))
                 {
-                    return contents;
+                    return File.ReadAllText(filePath);
                 }
                 else
                 {
                     // This blocks on .Result, so calling it on the UI thread holds that thread
                     // until the read finishes.
-                    HttpClient client = new HttpClient();
-
+                    using (HttpClient client = new HttpClient())
                     using (Stream stream = client.GetStreamAsync(filePath).Result)
                     using (StreamReader reader = new StreamReader(stream))
                     {
