@@ -55,9 +55,9 @@ namespace TrainingProgramPRO
                     // login page.
                     user = !string.IsNullOrEmpty(userInfo) ? JsonConvert.DeserializeObject<User>(userInfo) : null;
                     //Load Page based on User Loging Type
-                    if (user != null && ((!string.IsNullOrEmpty(user.EMail) && !string.IsNullOrEmpty(user.Password)) || !string.IsNullOrEmpty(user.FacebookId)))
+                    if (user != null && ((!string.IsNullOrEmpty(user.EMail) && !string.IsNullOrEmpty(user.RefreshToken)) || !string.IsNullOrEmpty(user.FacebookId)))
                     {
-                        // A login is remembered when both e-mail and password are set, or a
+                        // A login is remembered when both e-mail and refresh token are set, or a
                         // Facebook id is set.
                         MainPage = new MainPage();
                     }

@@ -126,7 +126,6 @@ namespace TrainingProgramPRO
                         else
                         {
                             user.EMail = userCredential.EMail;
-                            user.Password = userCredential.Password;
                         }
                     }
                     catch (Exception e)

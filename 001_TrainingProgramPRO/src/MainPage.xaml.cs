@@ -116,11 +116,10 @@ namespace TrainingProgramPRO
                             objUser.Avatar = "http://graph.facebook.com/" + objUser.FacebookId + "/picture?type=normal";
                         }
 
-                        // Password and tokens are kept only locally, so they are copied from the
-                        // stored user before it is overwritten with the server profile.
+                        // Tokens are kept only locally, so they are copied from the stored user
+                        // before it is overwritten with the server profile.
                         User objUserInfo = JsonConvert.DeserializeObject<User>(Preferences.Get("userInfo", string.Empty));
 
-                        objUser.Password = objUserInfo.Password;
                         objUser.AccessToken = objUserInfo.AccessToken; 
                         objUser.RefreshToken = objUserInfo.RefreshToken;
 

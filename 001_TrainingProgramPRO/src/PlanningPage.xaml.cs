@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Resources;
+using System.Threading.Tasks;
 using TrainingProgramPRO.Data;
 using TrainingProgramPRO.Helpers;
 using TrainingProgramPRO.Resources;
@@ -67,13 +68,10 @@ namespace TrainingProgramPRO
             DateTime endDate = displayedDate.AddMonths(3).AddDays(-1);
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                // The local event cache is emptied before fetching, so offline reads only see
-                // events saved from the latest online load.
-                App.Database.DeleteAll<Eventi>();
                 string events;
                 try
                 {
-                    events = TrainingProgramPROManager.GetEvents(displayedDate, endDate).Result;
+                    events = Task.Run(() => TrainingProgramPROManager.GetEvents(displayedDate, endDate)).Result;
                 }
                 catch (Exception)
                 {
@@ -82,6 +80,9 @@ namespace TrainingProgramPRO
 
                 if (!string.IsNullOrEmpty(events))
                 {
+                    // The local event cache is emptied once the events have arrived, so offline
+                    // reads only see events saved from the latest online load.
+                    App.Database.DeleteAll<Eventi>();
                     newEvents = JsonConvert.DeserializeObject<List<Eventi>>(events);
                     foreach (Eventi item in newEvents)
                     {

@@ -22,11 +22,11 @@ namespace TrainingProgramPRO
         {
             InitializeComponent();
             
-            pushListView.ItemTapped += (sender, e) =>
+            pushListView.ItemTapped += async (sender, e) =>
             {
                 if (e.Item == null)
                     return;
-                Task.Delay(500);
+                await Task.Delay(500);
                 var listView = sender as ListView;
                 // Clears the highlight after each tap.
                 if (listView != null) listView.SelectedItem = null;

@@ -29,6 +29,8 @@ namespace TrainingProgramPRO
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // The survey already on the page is kept with its answers when the page appears again.
+            if (struttura != null) return;
 
             // CreateQuestionnaire blocks on .Result for the download, so it runs off the UI
             // thread. Every change to the visual tree inside it is sent back through
@@ -362,10 +364,11 @@ namespace TrainingProgramPRO
                 }
 
                 // invio risposte questionario
-                var respJson = App.TrainingProgramPROManager.PostQuestionnaire(questionario.IdQuestionario, risposte).Result;
+                var respJson = await Task.Run(() => App.TrainingProgramPROManager.PostQuestionnaire(questionario.IdQuestionario, risposte));
 
                 // This replaces the whole dictionary with just this survey marked true. It is the
                 // entry CreateQuestionnaire reads on the next visit to hide this survey.
+                if (userSettings == null) userSettings = new UserSettings() { AlertAbilitate = true };
                 userSettings.Questionnaire = new Dictionary<int, bool>() { { questionario.IdQuestionario, true } };
 
                 // salvo filtro personalizzato

@@ -29,11 +29,11 @@ namespace TrainingProgramPRO
 
             Title = LocalizationResources.SettingsLbl.ToUpper();
 
-            list.ItemTapped += (sender, e) =>
+            list.ItemTapped += async (sender, e) =>
             {
                 if (e.Item == null) return;
 
-                Task.Delay(500);
+                await Task.Delay(500);
 
                 var lv = sender as ListView;
                 if (lv != null) lv.SelectedItem = null;

@@ -30,7 +30,7 @@ namespace TrainingProgramPRO
                 smartStart1.Text = smartStart.Obiettivo ?? string.Empty;
                 smartStart2.Text = smartStart.Zone ?? string.Empty;
                 smartStart3.Text = smartStart.ZonePerche ?? string.Empty;
-                foreach (string i in smartStart.GiorniDisponibili.Split(','))
+                foreach (string i in (smartStart.GiorniDisponibili ?? string.Empty).Split(','))
                 {
                     try
                     {

@@ -26,6 +26,7 @@ namespace TrainingProgramPRO.Tests
             var user = JsonConvert.DeserializeObject<User>(Preferences.Get("userInfo", null));
             Assert.Equal(Email, user.EMail);
             Assert.False(string.IsNullOrEmpty(user.AccessToken));
+            Assert.DoesNotContain(Password, Preferences.Get("userInfo", null));
             Assert.False(string.IsNullOrEmpty(user.Nome));
             var registration = NotificationHub.Registrations[Preferences.Get("registrationId", null)];
             Assert.Contains($"Palestra_{user.IdRegistrazione}", registration.Tags);

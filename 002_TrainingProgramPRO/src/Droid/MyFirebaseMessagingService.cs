@@ -35,7 +35,7 @@ namespace TrainingProgramPRO.Droid
         {
             base.OnMessageReceived(remoteMessage);
 
-            var message = remoteMessage.Data["message"];
+            remoteMessage.Data.TryGetValue("message", out string message);
             Log.Debug("MyFirebaseMessagingService", "From:    " + remoteMessage.From);
             Log.Debug("MyFirebaseMessagingService", "Message: " + message);
             
