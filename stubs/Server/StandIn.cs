@@ -67,15 +67,19 @@ public static class StandIn
                 lock (st) { var m = Bearer(st, c); return m is null ? Denied() : body is null ? Bad("invalid body") : handler(c, m, body); }
             });
 
-        // The app sends pseudo-JSON with unquoted keys and single-quoted values:
-        // {username:'..', password:'..', facebookid:'', granttype:'password'} or
+        // The app sends JSON {"username":"..","password":"..","facebookid":"","granttype":"password"}
+        // at login and pseudo-JSON with unquoted keys and single-quoted values at a refresh:
         // {granttype:'refresh_token', refreshtoken:'..'}. Any Authorization header is ignored.
         api.MapPost("token", async (HttpContext c) =>
         {
             var body = await new StreamReader(c.Request.Body).ReadToEndAsync();
             var f = new Dictionary<string, string>();
-            foreach (Match x in Regex.Matches(body, @"""?(\w+)""?\s*:\s*(?:'([^']*)'|""([^""]*)"")"))
-                f[x.Groups[1].Value.ToLowerInvariant()] = x.Groups[2].Success ? x.Groups[2].Value : x.Groups[3].Value;
+            try { foreach (var p in JsonNode.Parse(body).AsObject()) f[p.Key.ToLowerInvariant()] = p.Value?.ToString(); }
+            catch (Exception)
+            {
+                foreach (Match x in Regex.Matches(body, @"""?(\w+)""?\s*:\s*(?:'([^']*)'|""([^""]*)"")"))
+                    f[x.Groups[1].Value.ToLowerInvariant()] = x.Groups[2].Success ? x.Groups[2].Value : x.Groups[3].Value;
+            }
             lock (st)
             {
                 JsonObject m = null;
