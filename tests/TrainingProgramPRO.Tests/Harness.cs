@@ -123,6 +123,17 @@ namespace TrainingProgramPRO.Tests
             WaitDialog(30).Answer(false);
         }
 
+        // A new stand-in server on the state as changed here: it reads its state when it starts.
+        protected void ChangeServerState(Action<System.Text.Json.Nodes.JsonNode> change)
+        {
+            System.Threading.Tasks.Task.Run(() => Server.StopAsync()).Wait();
+            var file = Path.Combine(DataDir, "server", "state.json");
+            var state = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file));
+            change(state);
+            File.WriteAllText(file, state.ToJsonString());
+            Server = System.Threading.Tasks.Task.Run(() => StandInServer.StandIn.Start(Url, Path.Combine(DataDir, "server"))).Result;
+        }
+
         // The seeded member as the stand-in server keeps it.
         protected JToken ServerMember() => JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "server", "state.json")))["members"][0];
 

@@ -169,12 +169,7 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void ASkinfoldWithoutFatPercentageIsLeftOutOfItsLines()
         {
-            Task.Run(() => Server.StopAsync()).Wait();
-            var file = System.IO.Path.Combine(DataDir, "server", "state.json");
-            var state = JsonNode.Parse(System.IO.File.ReadAllText(file));
-            state["members"][0]["plicometry"][2].AsObject().Remove("PercentualeGrasso");
-            System.IO.File.WriteAllText(file, state.ToJsonString());
-            Server = Task.Run(() => StandInServer.StandIn.Start(Url, System.IO.Path.Combine(DataDir, "server"))).Result;
+            ChangeServerState(state => state["members"][0]["plicometry"][2].AsObject().Remove("PercentualeGrasso"));
             LogInPastTheOffer();
             Charts(1);
             Assert.True(Wait(() => Rows().Length == 3 && Find<SfChart>().Series.Count == 2));
@@ -286,13 +281,11 @@ namespace TrainingProgramPRO.Tests
         [Fact]
         public void ARangeWithoutMeasuresShowsNoRows()
         {
-            Task.Run(() => Server.StopAsync()).Wait();
-            var file = System.IO.Path.Combine(DataDir, "server", "state.json");
-            var state = JsonNode.Parse(System.IO.File.ReadAllText(file));
-            var measures = state["members"][0]["measures"].AsArray();
-            foreach (var m in measures.Where(m => DateTime.Parse((string)m["DataInserimento"]) > Today.AddMonths(-2)).ToArray()) measures.Remove(m);
-            System.IO.File.WriteAllText(file, state.ToJsonString());
-            Server = Task.Run(() => StandInServer.StandIn.Start(Url, System.IO.Path.Combine(DataDir, "server"))).Result;
+            ChangeServerState(state =>
+            {
+                var measures = state["members"][0]["measures"].AsArray();
+                foreach (var m in measures.Where(m => DateTime.Parse((string)m["DataInserimento"]) > Today.AddMonths(-2)).ToArray()) measures.Remove(m);
+            });
             LogInPastTheOffer();
             Charts(0);
             Assert.True(Wait(() => Rows().Length == 1));
