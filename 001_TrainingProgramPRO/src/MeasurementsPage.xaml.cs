@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TrainingProgramPRO.Data;
@@ -113,16 +114,18 @@ namespace TrainingProgramPRO
         private void OnOKButtonClicked(object sender, EventArgs args)
         {
             bool result = true;
+            double size = 0, right = 0, left = 0;
             App.Progress.Show();
             if (partOfBody.Singola)
             {
-                if (double.TryParse(sizeEntry.Text, out _))
+                // Either decimal separator is read as the decimal point; an unreadable value is refused.
+                if (double.TryParse(sizeEntry.Text?.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out size))
                 {
                     overlay.IsVisible = false;
                     Misurazioni measure = new Misurazioni
                     {
                         KeyName = partOfBody.IdParteDelCorpo,
-                        KeyValue = double.Parse(sizeEntry.Text),
+                        KeyValue = size,
                         DataInserimento = dateMeasure.Date,
                         TraceData = DateTimeOffset.Now
                     };
@@ -149,8 +152,8 @@ namespace TrainingProgramPRO
             else
             {
                 if ((!string.IsNullOrEmpty(leftEntry.Text) || !string.IsNullOrEmpty(rightEntry.Text))
-                    && (string.IsNullOrEmpty(rightEntry.Text) || double.TryParse(rightEntry.Text, out _))
-                    && (string.IsNullOrEmpty(leftEntry.Text) || double.TryParse(leftEntry.Text, out _)))
+                    && (string.IsNullOrEmpty(rightEntry.Text) || double.TryParse(rightEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out right))
+                    && (string.IsNullOrEmpty(leftEntry.Text) || double.TryParse(leftEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out left)))
                 {
                     overlay.IsVisible = false;
                     if (!string.IsNullOrEmpty(rightEntry.Text))
@@ -158,7 +161,7 @@ namespace TrainingProgramPRO
                         Misurazioni measure = new Misurazioni
                         {
                             KeyName = partOfBody.IdParteDelCorpo,
-                            KeyValue = double.Parse(rightEntry.Text),
+                            KeyValue = right,
                             DataInserimento = dateMeasure.Date,
                             TraceData = DateTimeOffset.Now
                         };
@@ -176,7 +179,7 @@ namespace TrainingProgramPRO
                         Misurazioni measure = new Misurazioni
                         {
                             KeyName = partOfBody.IdParteDelCorpo + 1,
-                            KeyValue = double.Parse(leftEntry.Text),
+                            KeyValue = left,
                             DataInserimento = dateMeasure.Date,
                             TraceData = DateTimeOffset.Now
                         };

@@ -252,7 +252,7 @@ namespace TrainingProgramPRO.Tests
         }
 
         [Fact]
-        public void ValuesThatAreNoNumbersAreRefused()
+        public void ValuesThatAreNoNumbersAreRefusedAndADecimalCommaIsRead()
         {
             Tab<MeasurementsPage>();
             Choose(9);
@@ -263,6 +263,10 @@ namespace TrainingProgramPRO.Tests
             View<Entry>("leftEntry").Text = "3l";
             Save(L.Add, L.RequiredValue);
             Assert.DoesNotContain(App.Database.GetItems<Misurazioni>(), m => m.DataInserimento == Today);
+            Choose(9);
+            View<Entry>("sizeEntry").Text = "85,5";
+            Save(L.Add, L.InsertOk);
+            Assert.Equal(new[] { 85.5 }, Stored(9, Today));
         }
 
         // A part's info, as an older install's measurement types carry it, shows after a part without one.
