@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading.Tasks;
 using TrainingProgramPRO.Data;
 using TrainingProgramPRO.Helpers;
@@ -45,8 +44,8 @@ namespace TrainingProgramPRO
 
 			// Either decimal separator is read as the decimal point; an unreadable value is refused.
 			if ((!string.IsNullOrEmpty(weightEntry.Text) || !string.IsNullOrEmpty(heightEntry.Text))
-				&& (string.IsNullOrEmpty(weightEntry.Text) || Double.TryParse(weightEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
-				&& (string.IsNullOrEmpty(heightEntry.Text) || Double.TryParse(heightEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out height)))
+				&& (string.IsNullOrEmpty(weightEntry.Text) || DecimalText.TryRead(weightEntry.Text, out weight))
+				&& (string.IsNullOrEmpty(heightEntry.Text) || DecimalText.TryRead(heightEntry.Text, out height)))
 			{
 				App.Progress.Show();
 

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TrainingProgramPRO.Data;
+using TrainingProgramPRO.Helpers;
 using TrainingProgramPRO.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -119,7 +119,7 @@ namespace TrainingProgramPRO
             if (partOfBody.Singola)
             {
                 // Either decimal separator is read as the decimal point; an unreadable value is refused.
-                if (double.TryParse(sizeEntry.Text?.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out size))
+                if (DecimalText.TryRead(sizeEntry.Text, out size))
                 {
                     overlay.IsVisible = false;
                     Misurazioni measure = new Misurazioni
@@ -152,8 +152,8 @@ namespace TrainingProgramPRO
             else
             {
                 if ((!string.IsNullOrEmpty(leftEntry.Text) || !string.IsNullOrEmpty(rightEntry.Text))
-                    && (string.IsNullOrEmpty(rightEntry.Text) || double.TryParse(rightEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out right))
-                    && (string.IsNullOrEmpty(leftEntry.Text) || double.TryParse(leftEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out left)))
+                    && (string.IsNullOrEmpty(rightEntry.Text) || DecimalText.TryRead(rightEntry.Text, out right))
+                    && (string.IsNullOrEmpty(leftEntry.Text) || DecimalText.TryRead(leftEntry.Text, out left)))
                 {
                     overlay.IsVisible = false;
                     if (!string.IsNullOrEmpty(rightEntry.Text))
