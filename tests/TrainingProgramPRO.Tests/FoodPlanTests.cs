@@ -42,8 +42,6 @@ namespace TrainingProgramPRO.Tests
             return date;
         }
 
-        static bool Loading => ((Acr.UserDialogs.ProgressDialog)App.Progress).IsShowing;
-
         // Picks a day and waits for its load (it hides the progress).
         static void Pick(DateTime day)
         {

@@ -104,6 +104,9 @@ namespace TrainingProgramPRO.Tests
             return Phone.Dialogs[0];
         }
 
+        // The loading mask is up.
+        protected static bool Loading => ((Acr.UserDialogs.ProgressDialog)App.Progress).IsShowing;
+
         protected static bool Shown(string text) { lock (Phone.Screen) return Phone.Screen.Any(line => line.Contains(text)); }
 
         // A tap on the side menu's entry for the page of type T.

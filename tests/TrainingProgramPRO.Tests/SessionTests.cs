@@ -62,7 +62,7 @@ namespace TrainingProgramPRO.Tests
             Connectivity.SetNetworkAccess(NetworkAccess.None);
             Launch();
             Assert.True(Wait(() => Current is DashboardPage));
-            Assert.False(((Acr.UserDialogs.ProgressDialog)App.Progress).IsShowing);
+            Assert.False(Loading);
             OpenMenu<TrainingBoardPage>();
         }
 
