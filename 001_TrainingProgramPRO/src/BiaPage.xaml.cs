@@ -261,9 +261,9 @@ namespace TrainingProgramPRO
         {
             try
             {
-                // This awaits the fetch on a worker thread using the current range in months (1, 3,
-                // 6 or 12). The page stays responsive until the data arrives.
-                var result = await Task.Run(async () => await App.TrainingProgramPROManager.GetBia(range));
+                // This awaits the fetch using the current range in months (1, 3, 6 or 12). The page
+                // stays responsive until the data arrives.
+                var result = await App.TrainingProgramPROManager.GetBia(range);
 
                 // Series are cleared on every call, because OnAppearing and every range change
                 // call this again. Without clearing, a new copy of both series would be stacked

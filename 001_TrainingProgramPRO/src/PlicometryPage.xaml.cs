@@ -317,10 +317,9 @@ namespace TrainingProgramPRO
         {
             try
             {
-                // The fetch runs on a worker thread and is awaited, so the UI thread stays free for
-                // the whole request. The range passed here must already be updated, which is why
+                // The fetch is awaited, so the UI thread stays free for the whole request. The range passed here must already be updated, which is why
                 // Change_Date_Range sets it before queuing PlotCharts.
-                var res = await Task.Run<string>(async () => await App.TrainingProgramPROManager.GetPlicometry(range));
+                var res = await App.TrainingProgramPROManager.GetPlicometry(range);
                 // Cleared once the data is in, so a second call that overlapped this one does not
                 // stack its series on these.
                 chartPlicometry.Series.Clear();

@@ -364,7 +364,7 @@ namespace TrainingProgramPRO
                 }
 
                 // invio risposte questionario
-                var respJson = await Task.Run(() => App.TrainingProgramPROManager.PostQuestionnaire(questionario.IdQuestionario, risposte));
+                var respJson = await App.TrainingProgramPROManager.PostQuestionnaire(questionario.IdQuestionario, risposte);
 
                 // This replaces the whole dictionary with just this survey marked true. It is the
                 // entry CreateQuestionnaire reads on the next visit to hide this survey.
